@@ -1,0 +1,7 @@
+namespace aspNetEmailInternal
+{
+	/// <summary>
+	/// A callback with no arguments and no result.
+	/// </summary>
+	internal delegate void VoidCallback();
+}
