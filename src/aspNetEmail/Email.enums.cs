@@ -90,4 +90,18 @@ namespace aspNetEmail
 		/// <summary>Confidential message to the recipient.</summary>
 		CompanyConfidential = 4
 	}
+
+	/// <summary>What a scheduled merge does after a row.</summary>
+	[Serializable]
+	public enum MailMergeBehavior
+	{
+		Next
+	}
+
+
+	/// <summary>The folder layout a message file is written for.</summary>
+	internal enum PickupFormat
+	{
+		MSPickup
+	}
 }

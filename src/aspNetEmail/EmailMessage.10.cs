@@ -105,7 +105,7 @@ namespace aspNetEmail
 		/// The file name is a new GUID per call, so concurrent merge rows do not overwrite each
 		/// other. Returns false only when an exception escapes the outer block.
 		/// </summary>
-		private bool WriteMessageFile(string directory, PathResolver pathResolver, MailMergeContext context)
+		private bool WriteMessageFile(string directory, PathResolver pathResolver, PickupFormat context)
 		{
 			bool retVal = true;
 			this.InitializeEncodings();

@@ -105,7 +105,7 @@ namespace aspNetEmail
 			{
 				return true;
 			}
-			if ((this.DeliveryNotice != null) && (this.DeliveryNotice.Condition != DeliveryNotificationOption.None))
+			if ((this.DeliveryNotice != null) && (this.DeliveryNotice.Condition != DeliveryNotificationCondition.None))
 			{
 				return true;
 			}

@@ -755,7 +755,7 @@ namespace aspNetEmail
 					value.IndexOf(StringDecoder.Decode("ᒉ")) > -1 ||
 					value.IndexOf(StringDecoder.Decode("ᒋ")) > -1) 
 				{
-					string[] addresses = AddressParser2.ahp(value);
+					string[] addresses = AddressParser2.SplitAddresses(value);
 					AddressParser parser;
 					foreach (string address in addresses) 
 					{
@@ -768,15 +768,15 @@ namespace aspNetEmail
 						{
 							parser = null;
 						}
-						if (parser != null && parser.EmailAddress() != null && parser.EmailAddress().Trim().Length > 0) 
+						if (parser != null && parser.EmailAddress != null && parser.EmailAddress.Trim().Length > 0) 
 						{
-							if (parser.DisplayName() != null && parser.DisplayName().Length > 0) 
+							if (parser.DisplayName != null && parser.DisplayName.Length > 0) 
 							{
-								AddTo(parser.EmailAddress(), parser.DisplayName());
+								AddTo(parser.EmailAddress, parser.DisplayName);
 							}
 							else 
 							{
-								AddTo(parser.EmailAddress());
+								AddTo(parser.EmailAddress);
 							}
 						}
 						else 

@@ -53,7 +53,7 @@ namespace aspNetEmail
 			this.baseEfnValue			= null;
 			this.bodyText				= null;
 			this.bodyFormatValue		= MailFormat.Text;
-			this.bodyOptionEnabled		= false;
+			this.bCancelMailMerge		= false;
 			this.checkNewLinesEnabled	= true;
 			this.contentLocationText	= null;
 			this.confirmReadEnabled		= false;

@@ -80,7 +80,7 @@ namespace aspNetEmail
 					for (int i=0; i < rowCount; i++) {
 
 						// Check for complete merge
-						if (cancelMerge) {
+						if (bCancelMailMerge) {
 							WriteLog(StringDecoder.Decode("ᒮᓡᓒᓝᓒᓗᓐᒉᒶᓊᓒᓕᒶᓎᓛᓐᓎᒉᓍᓞᓎᒉᓝᓘᒉᓞᓜᓎᓛᒉᓜᓎᓝᓝᓒᓗᓐᒉᒬᓊᓗᓌᓎᓕᒶᓊᓒᓕᒶᓎᓛᓐᓎ"));
 							exceptionRaised = false;
 							break;

@@ -226,8 +226,8 @@ namespace aspNetEmail
 						}
 						// Only the bare address is passed to AddBcc, so any display name in the
 						// entry is discarded for Bcc.
-						if ( rfc822 != null && rfc822.EmailAddress () != null && rfc822.EmailAddress ().Trim().Length > 0 )
-							AddBcc ( rfc822.EmailAddress () );
+						if ( rfc822 != null && rfc822.EmailAddress != null && rfc822.EmailAddress.Trim().Length > 0 )
+							AddBcc ( rfc822.EmailAddress );
 						else
 							AddBcc ( address );
 					}
@@ -343,12 +343,12 @@ namespace aspNetEmail
 						}
 						// Unlike Bcc, a parsed display name is kept and passed along with the
 						// address. Entries that fail to parse are added as raw text.
-						if ( rfc822 != null && rfc822.EmailAddress () != null && rfc822.EmailAddress ().Trim().Length > 0 )
+						if ( rfc822 != null && rfc822.EmailAddress != null && rfc822.EmailAddress.Trim().Length > 0 )
 						{
-							if ( rfc822.DisplayName () != null && rfc822.DisplayName ().Length > 0 )
-								AddCc ( rfc822.EmailAddress (), rfc822.DisplayName () );
+							if ( rfc822.DisplayName != null && rfc822.DisplayName.Length > 0 )
+								AddCc ( rfc822.EmailAddress, rfc822.DisplayName );
 							else
-								AddCc ( rfc822.EmailAddress () );
+								AddCc ( rfc822.EmailAddress );
 						}
 						else
 							AddCc ( address );
@@ -555,12 +555,12 @@ namespace aspNetEmail
 				{
 					rfc822 = null;
 				}
-				if ( rfc822 != null && rfc822.EmailAddress () != null && rfc822.EmailAddress ().Trim().Length > 0 )
+				if ( rfc822 != null && rfc822.EmailAddress != null && rfc822.EmailAddress.Trim().Length > 0 )
 				{
-					defaultFrom = rfc822.EmailAddress ().Trim ();
+					defaultFrom = rfc822.EmailAddress.Trim ();
 					// A value without a display name does not clear the existing FromName.
-					if ( rfc822.DisplayName () != null && rfc822.DisplayName ().Length > 0 )
-						fromDisplayName = rfc822.DisplayName ();
+					if ( rfc822.DisplayName != null && rfc822.DisplayName.Length > 0 )
+						fromDisplayName = rfc822.DisplayName;
 				}
 			}
 		}

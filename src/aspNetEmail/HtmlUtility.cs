@@ -3052,7 +3052,7 @@ namespace aspNetEmail
 
             if (contentType != null && contentType.Charset != null)
             {
-                 encoding = contentType.Charset["charset"];
+                 encoding = contentType.Parameters["charset"];
             }
             return encoding;
         }

@@ -228,18 +228,18 @@ namespace aspNetEmail
 				System.Net.Sockets.AddressFamily.InterNetwork,		/* AddressFamily.			*/
 				System.Net.Sockets.SocketType.Stream,				/* Socket type.				*/
 				System.Net.Sockets.ProtocolType.Tcp);				/* Protocol type.			*/
-			proxy.ProxyAuthentication(Authentication);
-			proxy.UseProxy(Enabled);
-			proxy.ProxyUserName(Password);
+			proxy.ProxyAuthentication = Authentication;
+			proxy.UseProxy = Enabled;
+			proxy.ProxyUserName = Password;
 			// ToEndPoint returns null when Type is None, and throws for a missing server or a port
 			// below 1.
-			proxy.ProxyEndPoint(ToEndPoint());
-			proxy.ProxyType(Type);
-			proxy.SendHostNameToProxy(UseRemoteDns);
-			proxy.ProxyUserId(Username);
+			proxy.ProxyEndPoint = ToEndPoint();
+			proxy.ProxyType = Type;
+			proxy.SendHostNameToProxy = UseRemoteDns;
+			proxy.ProxyUserId = Username;
 
 			/* Add the email message object. */
-			proxy.LogMessage(e);
+			proxy.LogMessage = e;
 
 			return proxy;
 		}

@@ -30,6 +30,8 @@ namespace aspNetEmail
 		HtmlEncode          = 0x40,
 		RequestDetails      = 0x80,
 		All                 = 0xFF,
+		MarkInvalidFields   = 0x100,
+		MarkMissingControls = 0x200,
 	}
 
 

@@ -76,7 +76,7 @@ namespace aspNetEmailInternal
 
 			message.WriteLineToLog( StringDecoder.Decode("ᒹᓎᓛᓏᓘᓛᓖᓒᓗᓐᒉᒶᓁᒉᓛᓎᓌᓘᓛᓍᒉᓕᓘᓘᓔᓞᓙᒉᓏᓘᓛᒉᓍᓘᓖᓊᓒᓗᒉᓄ") + domain + StringDecoder.Decode("ᓆ"));
 
-			DnsAnswer[] answers = DnsServerDefaults.Lookup( domain, timeout, dnsServers, message);
+			DnsAnswer[] answers = DnsServerDefaults.ResolveRecords( domain, timeout, dnsServers, message);
 
 			if( answers == null || answers.Length == 0)
 			{

@@ -141,7 +141,7 @@ namespace aspNetEmailInternal
         }
 
         /// <summary>
-        /// Sends only when a message is attached and set_CanFlush(true) has been called. Otherwise
+        /// Sends only when a message is attached and CanFlush is true is set. Otherwise
         /// nothing is sent and the buffer keeps growing. An empty buffer sends no command but is
         /// still replaced.
         /// </summary>
@@ -167,32 +167,24 @@ namespace aspNetEmailInternal
             return messageContent.ToString();
         }
 
-        [System.Runtime.CompilerServices.SpecialName]
-        public void set_EscapeMarkers(bool b)
+        public bool EscapeMarkers
         {
             // Sets the default for Append's prefixDot argument.
-            _prefixDot = b;
+            set { _prefixDot = value; }
         }
-        [System.Runtime.CompilerServices.SpecialName]
-        public bool get_DotStuffing()
+        public bool DotStuffing
         {
-            return _escapeLeadingDots;
+            get { return _escapeLeadingDots; }
+            set { _escapeLeadingDots = value; }
         }
-        [System.Runtime.CompilerServices.SpecialName]
-        public void set_DotStuffing(bool b)
+        public bool IsHtml
         {
-            _escapeLeadingDots = b;
+            set { _isHtml = value; }
         }
-        [System.Runtime.CompilerServices.SpecialName]
-        public void set_IsHtml(bool b)
-        {
-            _isHtml = b;
-        }
-        [System.Runtime.CompilerServices.SpecialName]
-        public void set_CanFlush(bool b)
+        public bool CanFlush
         {
             // Until this is true, SendBuffered and Flush do nothing.
-            _final= b;
+            set { _final = value; }
         }
     }
 

@@ -1,0 +1,8 @@
+using System;
+
+namespace aspNetEmail.Calendaring
+{
+	public class PropertyWrittenEventArgs : EventArgs
+	{
+	}
+}

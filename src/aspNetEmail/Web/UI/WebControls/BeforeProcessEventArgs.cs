@@ -1,0 +1,8 @@
+using System;
+
+namespace aspNetEmail.Web.UI.WebControls
+{
+	public class BeforeProcessEventArgs : EventArgs
+	{
+	}
+}

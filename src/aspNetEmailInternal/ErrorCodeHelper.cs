@@ -1,0 +1,9 @@
+using System;
+
+namespace aspNetEmailInternal
+{
+	internal static class ErrorCodeHelper
+	{
+		internal static string QueueDirNotSpecifiedEx { get { throw new NotImplementedException(); } }
+	}
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace aspNetEmailInternal
+{
+	internal enum MessageStatus
+	{
+		Queued
+	}
+}

@@ -1,0 +1,58 @@
+using System;
+using System.IO;
+
+using aspNetEmail;
+using aspNetEmail.Aws;
+using Xunit;
+
+namespace Email.Tests
+{
+	public class LicenceTests
+	{
+		[Fact]
+		public void WithoutLicenceConstructionIsRefused()
+		{
+			EmailMessage.UnloadLicense();
+			Assert.ThrowsAny<Exception>(() => new EmailMessage());
+			Assert.ThrowsAny<Exception>(() => new Ses());
+			Assert.ThrowsAny<Exception>(() => new HtmlUtility());
+			Assert.ThrowsAny<Exception>(() => new EmailLicense().CreateEmailMessage());
+		}
+
+		[Fact]
+		public void MadeUpLicencesAreRefused()
+		{
+			EmailMessage.UnloadLicense();
+			string path = Path.GetTempFileName();
+			File.WriteAllText(path, "<license><name>someone</name><expires>2999-01-01</expires></license>");
+			try
+			{
+				Assert.ThrowsAny<Exception>(() => new EmailLicense().LoadLicenseFile(path));
+				Assert.ThrowsAny<Exception>(() => new EmailLicense().LoadLicenseFile(""));
+				Assert.ThrowsAny<Exception>(() => new EmailLicense().LoadLicenseString(File.ReadAllText(path)));
+				EmailMessage.LoadLicenseResource();
+				Assert.Null(EmailMessage.SharedMimeHelper);
+			}
+			finally
+			{
+				File.Delete(path);
+			}
+		}
+
+		[Fact]
+		public void LoadedHeaderGivesExpiryAndUnloadBringsCheckBack()
+		{
+			DateTime expires = new DateTime(2999, 3, 4);
+			EmailMessage.SharedMimeHelper = Licence.Header(expires);
+			Assert.Equal("2999-03-04", new EmailMessage().ExpirationDate());
+
+			EmailMessage.SharedMimeHelper = Licence.Header(DateTime.Now.AddDays(-1));
+			Assert.ThrowsAny<Exception>(() => new EmailMessage());
+
+			Licence.Load();
+			new EmailMessage();
+			EmailMessage.UnloadLicense();
+			Assert.ThrowsAny<Exception>(() => new EmailMessage());
+		}
+	}
+}
