@@ -141,7 +141,7 @@ namespace aspNetEmailInternal
         }
 
         /// <summary>
-        /// Sends only when a message is attached and CanFlush is true is set. Otherwise
+        /// Sends only when a message is attached and CanFlush is true. Otherwise
         /// nothing is sent and the buffer keeps growing. An empty buffer sends no command but is
         /// still replaced.
         /// </summary>
