@@ -102,8 +102,8 @@ namespace aspNetEmailInternal
 
 		#region Form field names
 
-		internal static string ReplaceUnderscore(string name, bool replace) { throw new NotImplementedException(); }
-		internal static string ReplaceUnderScore(string name, bool replace) { throw new NotImplementedException(); }
+		internal static string ReplaceUnderscore(string name, bool replace) { return replace && name != null ? name.Replace('_', ' ') : name; }
+		internal static string ReplaceUnderScore(string name, bool replace) { return ReplaceUnderscore(name, replace); }
 
 		#endregion
 
@@ -112,9 +112,9 @@ namespace aspNetEmailInternal
 		/// </summary>
 		internal static class ContentLoader
 		{
-			internal static bool HasFlag(HtmlFormOptions options, HtmlFormOptions flag) { throw new NotImplementedException(); }
-			internal static bool HasOption(HtmlRemovalOptions options, HtmlRemovalOptions flag) { throw new NotImplementedException(); }
-			internal static bool RemoveNecessaryContent(HtmlRemovalOptions options, HtmlRemovalOptions flag) { throw new NotImplementedException(); }
+			internal static bool HasFlag(HtmlFormOptions options, HtmlFormOptions flag) { return (options & flag) == flag; }
+			internal static bool HasOption(HtmlRemovalOptions options, HtmlRemovalOptions flag) { return (options & flag) == flag; }
+			internal static bool RemoveNecessaryContent(HtmlRemovalOptions options, HtmlRemovalOptions flag) { return HasOption(options, flag); }
 			internal static string RemoveHtml(string html, HtmlRemovalOptions options) { throw new NotImplementedException(); }
 			internal static string RemoveUnnecessaryContent(string html, HtmlRemovalOptions options) { throw new NotImplementedException(); }
 			internal static string StripHTML(string html, HtmlRemovalOptions options) { throw new NotImplementedException(); }
