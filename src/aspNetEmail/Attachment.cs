@@ -14,25 +14,41 @@ namespace aspNetEmail
 	[Serializable]
 	public class Attachment
 	{
-		public Attachment() { throw new NotImplementedException(); }
+		public Attachment() { }
 		public Attachment(string filePathAndName) { throw new NotImplementedException(); }
-		public Attachment(string mailMergePath, AttachmentMMBehavior mailMergeBehavior) { throw new NotImplementedException(); }
+		public Attachment(string mailMergePath, AttachmentMMBehavior mailMergeBehavior)
+		{
+			zg = mailMergePath;
+			mergeBehavior = mailMergeBehavior;
+		}
 
 		internal string zg;
 		internal string mergeField { get { return zg; } }
 		internal string AttachmentFile { get { return zg; } }
 		internal AttachmentMMBehavior mergeBehavior;
 
-		public string Name { get { throw new NotImplementedException(); } set { throw new NotImplementedException(); } }
-		public string FileName { get { throw new NotImplementedException(); } set { throw new NotImplementedException(); } }
-		public string ContentType { get { throw new NotImplementedException(); } set { throw new NotImplementedException(); } }
-		public string ContentDisposition { get { throw new NotImplementedException(); } set { throw new NotImplementedException(); } }
-		public MailEncoding ContentTransferEncoding { get { throw new NotImplementedException(); } set { throw new NotImplementedException(); } }
-		public byte[] Data { get { throw new NotImplementedException(); } set { throw new NotImplementedException(); } }
-		public string Contents { get { throw new NotImplementedException(); } set { throw new NotImplementedException(); } }
-		public string SourceFileSystemPath { get { throw new NotImplementedException(); } set { throw new NotImplementedException(); } }
+		public string Name { get { return name; } set { name = value; } }
+		public string FileName { get { return fileName; } set { fileName = value; } }
+		public string ContentType { get { return contentType; } set { contentType = value; } }
+		public string ContentDisposition { get { return contentDisposition; } set { contentDisposition = value; } }
+		public MailEncoding ContentTransferEncoding { get { return contentTransferEncoding; } set { contentTransferEncoding = value; } }
+		public byte[] Data { get { return data; } set { data = value; } }
+		public string Contents { get { return contents; } set { contents = value; } }
+		public string SourceFileSystemPath { get { return sourceFileSystemPath; } set { sourceFileSystemPath = value; } }
 		[XmlIgnore]
-		public Stream SourceStream { get { throw new NotImplementedException(); } set { throw new NotImplementedException(); } }
+		public Stream SourceStream { get { return sourceStream; } set { sourceStream = value; } }
+
+		private string name;
+		private string fileName;
+		private string contentType;
+		private string contentDisposition = "attachment";
+		private MailEncoding contentTransferEncoding = MailEncoding.Base64;
+		private byte[] data;
+		private string contents;
+		private string sourceFileSystemPath;
+		[NonSerialized]
+		private Stream sourceStream;
+		private NameValueCollection headers;
 
 		internal static void ᐌ(string directoryPath, StringCollection sc) { throw new NotImplementedException(); }
 		public static Attachment CreateFromException(Exception ex) { throw new NotImplementedException(); }
@@ -42,6 +58,13 @@ namespace aspNetEmail
 		internal void WriteTo(EmailMessage msg, MessageBodyWriter tw) { throw new NotImplementedException(); }
 		public ContentDisposition GetContentType() { throw new NotImplementedException(); }
 		internal MimeBodyPart GetMimeBodyPart() { throw new NotImplementedException(); }
-		public void AddHeader(string name, string value) { throw new NotImplementedException(); }
+		public void AddHeader(string name, string value)
+		{
+			if (name == null)
+				return;
+			if (headers == null)
+				headers = new NameValueCollection();
+			headers[name] = value == null ? string.Empty : value;
+		}
 	}
 }
