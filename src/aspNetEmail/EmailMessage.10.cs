@@ -36,7 +36,7 @@ namespace aspNetEmail
 		{
 			// The merge-field recipient is added once, before the rows are built. Every row then
 			// supplies its address through the column filled below.
-			this.AddTo(StringDecoder.Decode("ᒌᒌᒮᓖᓊᓒᓕᓈᒪᓍᓍᓛᓎᓜᓜᒌᒌ"));
+			this.AddTo(this.MMPrefix + StringDecoder.Decode("ᒮᓖᓊᓒᓕᓈᒪᓍᓍᓛᓎᓜᓜ") + this.MMSuffix);
 
 			DataTable dataTable = ByteFormatter.CreateTable();
 			
@@ -49,7 +49,7 @@ namespace aspNetEmail
 				if( item.Trim().Length > 0)
 				{
 					DataRow dataRow = dataTable.NewRow();
-					dataRow[StringDecoder.Decode("ᒮᓖᓊᓒᓕᒪᓍᓍᓛᓎᓜᓜ")] = item.Trim();
+					dataRow[StringDecoder.Decode("ᒮᓖᓊᓒᓕᓈᒪᓍᓍᓛᓎᓜᓜ")] = item.Trim();
 					dataTable.Rows.Add(dataRow);
 				}
 			}

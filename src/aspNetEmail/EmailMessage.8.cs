@@ -216,7 +216,7 @@ namespace aspNetEmail {
 
 			// The recipient column is registered under the same name as the column filled below,
 			// so each row's address is used as the To address.
-			this.AddTo(StringDecoder.Decode("ᒌᒌᒮᓖᓊᓒᓕᓈᒪᓍᓍᓛᓎᓜᓜᒌᒌ"));
+			this.AddTo(this.MMPrefix + StringDecoder.Decode("ᒮᓖᓊᓒᓕᓈᒪᓍᓍᓛᓎᓜᓜ") + this.MMSuffix);
 			DataTable mergeTable = ByteFormatter.CreateMergeTable();
 
 			DataRow newRow;

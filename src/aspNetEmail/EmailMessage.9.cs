@@ -437,7 +437,7 @@ namespace aspNetEmail
 		public bool SendMailMergeListToIMailQueue(System.Array emailArray, string spoolDirectoryPath) {
 			// The token added as the To address must name the column that is filled at 388, so
 			// every row is sent to its own address.
-			AddTo(StringDecoder.Decode("ᒌᒌᒮᓖᓊᓒᓕᓈᒪᓍᓍᓛᓎᓜᓜᒌᒌ"));
+			AddTo(MMPrefix + StringDecoder.Decode("ᒮᓖᓊᓒᓕᓈᒪᓍᓍᓛᓎᓜᓜ") + MMSuffix);
 			DataTable dataTable = ByteFormatter.GetNewMailMergeStandardTable();
 			DataRow newRow;
 			foreach (string email in emailArray) {

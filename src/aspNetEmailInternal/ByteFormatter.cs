@@ -84,19 +84,101 @@ namespace aspNetEmailInternal
 
 		#region Data tables
 
-		internal static DataTable Convert(DataView dataView, EmailMessage msg) { throw new NotImplementedException(); }
-		internal static DataTable RestrictDataViewToDataTable(DataView dataView, EmailMessage msg) { throw new NotImplementedException(); }
-		internal static DataTable GetToAndFromTable(DataView dataView, EmailMessage msg) { throw new NotImplementedException(); }
-		internal static DataTable Convert(IDataReader reader, EmailMessage msg) { throw new NotImplementedException(); }
-		internal static DataTable DataReaderToTable(IDataReader reader, EmailMessage msg) { throw new NotImplementedException(); }
-		internal static DataTable Convert(IEnumerable values) { throw new NotImplementedException(); }
-		internal static DataTable GetTable(IEnumerable values) { throw new NotImplementedException(); }
-		internal static DataTable GetNewMailMergeStandardTable(IEnumerable values) { throw new NotImplementedException(); }
-		internal static DataTable Convert(string[] values, string columnName) { throw new NotImplementedException(); }
-		internal static DataTable CreateMergeTable() { throw new NotImplementedException(); }
-		internal static DataTable GetNewMailMergeStandardTable() { throw new NotImplementedException(); }
-		internal static DataTable CreateTable() { throw new NotImplementedException(); }
-		internal static string GetQueueDirectoryFromRoundRobinSet(DateTime sendDate, string fileName, PickupFormat context) { throw new NotImplementedException(); }
+		/// <summary>
+		/// Copies the rows visible through the view, in its filter and sort order.
+		/// </summary>
+		internal static DataTable Convert(DataView dataView, EmailMessage msg) { return dataView.ToTable(); }
+		internal static DataTable RestrictDataViewToDataTable(DataView dataView, EmailMessage msg) { return Convert(dataView, msg); }
+		internal static DataTable GetToAndFromTable(DataView dataView, EmailMessage msg) { return Convert(dataView, msg); }
+
+		/// <summary>
+		/// Reads the whole reader into memory.
+		/// </summary>
+		internal static DataTable Convert(IDataReader reader, EmailMessage msg)
+		{
+			DataTable table = new DataTable();
+			table.Load(reader);
+			return table;
+		}
+		internal static DataTable DataReaderToTable(IDataReader reader, EmailMessage msg) { return Convert(reader, msg); }
+
+		/// <summary>
+		/// Turns a sequence into a table: rows (or row views) are imported, a scalar item fills one
+		/// column named after its type, any other item one column per public property. The first
+		/// item sets the columns. Returns null when the sequence yields no rows.
+		/// </summary>
+		internal static DataTable Convert(IEnumerable values)
+		{
+			DataTable table = null;
+			System.ComponentModel.PropertyDescriptorCollection properties = null;
+			foreach (object item in values)
+			{
+				DataRow row = item is DataRowView ? ((DataRowView) item).Row : item as DataRow;
+				if (table == null)
+				{
+					table = row != null ? row.Table.Clone() : new DataTable();
+					if (row == null && item is IConvertible)
+					{
+						table.Columns.Add(item.GetType().Name, item.GetType());
+					}
+					else if (row == null)
+					{
+						properties = System.ComponentModel.TypeDescriptor.GetProperties(item);
+						foreach (System.ComponentModel.PropertyDescriptor property in properties)
+						{
+							table.Columns.Add(property.Name, Nullable.GetUnderlyingType(property.PropertyType) ?? property.PropertyType);
+						}
+					}
+				}
+				if (row != null)
+				{
+					table.ImportRow(row);
+				}
+				else if (properties == null)
+				{
+					table.Rows.Add(item);
+				}
+				else
+				{
+					DataRow newRow = table.NewRow();
+					foreach (System.ComponentModel.PropertyDescriptor property in properties)
+					{
+						newRow[property.Name] = property.GetValue(item) ?? DBNull.Value;
+					}
+					table.Rows.Add(newRow);
+				}
+			}
+			return table;
+		}
+		internal static DataTable GetTable(IEnumerable values) { return Convert(values); }
+		internal static DataTable GetNewMailMergeStandardTable(IEnumerable values) { return Convert(values); }
+
+		/// <summary>
+		/// One string column named columnName, with a row per value.
+		/// </summary>
+		internal static DataTable Convert(string[] values, string columnName)
+		{
+			DataTable table = new DataTable();
+			table.Columns.Add(columnName, typeof(string));
+			foreach (string value in values)
+			{
+				table.Rows.Add(value);
+			}
+			return table;
+		}
+
+		/// <summary>
+		/// The empty table that the list merges fill, one address per row.
+		/// </summary>
+		internal static DataTable CreateMergeTable() { return Convert(new string[0], StringDecoder.Decode("ᒮᓖᓊᓒᓕᓈᒪᓍᓍᓛᓎᓜᓜ")); }
+		internal static DataTable GetNewMailMergeStandardTable() { return CreateMergeTable(); }
+		internal static DataTable CreateTable() { return CreateMergeTable(); }
+
+		/// <summary>
+		/// No round-robin set of queue folders is configured, so this gives null and the caller
+		/// uses its path resolver.
+		/// </summary>
+		internal static string GetQueueDirectoryFromRoundRobinSet(DateTime sendDate, string fileName, PickupFormat context) { return null; }
 
 		#endregion
 

@@ -4,10 +4,10 @@ namespace aspNetEmailInternal
 {
 	internal static class DebugLogMessageHelper
 	{
-		internal static string WriteCancelledForMessage { get { throw new NotImplementedException(); } }
-		internal static string WritingMessageToFile { get { throw new NotImplementedException(); } }
-		internal static string DotThree { get { throw new NotImplementedException(); } }
-		internal static string IgnoreErrorsEventArgsOff { get { throw new NotImplementedException(); } }
-		internal static string MergedRowSentRequestedCancel { get { throw new NotImplementedException(); } }
+		internal static readonly string WriteCancelledForMessage = StringDecoder.Decode("ᒹᓒᓌᓔᓞᓙᒉᓠᓛᓒᓝᓎᒉᓌᓊᓗᓌᓎᓕᓕᓎᓍᒉᓏᓘᓛᒉᓤᒙᓦᑶᑳ");
+		internal static readonly string WritingMessageToFile = StringDecoder.Decode("ᓀᓛᓒᓝᓒᓗᓐᒉᓝᓘᒉᒹᓊᓝᓑᒣᒉ");
+		internal static readonly string DotThree = StringDecoder.Decode("ᑶᑳ");
+		internal static readonly string IgnoreErrorsEventArgsOff = StringDecoder.Decode("ᒵᓘᓐᓐᓒᓗᓐᒉᒭᓊᓝᓊᒻᓘᓠᒉᓌᓘᓗᓝᓎᓗᓝᓜᑶᑳ");
+		internal static readonly string MergedRowSentRequestedCancel = StringDecoder.Decode("ᒮᓡᓒᓝᓒᓗᓐᒉᒶᓊᓒᓕᒶᓎᓛᓐᓎᒉᓋᓎᓌᓊᓞᓜᓎᒉᓌᓊᓗᓌᓎᓕᒉᓠᓊᓜᒉᓌᓊᓕᓕᓎᓍᒗᑶᑳ");
 	}
 }

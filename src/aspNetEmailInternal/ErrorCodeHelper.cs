@@ -4,6 +4,6 @@ namespace aspNetEmailInternal
 {
 	internal static class ErrorCodeHelper
 	{
-		internal static string QueueDirNotSpecifiedEx { get { throw new NotImplementedException(); } }
+		internal static readonly string QueueDirNotSpecifiedEx = StringDecoder.Decode("ᓍᓒᓛᓎᓌᓝᓘᓛᓢᒹᓊᓝᓑ");
 	}
 }

@@ -4,11 +4,11 @@ namespace aspNetEmailInternal
 {
 	internal static class ErrorHelper
 	{
-		internal static string QueueDirNotSpecifiedEx { get { throw new NotImplementedException(); } }
-		internal static string MailMergeNoData { get { throw new NotImplementedException(); } }
-		internal static string MailMergeTableErrors { get { throw new NotImplementedException(); } }
-		internal static string MailMergeNoRecipients { get { throw new NotImplementedException(); } }
-		internal static string GenericFullStop { get { throw new NotImplementedException(); } }
-		internal static string MailMergeCouldntSend { get { throw new NotImplementedException(); } }
+		internal static readonly string QueueDirNotSpecifiedEx = StringDecoder.Decode("ᓍᓒᓛᓎᓌᓝᓘᓛᓢᒹᓊᓝᓑᒉᓌᓊᓗᓗᓘᓝᒉᓋᓎᒉᓗᓞᓕᓕᒉᓘᓛᒉᓊᒉᓣᓎᓛᓘᒉᓕᓎᓗᓐᓝᓑᒉᓜᓝᓛᓒᓗᓐᒗ");
+		internal static readonly string MailMergeNoData = StringDecoder.Decode("ᒽᓑᓎᒉᒭᓊᓝᓊᒽᓊᓋᓕᓎᒉᓌᓘᓗᓝᓊᓒᓗᓒᓗᓐᒉᓝᓑᓎᒉᓖᓊᓒᓕᒉᓖᓎᓛᓐᓎᒉᓍᓊᓝᓊᒉᓖᓞᓜᓝᒉᓗᓘᓝᒉᓋᓎᒉᓗᓞᓕᓕᒕᒉᓊᓗᓍᒉᓖᓞᓜᓝᒉᓌᓘᓗᓝᓊᓒᓗᒉᓊᓝᒉᓕᓎᓊᓜᓝᒉᒚᒉᓛᓘᓠᒉᓘᓏᒉᓍᓊᓝᓊᒗ");
+		internal static readonly string MailMergeTableErrors = StringDecoder.Decode("ᓊᓗᒉᓎᓛᓛᓘᓛᒉᓘᓌᓌᓞᓛᓛᓎᓍᒉᓍᓞᓛᓒᓗᓐᒉᓝᓑᓎᒉᓖᓊᓒᓕᒉᓖᓎᓛᓐᓎᒉᓌᓊᓕᓕᒗ");
+		internal static readonly string MailMergeNoRecipients = StringDecoder.Decode("ᒷᓘᒉᓟᓊᓕᓒᓍᒉᓛᓎᓌᓒᓙᓒᓎᓗᓝᓜᒉᓠᓎᓛᓎᒉᓏᓘᓞᓗᓍᒉᓒᓗᒉᒭᓊᓝᓊᒻᓘᓠᒉᒑᓒᓗᓍᓎᓡᒉᓘᓏᒉᓛᓘᓠᒣᒉ");
+		internal static readonly string GenericFullStop = StringDecoder.Decode("ᒒ");
+		internal static readonly string MailMergeCouldntSend = StringDecoder.Decode("ᒪᓗᒉᓎᓛᓛᓘᓛᒉᓘᓌᓌᓞᓛᓛᓎᓍᒉᓎᓖᓊᓒᓕᓒᓗᓐᒉᓝᓑᓎᒉᓛᓎᓌᓒᓙᓒᓎᓗᓝᓜᒉᓘᓏᒉᓝᓑᓎᒉᒶᓊᓒᓕᒉᒶᓎᓛᓐᓎᒉᒭᓊᓝᓊᒽᓊᓋᓕᓎᒣᒉ");
 	}
 }

@@ -4,6 +4,6 @@ namespace aspNetEmailInternal
 {
 	internal static class ExtensionInterfaceConstants
 	{
-		internal static string QueueLocationParameterValue { get { throw new NotImplementedException(); } }
+		internal static readonly string QueueLocationParameterValue = StringDecoder.Decode("ᒗᓎᓖᓕ");
 	}
 }

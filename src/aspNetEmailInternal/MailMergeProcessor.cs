@@ -1,4 +1,6 @@
 using System;
+using System.Collections;
+using System.Collections.Specialized;
 using System.Data;
 
 using aspNetEmail;
@@ -11,10 +13,109 @@ namespace aspNetEmailInternal
 	/// </summary>
 	internal class MailMergeProcessor
 	{
-		internal void Snapshot(EmailMessage msg) { throw new NotImplementedException(); }
-		internal EmailMessage Restore(EmailMessage msg) { throw new NotImplementedException(); }
-		internal EmailMessage ResolveRecipients(DataRow row, EmailMessage msg) { throw new NotImplementedException(); }
-		internal EmailMessage ReplaceTokens(ColumnReplacer columnReplacer, DataRow row, EmailMessage msg, out bool ok) { throw new NotImplementedException(); }
+		private NameValueCollection to, cc, bcc, xHeaders;
+		private string fromAddress, fromName, replyTo, reversePath, subject, body, altText, messageId;
+		private MailFormat bodyFormat;
+		private ArrayList mimeParts;
+		private Hashtable attachments = new Hashtable();
+
+		/// <summary>
+		/// Keeps the template values of the message that a row merge overwrites.
+		/// </summary>
+		internal void Snapshot(EmailMessage msg)
+		{
+			to = msg.GetHeaders();
+			cc = msg.GetExtraHeaders();
+			bcc = msg.GetCustomHeaders();
+			xHeaders = msg.XHeaders;
+			fromAddress = msg.FromAddress;
+			fromName = msg.FromName;
+			replyTo = msg.ReplyTo;
+			reversePath = msg.ReversePath;
+			subject = msg.Subject;
+			body = msg.Body;
+			altText = msg.AltText;
+			bodyFormat = msg.BodyFormat;
+			messageId = msg.MessageId;
+			mimeParts = MessageUtilities.CloneArrayList(msg.MimeBodyParts);
+			if (msg.Attachments != null)
+			{
+				foreach (object item in msg.Attachments)
+				{
+					Attachment attachment = item as Attachment;
+					if (attachment != null) attachments[attachment] = new object[] { attachment.Contents, attachment.Data };
+				}
+			}
+		}
+
+		/// <summary>
+		/// Writes fresh copies of the template values back, before each row and after the merge.
+		/// </summary>
+		internal EmailMessage Restore(EmailMessage msg)
+		{
+			msg.SetHeaders(Copy(to));
+			msg.SetExtraHeaders(Copy(cc));
+			msg.SetCustomHeaders(Copy(bcc));
+			msg.XHeaders = Copy(xHeaders);
+			msg.FromAddress = fromAddress;
+			msg.FromName = fromName;
+			msg.ReplyTo = replyTo;
+			msg.ReversePath = reversePath;
+			msg.Subject = subject;
+			msg.Body = body;
+			// Setting AltText switches the format to HTML, so the format is put back after it.
+			msg.AltText = altText;
+			msg.BodyFormat = bodyFormat;
+			msg.MessageId = messageId;
+			msg.MimeBodyParts = MessageUtilities.CloneArrayList(mimeParts);
+			foreach (DictionaryEntry entry in attachments)
+			{
+				((Attachment) entry.Key).Contents = (string) ((object[]) entry.Value)[0];
+				((Attachment) entry.Key).Data = (byte[]) ((object[]) entry.Value)[1];
+			}
+			return msg;
+		}
+
+		/// <summary>
+		/// Puts the row's values in place of the merge fields of the recipients, the sender fields
+		/// and the extra headers.
+		/// </summary>
+		internal EmailMessage ResolveRecipients(DataRow row, EmailMessage msg)
+		{
+			msg.SetHeaders(MessageUtilities.ResolveFieldValues(msg.GetHeaders(), row, msg));
+			msg.SetExtraHeaders(MessageUtilities.ResolveFieldValues(msg.GetExtraHeaders(), row, msg));
+			msg.SetCustomHeaders(MessageUtilities.ResolveFieldValues(msg.GetCustomHeaders(), row, msg));
+			if (msg.XHeaders != null && msg.XHeaders.Count > 0)
+			{
+				msg.XHeaders = MessageUtilities.SubstituteMergeFields(msg.XHeaders, row, msg);
+			}
+			msg.FromAddress = Resolve(msg.FromAddress, row, msg);
+			msg.FromName = Resolve(msg.FromName, row, msg);
+			msg.ReplyTo = Resolve(msg.ReplyTo, row, msg);
+			msg.ReversePath = Resolve(msg.ReversePath, row, msg);
+			return msg;
+		}
+
+		/// <summary>
+		/// Replaces the column tokens and loads the row's attachments; ok is false when the row
+		/// must not be written.
+		/// </summary>
+		internal EmailMessage ReplaceTokens(ColumnReplacer columnReplacer, DataRow row, EmailMessage msg, out bool ok)
+		{
+			columnReplacer.ReplaceTokens(row, msg);
+			ok = msg.HasFileAttachments() ? msg.LoadAttachmentData(row) : true;
+			return msg;
+		}
+
+		private static NameValueCollection Copy(NameValueCollection values)
+		{
+			return values == null ? null : new NameValueCollection(values);
+		}
+
+		private static string Resolve(string value, DataRow row, EmailMessage msg)
+		{
+			return MessageUtilities.IsMergeField(value, msg) ? row[msg.ExtractBetweenDelimiters(value)].ToString() : value;
+		}
 
 		internal void InitializeMerge(EmailMessage msg) { Snapshot(msg); }
 		internal void SetCurrentToValue(EmailMessage msg) { Snapshot(msg); }

@@ -292,7 +292,7 @@ namespace aspNetEmail.Queuing
             }
 
             // Add a new entry to the internal EmailMessage to ensure To is valid
-            this.EmailMessage.AddTo(StringDecoder.Decode("ᒌᒌᒮᓖᓊᓒᓕᓈᒪᓍᓍᓛᓎᓜᓜᒌᒌ"));
+            this.EmailMessage.AddTo(this.EmailMessage.MMPrefix + StringDecoder.Decode("ᒮᓖᓊᓒᓕᓈᒪᓍᓍᓛᓎᓜᓜ") + this.EmailMessage.MMSuffix);
             // The array becomes a one-column table whose column name matches the merge field added
             // to To above. Each path therefore yields one merged row.
             DataTable emailTable = ByteFormatter.Convert(emailArray, StringDecoder.Decode("ᒮᓖᓊᓒᓕᓈᒪᓍᓍᓛᓎᓜᓜ"));

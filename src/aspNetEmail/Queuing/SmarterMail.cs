@@ -161,7 +161,7 @@ namespace aspNetEmail.Queuing
 		{
 			StringBuilder sb = new StringBuilder();
 			sb.Append(StringDecoder.Decode("ᓀᓛᓒᓝᓝᓎᓗᑶᑳ"));
-			if (EmailMessage.ReversePath != null) 
+			if (EmailMessage.ReversePath != null && EmailMessage.ReversePath.Length > 0) 
 			{
 				sb.Append(EmailMessage.ReversePath); 	
 			} 
