@@ -82,6 +82,7 @@ namespace aspNetEmail
 			// The whole argument is stored first, so a value with no usable port part still ends
 			// up as the server.
 			recipients = mailServer;
+			serverValue = mailServer;
 			if (mailServer != null) 
 			{
 				int i = mailServer.IndexOf(StringDecoder.Decode("ᒣ"));

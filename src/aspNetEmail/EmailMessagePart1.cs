@@ -243,7 +243,7 @@ namespace aspNetEmail
 			}
 		}
 
-		private string WrapLines( string b, int maxLength )
+		internal static string WrapLines( string b, int maxLength )
 		{
 			string final_crlf = StringDecoder.Decode( "ᑶᑳ" );
 
@@ -677,7 +677,7 @@ namespace aspNetEmail
 		{
 			MessageBodyWriter b = new MessageBodyWriter( this );
 
-			b.IsHtml = true;
+			b.IsHtml = logBodyEnabled;
 			b.CanFlush = true;
 			WriteMessageBody( b );
 			// Appends the terminating line containing a single dot that ends the SMTP DATA
