@@ -92,7 +92,7 @@ def parse(raw):
     headers = []
     for name, value in msg.raw_items():
         try:
-            value = str(msg.policy.header_factory(name, value))
+            value = str(msg.policy.header_factory(name, value.replace("\r", "").replace("\n", "")))
         except Exception:
             pass
         headers.append({"Name": name, "Value": value})
@@ -133,7 +133,6 @@ def main():
 
     controller = Factory(Handler(options), hostname=options.host, port=options.port, **smtp_kwargs(options))
     controller.start()
-    print("ready", flush=True)
     stop = threading.Event()
     signal.signal(signal.SIGTERM, lambda *a: stop.set())
     signal.signal(signal.SIGINT, lambda *a: stop.set())
