@@ -1,0 +1,371 @@
+using System;
+using System.Collections;
+using System.Data;
+using System.IO;
+using System.Linq;
+using System.Text;
+
+using aspNetEmail;
+using aspNetEmail.Queuing;
+using aspNetEmailInternal;
+using Xunit;
+
+namespace Email.Tests
+{
+	/// <summary>
+	/// Mail merges, the pickup and spool folders, the queue writers and CSV input. Every folder is
+	/// a temporary one, removed after each test.
+	/// </summary>
+	public class MergeTests : IDisposable
+	{
+		readonly string root = Path.Combine(Path.GetTempPath(), "mergetests-" + Guid.NewGuid().ToString("N"));
+
+		public MergeTests() { Directory.CreateDirectory(root); }
+
+		public void Dispose() { Directory.Delete(root, true); }
+
+		string NewDir()
+		{
+			string dir = Path.Combine(root, Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(dir);
+			return dir;
+		}
+
+		static string F(EmailMessage m, string column) { return m.MMPrefix + column + m.MMSuffix; }
+
+		/// <summary>A template addressed to the Email column and greeting the Name column.</summary>
+		static EmailMessage Template()
+		{
+			Licence.Load();
+			EmailMessage m = new EmailMessage();
+			m.FromAddress = "sender@example.com";
+			m.AddTo(F(m, "Email"));
+			m.Subject = "Hi " + F(m, "Name");
+			m.Body = "Dear " + F(m, "Name");
+			return m;
+		}
+
+		static DataTable People(params string[] names)
+		{
+			DataTable t = new DataTable("people");
+			t.Columns.Add("Email");
+			t.Columns.Add("Name");
+			foreach (string n in names)
+				t.Rows.Add(n.ToLower() + "@example.com", n);
+			return t;
+		}
+
+		/// <summary>The texts of the files matching the pattern, in name order.</summary>
+		static string[] Files(string dir, string pattern = "*")
+		{
+			return Directory.GetFiles(dir, pattern).OrderBy(f => f, StringComparer.Ordinal).Select(File.ReadAllText).ToArray();
+		}
+
+		/// <summary>The greeted names found in the files, sorted.</summary>
+		static string Names(string dir, string pattern = "*")
+		{
+			return string.Join(",", Files(dir, pattern).Select(t => t.Contains("Dear Ann") ? "Ann" : t.Contains("Dear Bob") ? "Bob" : t.Contains("Dear Cy") ? "Cy" : "?").OrderBy(n => n));
+		}
+
+		[Fact]
+		public void PickupWritesOneFilePerRowFromEverySource()
+		{
+			Licence.Load();
+			string single = NewDir();
+			EmailMessage one = new EmailMessage();
+			one.FromAddress = "sender@example.com";
+			one.AddTo("solo@example.com");
+			one.Subject = "Solo";
+			Assert.True(one.SendToMSPickup(single));
+			string text = Files(single, "*.eml").Single();
+			Assert.StartsWith(string.Format(EmailMessage.MSXSender, "sender@example.com"), text);
+			Assert.Contains(string.Format(EmailMessage.MSXReceiver, "solo@example.com"), text);
+			Assert.Contains("Solo", text);
+
+			EmailMessage m = Template();
+			DataTable people = People("Ann", "Bob", "Cy");
+			string table = NewDir(), set = NewDir(), view = NewDir(), list = NewDir(), reader = NewDir(), async = NewDir();
+			Assert.True(m.SendMailMergeToMSPickup(people, table));
+			string[] texts = Files(table);
+			Assert.Equal(3, texts.Length);
+			string ann = texts.Single(t => t.Contains("Dear Ann"));
+			Assert.Contains(string.Format(EmailMessage.MSXReceiver, "ann@example.com"), ann);
+			Assert.Contains("Hi Ann", ann);
+			Assert.DoesNotContain("bob@example.com", ann);
+
+			DataSet ds = new DataSet();
+			ds.Tables.Add(People("Ann", "Bob"));
+			Assert.True(m.SendMailMergeToMSPickup(ds, set));
+			Assert.Equal("Ann,Bob", Names(set));
+
+			DataView dv = new DataView(people, "Name <> 'Bob'", "Name DESC", DataViewRowState.CurrentRows);
+			Assert.True(m.SendMailMergeToMSPickup(dv, view));
+			Assert.Equal("Ann,Cy", Names(view));
+
+			Assert.True(m.SendMailMergeToMSPickup(new[] { new { Email = "bob@example.com", Name = "Bob" } }, list));
+			Assert.Equal("Bob", Names(list));
+
+			Assert.True(m.SendMailMergeToMSPickup(People("Cy").CreateDataReader(), reader));
+			Assert.Equal("Cy", Names(reader));
+
+			Assert.True(m.EndSendMailMergeToMSPickup(m.BeginSendMailMergeToMSPickup(People("Ann"), async, null, null)));
+			Assert.Equal("Ann", Names(async));
+
+			// The template comes back after every merge.
+			Assert.Equal("Hi " + F(m, "Name"), m.Subject);
+			Assert.Equal(F(m, "Email"), m.To);
+		}
+
+		[Fact]
+		public void PickupListMergesAddressEveryEntryEvenWithOtherDelimiters()
+		{
+			Licence.Load();
+			EmailMessage m = new EmailMessage();
+			m.MMPrefix = "[[";
+			m.MMSuffix = "]]";
+			m.FromAddress = "sender@example.com";
+			m.Subject = "List";
+			string array = NewDir(), separated = NewDir(), file = NewDir(), arrayList = NewDir();
+
+			Assert.True(m.SendMailMergeListToMSPickup(new[] { "ann@example.com", " ", "bob@example.com " }, array));
+			Assert.True(m.SendMailMergeListToMSPickup("ann@example.com;bob@example.com", ";", separated));
+			string path = Path.Combine(root, "list.txt");
+			File.WriteAllText(path, "ann@example.com\nbob@example.com\n");
+			Assert.True(m.SendMailMergeListToMSPickup(path, file));
+			Assert.True(m.SendMailMergeListToMSPickup(new ArrayList { "ann@example.com", "bob@example.com" }, arrayList));
+			foreach (string dir in new[] { array, separated, file, arrayList })
+			{
+				string[] texts = Files(dir);
+				Assert.Equal(2, texts.Length);
+				Assert.Single(texts, t => t.Contains(string.Format(EmailMessage.MSXReceiver, "ann@example.com")));
+				Assert.Single(texts, t => t.Contains(string.Format(EmailMessage.MSXReceiver, "bob@example.com")));
+			}
+		}
+
+		[Fact]
+		public void IMailSpoolGetsDataAndQueueFilesPerMessage()
+		{
+			string dFiles = string.Format(ConfigStrings.Text33, "*"), qFiles = string.Format(ConfigStrings.Text34, "*");
+			EmailMessage one = Template();
+			one.SetHeaders(null);
+			one.AddTo("solo@example.com");
+			string single = NewDir();
+			Assert.True(one.SendToIMailQueue(single));
+			string q = Files(single, qFiles).Single();
+			string d = Directory.GetFiles(single, dFiles).Single();
+			Assert.StartsWith(string.Format(ConfigStrings.Text38, d), q);
+			Assert.Contains(string.Format(ConfigStrings.Text36, "sender@example.com"), q);
+			Assert.Contains(string.Format(ConfigStrings.Text35, "solo@example.com"), q);
+
+			EmailMessage m = Template();
+			string table = NewDir(), view = NewDir(), list = NewDir(), async = NewDir();
+			Assert.True(m.SendMailMergeToIMailQueue(People("Ann", "Bob"), table));
+			Assert.Equal("Ann,Bob", Names(table, dFiles));
+			Assert.Single(Files(table, qFiles), t => t.Contains(string.Format(ConfigStrings.Text35, "bob@example.com")));
+			Assert.True(m.SendMailMergeToIMailQueue(new DataView(People("Ann", "Bob"), "Name = 'Bob'", null, DataViewRowState.CurrentRows), view));
+			Assert.Equal("Bob", Names(view, dFiles));
+			Assert.True(m.EndSendMailMergeToIMailQueue(m.BeginSendMailMergeToIMailQueue(People("Cy"), async, null, null)));
+			Assert.Equal("Cy", Names(async, dFiles));
+
+			EmailMessage l = Template();
+			l.SetHeaders(null);
+			Assert.True(l.SendMailMergeListToIMailQueue("ann@example.com,bob@example.com", ",", list));
+			Assert.Equal(2, Files(list, qFiles).Count(t => t.Contains("@example.com")));
+		}
+
+		[Fact]
+		public void IisPickupWriterWritesMessagesAndMerges()
+		{
+			EmailMessage m = Template();
+			string single = NewDir(), table = NewDir(), set = NewDir(), view = NewDir(), list = NewDir(), arrays = NewDir();
+			IISSmtp iis = new IISSmtp(m);
+			iis.PickupDirectory = table;
+			Assert.True(iis.SendMailMerge(People("Ann", "Bob")));
+			Assert.Equal("Ann,Bob", Names(table, "*.eml"));
+			string ann = Files(table).Single(t => t.Contains("Dear Ann"));
+			Assert.StartsWith(string.Format(EmailMessage.MSXSender, "sender@example.com") + string.Format(EmailMessage.MSXReceiver, "ann@example.com"), ann);
+
+			DataSet ds = new DataSet();
+			ds.Tables.Add(People("Cy"));
+			Assert.True(new IISSmtp(m) { PickupDirectory = set }.SendMailMerge(ds));
+			Assert.True(new IISSmtp(m) { PickupDirectory = view }.SendMailMerge(new DataView(People("Ann", "Bob"), "Name = 'Bob'", null, DataViewRowState.CurrentRows)));
+			Assert.True(new IISSmtp(m) { PickupDirectory = list }.SendMailMerge(new[] { new { Email = "ann@example.com", Name = "Ann" } }));
+			Assert.Equal("Cy", Names(set));
+			Assert.Equal("Bob", Names(view));
+			Assert.Equal("Ann", Names(list));
+
+			// The write event may move a file or cancel it.
+			IISSmtp events = new IISSmtp();
+			events.PickupWrite += (s, e) => { if (e.Contents.Contains("solo")) e.Path = Path.Combine(single, "moved.eml"); else e.Cancel = true; };
+			EmailMessage solo = Template();
+			solo.SetHeaders(null);
+			solo.AddTo("solo@example.com");
+			Assert.True(events.Send(solo, single));
+			Assert.True(File.Exists(Path.Combine(single, "moved.eml")));
+			solo.SetHeaders(null);
+			solo.AddTo("other@example.com");
+			Assert.False(events.Send());
+			Assert.Single(Directory.GetFiles(single));
+
+			EmailMessage l = Template();
+			l.SetHeaders(null);
+			IISSmtp lists = new IISSmtp(l) { PickupDirectory = arrays };
+			Assert.True(lists.SendMailMergeList(new[] { "ann@example.com" }));
+			Assert.True(lists.SendMailMergeList(new ArrayList { "bob@example.com" }));
+			Assert.True(lists.SendMailMergeList("cy@example.com\r\ndi@example.com", "\r\n"));
+			Assert.Equal(4, Directory.GetFiles(arrays).Length);
+		}
+
+		[Fact]
+		public void IMailWriterWritesDataAndQueueFiles()
+		{
+			string dFiles = string.Format(ConfigStrings.Text33, "*"), qFiles = string.Format(ConfigStrings.Text34, "*");
+			EmailMessage m = Template();
+			string dir = NewDir(), merged = NewDir();
+			IMail imail = new IMail();
+			imail.Host = "relay.example.com";
+			int writes = 0;
+			imail.IMailWrite += (s, e) => { writes++; if (e.DFileContents.Contains("Dear Bob")) e.Cancel = true; };
+			imail.EmailMessage = m;
+			imail.SpoolDirectory = merged;
+			Assert.True(imail.SendMailMerge(People("Ann", "Bob")));
+			Assert.Equal(2, writes);
+			Assert.Equal("Ann", Names(merged, dFiles));
+			string q = Files(merged, qFiles).Single();
+			Assert.Contains(string.Format(ConfigStrings.Text37, "relay.example.com"), q);
+			Assert.Contains(string.Format(ConfigStrings.Text35, "ann@example.com"), q);
+
+			EmailMessage solo = Template();
+			solo.SetHeaders(null);
+			solo.AddTo("solo@example.com");
+			Assert.True(new IMail().Send(solo, dir));
+			Assert.Single(Directory.GetFiles(dir, dFiles));
+			Assert.Contains(string.Format(ConfigStrings.Text37, "example.com"), Files(dir, qFiles).Single());
+		}
+
+		[Fact]
+		public void MailEnableWriterPairsMessageAndCommandFiles()
+		{
+			EmailMessage m = Template();
+			string queue = NewDir(), command = NewDir();
+			Assert.Throws<DirectoryNotFoundException>(() => new MailEnable().QueueDirectory = Path.Combine(root, "missing"));
+			Assert.Throws<DirectoryNotFoundException>(() => new MailEnable().CommandDirectory = Path.Combine(root, "missing"));
+
+			MailEnable me = new MailEnable(m);
+			me.QueueDirectory = queue;
+			me.CommandDirectory = command;
+			string cancelled = null;
+			me.MailEnableWrite += (s, e) => { if (e.MAIContents.Contains("Dear Cy")) { cancelled = e.MAIPath; e.Cancel = true; } };
+			Assert.True(me.SendMailMerge(People("Ann", "Bob", "Cy")));
+			Assert.Equal("Ann,Bob", Names(queue));
+			Assert.Equal(Directory.GetFiles(queue).Select(Path.GetFileName).OrderBy(f => f), Directory.GetFiles(command).Select(Path.GetFileName).OrderBy(f => f));
+			Assert.False(File.Exists(cancelled));
+			string[] commands = Files(command);
+			Assert.Single(commands, t => t.Contains("bob@example.com"));
+			Assert.All(commands, t => Assert.Contains("sender@example.com", t));
+
+			EmailMessage solo = Template();
+			solo.SetHeaders(null);
+			solo.AddTo("solo@example.com");
+			me.EmailMessage = solo;
+			Assert.True(me.Send());
+			Assert.Equal(3, Directory.GetFiles(command).Length);
+		}
+
+		[Fact]
+		public void SmarterMailWriterWritesMessageAndHeaderFiles()
+		{
+			EmailMessage m = Template();
+			string dir = NewDir(), merged = NewDir();
+			SmarterMail sm = new SmarterMail(m);
+			sm.SpoolDirectory = merged;
+			int writes = 0;
+			sm.SmarterMailWrite += (s, e) => writes++;
+			Assert.True(sm.SendMailMerge(People("Ann", "Bob")));
+			Assert.Equal(2, writes);
+			Assert.Equal("Ann,Bob", Names(merged, "*.eml"));
+			Assert.Single(Files(merged, "*.hdr"), t => t.Contains("bob@example.com"));
+
+			// An empty reverse path leaves the sender line to the From address.
+			EmailMessage solo = Template();
+			solo.SetHeaders(null);
+			solo.AddTo("solo@example.com");
+			solo.ValidateAddress = false;
+			solo.ReversePath = "";
+			Assert.True(new SmarterMail().Send(solo, dir));
+			string[] hdr = Files(dir, "*.hdr").Single().Split(new[] { "\r\n" }, StringSplitOptions.None);
+			Assert.Equal("sender@example.com", hdr[1]);
+			Assert.Equal("solo@example.com", hdr[2]);
+			Assert.Single(Directory.GetFiles(dir, "*.eml"));
+		}
+
+		[Fact]
+		public void Rfc2822QueueWritesOneFilePerRowWithItsExtension()
+		{
+			EmailMessage m = Template();
+			string dir = NewDir(), merged = NewDir();
+			Rfc2822Queue q = new Rfc2822Queue(m);
+			Assert.Equal(ErrorCodeHelper.QueueDirNotSpecifiedEx, Assert.Throws<ArgumentNullException>(() => q.Send()).ParamName);
+			q.Directory = merged;
+			q.FileExtension = ".txt";
+			int writes = 0;
+			q.Rfc2822QueueWrite += (s, e) => writes++;
+			Assert.True(q.SendMailMerge(People("Ann", "Bob", "Cy")));
+			Assert.Equal(3, writes);
+			Assert.Equal("Ann,Bob,Cy", Names(merged));
+			Assert.All(Directory.GetFiles(merged), f => Assert.DoesNotContain(".eml", f));
+			Assert.All(Directory.GetFiles(merged), f => Assert.EndsWith(".txt", f));
+
+			EmailMessage solo = Template();
+			solo.SetHeaders(null);
+			solo.AddTo("solo@example.com");
+			Assert.True(new Rfc2822Queue().Send(solo, dir));
+			Assert.EndsWith(".eml", Directory.GetFiles(dir).Single());
+		}
+
+		[Fact]
+		public void WritersReportTheirOwnErrors()
+		{
+			EmailMessage m = Template();
+			string dir = NewDir();
+			IISSmtp iis = new IISSmtp(m) { PickupDirectory = dir };
+			EmailException empty = Assert.Throws<EmailException>(() => iis.SendMailMerge(People()));
+			Assert.Equal(ErrorHelper.MailMergeNoData, empty.Message);
+			Assert.Throws<EmailException>(() => new Rfc2822Queue(m) { Directory = dir }.SendMailMerge(People()));
+			Assert.Throws<EmailException>(() => new IISSmtp(m) { PickupDirectory = Path.Combine(root, "missing") }.Send());
+			Assert.Throws<EmailException>(() => m.SendMailMergeToMSPickup(People(), dir));
+			Assert.Throws<EmailException>(() => m.SendToMSPickup(Path.Combine(root, "missing")));
+
+			// A row without a recipient is reported and skipped; the other rows are written.
+			DataTable people = People("Ann", "Bob", "Cy");
+			people.Rows[1]["Email"] = DBNull.Value;
+			m.ThrowException = false;
+			foreach (QueueBase writer in new QueueBase[] { new IISSmtp(m) { PickupDirectory = NewDir() }, new Rfc2822Queue(m) { Directory = NewDir() } })
+			{
+				ArrayList outcomes = new ArrayList();
+				writer.MergedRowSent += (s, e) => outcomes.Add(e.Success);
+				Assert.True(writer.SendMailMerge(people));
+				Assert.Equal(new ArrayList { true, false, true }, outcomes);
+				Assert.Equal(ErrorHelper.MailMergeNoRecipients + "1" + ErrorHelper.GenericFullStop, m.LastException().Message);
+			}
+		}
+
+		[Fact]
+		public void CsvFileFeedsAMerge()
+		{
+			EmailMessage m = Template();
+			string path = Path.Combine(root, "people.csv"), semi = Path.Combine(root, "people.txt");
+			File.WriteAllText(path, "Email,Name\r\nann@example.com,\"Ann\"\r\nbob@example.com,Bob\r\n");
+			File.WriteAllText(semi, "Email;Name\nbob@example.com;Bob\n", Encoding.Unicode);
+			DataTable parsed = CsvUtility.ParseFile(path);
+			CsvUtility reader = new CsvUtility();
+			reader.Separator = ';';
+			DataTable read = reader.ReadFile(semi, Encoding.Unicode);
+			string a = NewDir(), b = NewDir();
+			Assert.True(m.SendMailMergeToMSPickup(parsed, a));
+			Assert.True(m.SendMailMergeToMSPickup(read, b));
+			Assert.Equal("Ann,Bob", Names(a));
+			Assert.Equal("Bob", Names(b));
+		}
+	}
+}
