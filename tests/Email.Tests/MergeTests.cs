@@ -2,6 +2,8 @@ using System;
 using System.Collections;
 using System.Data;
 using System.IO;
+using System.Collections.Specialized;
+using System.Diagnostics;
 using System.Linq;
 using System.Text;
 
@@ -16,11 +18,17 @@ namespace Email.Tests
 	/// Mail merges, the pickup and spool folders, the queue writers and CSV input. Every folder is
 	/// a temporary one, removed after each test.
 	/// </summary>
-	public class MergeTests : IDisposable
+	public class MergeTests : IClassFixture<SmtpHost>, IDisposable
 	{
 		readonly string root = Path.Combine(Path.GetTempPath(), "mergetests-" + Guid.NewGuid().ToString("N"));
+		readonly SmtpHost host;
 
-		public MergeTests() { Directory.CreateDirectory(root); }
+		public MergeTests(SmtpHost host)
+		{
+			this.host = host;
+			host.Clear();
+			Directory.CreateDirectory(root);
+		}
 
 		public void Dispose() { Directory.Delete(root, true); }
 
@@ -65,6 +73,161 @@ namespace Email.Tests
 		static string Names(string dir, string pattern = "*")
 		{
 			return string.Join(",", Files(dir, pattern).Select(t => t.Contains("Dear Ann") ? "Ann" : t.Contains("Dear Bob") ? "Bob" : t.Contains("Dear Cy") ? "Cy" : "?").OrderBy(n => n));
+		}
+
+		/// <summary>The addresses the server received, one message per entry, in arrival order.</summary>
+		string Received() { return string.Join(",", host.Messages().Select(r => string.Join("+", r.RcptTos))); }
+
+		EmailMessage SmtpTemplate()
+		{
+			EmailMessage m = Template();
+			m.Server = host.Server;
+			return m;
+		}
+
+		[Fact]
+		public void SmtpMergeSendsEveryRowFromEverySource()
+		{
+			EmailMessage m = SmtpTemplate();
+			Stopwatch watch = Stopwatch.StartNew();
+			Assert.True(m.SendMailMerge(People("Ann", "Bob", "Cy"), 2, 300));
+			Assert.True(watch.ElapsedMilliseconds >= 300);
+			Assert.Equal("ann@example.com,bob@example.com,cy@example.com", Received());
+			Received ann = host.Messages()[0];
+			Assert.Equal("Hi Ann", ann.HeaderValue("Subject"));
+			Assert.Equal("Dear Ann", ann.FirstPart("text/plain").Text.TrimEnd());
+			Assert.Equal(3, m.MailMergeSuccess.Count);
+
+			DataSet ds = new DataSet();
+			ds.Tables.Add(People("Ann"));
+			host.Clear();
+			Assert.True(m.SendMailMerge(ds));
+			Assert.True(m.SendMailMerge(new DataView(People("Ann", "Bob", "Cy"), "Name <> 'Bob'", "Name DESC", DataViewRowState.CurrentRows)));
+			Assert.True(m.SendMailMerge(new[] { new { Email = "bob@example.com", Name = "Bob" } }));
+			Assert.True(m.SendMailMerge(People("Cy").CreateDataReader()));
+			Assert.True(m.SendMailMerge(People("Ann").CreateDataReader(), 1, 10));
+			Assert.True(m.EndSendMailMerge(m.BeginSendMailMerge(People("Bob"), -1, -1, null, null)));
+			Assert.Equal("ann@example.com,cy@example.com,ann@example.com,bob@example.com,cy@example.com,ann@example.com,bob@example.com", Received());
+			Assert.Equal("Hi " + F(m, "Name"), m.Subject);
+			Assert.False(m.IsConnected);
+		}
+
+		[Fact]
+		public void SmtpMergeFillsFieldsWithOtherDelimiters()
+		{
+			Licence.Load();
+			EmailMessage m = new EmailMessage(host.Server);
+			m.MMPrefix = "[[";
+			m.MMSuffix = "]]";
+			m.FromAddress = "[[Sender]]";
+			m.FromName = "[[Name]] Team";
+			m.AddTo("[[Email]]");
+			m.AddBcc("audit@example.com");
+			m.Subject = "Order [[Order]]";
+			m.Body = "Dear [[Name]], order [[Order]] is ready.";
+			m.XHeaders = new NameValueCollection { { "Customer", "[[Name]]" } };
+			DataTable t = People("Ann", "Bob");
+			t.Columns.Add("Order");
+			t.Columns.Add("Sender");
+			t.Rows[0]["Order"] = "17";
+			t.Rows[0]["Sender"] = "shop@example.com";
+			t.Rows[1]["Order"] = "18";
+			t.Rows[1]["Sender"] = "store@example.com";
+			Assert.True(m.SendMailMerge(t));
+			Received[] r = host.Messages();
+			Assert.Equal("shop@example.com", r[0].MailFrom);
+			Assert.Equal(new[] { "ann@example.com", "audit@example.com" }, r[0].RcptTos);
+			Assert.Equal("Order 17", r[0].HeaderValue("Subject"));
+			Assert.Contains("[[Name]] Team", r[0].HeaderValue("From"));
+			Assert.Equal("Ann", r[0].HeaderValue("X-Customer"));
+			Assert.Equal("Dear Bob, order 18 is ready.", r[1].FirstPart("text/plain").Text.TrimEnd());
+			Assert.Equal("store@example.com", r[1].MailFrom);
+			Assert.Equal("[[Sender]]", m.FromAddress);
+		}
+
+		[Fact]
+		public void SmtpListMergesSendToEveryAddress()
+		{
+			Licence.Load();
+			EmailMessage m = new EmailMessage(host.Server);
+			m.MMPrefix = "<%";
+			m.MMSuffix = "%>";
+			m.FromAddress = "sender@example.com";
+			m.Subject = "News";
+			string path = Path.Combine(root, "list.txt");
+			File.WriteAllText(path, "ann@example.com\n\nbob@example.com\n");
+			Assert.True(m.SendMailMergeList(path, -1, -1));
+			Assert.True(m.SendMailMergeList(new ArrayList { "cy@example.com" }, -1, -1));
+			Assert.True(m.SendMailMergeList(new[] { "ann@example.com", " " }, 1, 1));
+			Assert.True(m.SendMailMergeList("bob@example.com; cy@example.com;", ";", -1, -1));
+			Assert.Equal("ann@example.com,bob@example.com,cy@example.com,ann@example.com,bob@example.com,cy@example.com", Received());
+		}
+
+		[Fact]
+		public void SmtpMergeEventsProgressAndCancelling()
+		{
+			EmailMessage m = SmtpTemplate();
+			ArrayList seen = new ArrayList(), progress = new ArrayList();
+			m.BeforeRowMerge += (s, e) => seen.Add(e.DataRow["Name"]);
+			m.MMProgress += (row, ok) => progress.Add(row["Name"] + ":" + ok);
+			m.MergedRowSent += (s, e) => e.Cancel = e.Row["Name"].Equals("Bob");
+			Assert.False(m.SendMailMerge(People("Ann", "Bob", "Cy")));
+			Assert.Equal(new ArrayList { "Ann", "Bob" }, seen);
+			Assert.Equal(new ArrayList { "Ann:True", "Bob:True" }, progress);
+			Assert.Equal("ann@example.com,bob@example.com", Received());
+
+			// CancelMailMerge stops the loop before the next row.
+			EmailMessage c = SmtpTemplate();
+			c.MergedRowSent += (s, e) => c.CancelMailMerge = true;
+			host.Clear();
+			Assert.True(c.SendMailMerge(People("Ann", "Bob")));
+			Assert.Equal("ann@example.com", Received());
+
+			// A refused recipient fails only its row.
+			using (SmtpHost refusing = SmtpHost.Start("--refuse", "bob@example.com"))
+			{
+				EmailMessage f = Template();
+				f.Server = refusing.Server;
+				f.ThrowException = false;
+				ArrayList outcomes = new ArrayList();
+				f.MergedRowSent += (s, e) => outcomes.Add(e.Success);
+				Assert.True(f.SendMailMerge(People("Ann", "Bob", "Cy")));
+				Assert.Equal(new ArrayList { true, false, true }, outcomes);
+				Assert.Equal(2, f.MailMergeSuccess.Count);
+				Assert.Equal(2, refusing.Messages().Length);
+			}
+		}
+
+		[Fact]
+		public void SmtpMergeLoadsEachRowsAttachment()
+		{
+			string ann = Path.Combine(root, "ann.txt");
+			File.WriteAllText(ann, "for ann");
+			DataTable t = People("Ann", "Bob", "Cy");
+			t.Columns.Add("File");
+			t.Rows[0]["File"] = ann;
+			t.Rows[1]["File"] = "";
+			t.Rows[2]["File"] = Path.Combine(root, "missing.txt");
+
+			EmailMessage m = SmtpTemplate();
+			m.AddAttachment(F(m, "File"), AttachmentMMBehavior.DoNotSend);
+			m.ThrowException = false;
+			Assert.True(m.SendMailMerge(t));
+			Received only = host.Messages().Single();
+			Assert.Equal(new[] { "ann@example.com" }, only.RcptTos);
+			Assert.Contains(only.Parts, p => p.FileName == "ann.txt");
+
+			host.Clear();
+			EmailMessage w = SmtpTemplate();
+			w.AddAttachment(F(w, "File"), AttachmentMMBehavior.SendWithoutAttachment);
+			Assert.True(w.SendMailMerge(t));
+			Received[] r = host.Messages();
+			Assert.Equal(3, r.Length);
+			Assert.DoesNotContain(r[2].Parts, p => p.FileName != null);
+
+			EmailMessage x = SmtpTemplate();
+			x.AddAttachment(F(x, "File"), AttachmentMMBehavior.ThrowException);
+			Assert.Throws<EmailException>(() => x.SendMailMerge(t));
 		}
 
 		[Fact]
@@ -169,6 +332,8 @@ namespace Email.Tests
 
 			EmailMessage l = Template();
 			l.SetHeaders(null);
+			l.MMPrefix = "[[";
+			l.MMSuffix = "]]";
 			Assert.True(l.SendMailMergeListToIMailQueue("ann@example.com,bob@example.com", ",", list));
 			Assert.Equal(2, Files(list, qFiles).Count(t => t.Contains("@example.com")));
 		}
@@ -209,6 +374,8 @@ namespace Email.Tests
 
 			EmailMessage l = Template();
 			l.SetHeaders(null);
+			l.MMPrefix = "[[";
+			l.MMSuffix = "]]";
 			IISSmtp lists = new IISSmtp(l) { PickupDirectory = arrays };
 			Assert.True(lists.SendMailMergeList(new[] { "ann@example.com" }));
 			Assert.True(lists.SendMailMergeList(new ArrayList { "bob@example.com" }));
