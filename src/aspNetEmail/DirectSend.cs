@@ -68,7 +68,8 @@ public class DirectSend {
     public static IPAddress[] DnsServers {
         set {
             dnsServers = value;
-            // The string copy is rebuilt only for a non-empty array; null entries stay null in it.
+            // The string copy is rebuilt for a non-empty array, and cleared otherwise; null entries
+            // stay null in it.
             if (dnsServers != null && dnsServers.Length > 0) {
                 DnsServerStrings = new String[dnsServers.Length];
                 for (Int32 i = 0; i < dnsServers.Length; i++) {
@@ -77,6 +78,7 @@ public class DirectSend {
                     }
                 }
             }
+            else DnsServerStrings = null;
         }
         get {
             return dnsServers;
@@ -106,7 +108,7 @@ public class DirectSend {
     /// set via the DirectSend.DnsServers property will take foremost.
     /// </remarks>
     public static String[] GetDefaultDnsServers(EmailMessage msg) {
-        return DnsServerDefaults.GetDnsServers(msg);
+        return EmailSender.GetDnsServers(msg);
     }
 
     /// <summary>

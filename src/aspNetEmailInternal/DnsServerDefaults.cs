@@ -314,12 +314,12 @@ namespace aspNetEmailInternal
         key.Close();
         return servers;
       }
-      key.Close();
+      key?.Close();
       WriteLog(StringDecoder.Decode("ᒷᓘᒉᒭᒷᒼᒉᒼᓎᓛᓟᓎᓛᓜᒉᓠᓎᓛᓎᒉᓏᓘᓞᓗᓍᒗ"), message);
       keyPath = StringDecoder.Decode("ᒼᓢᓜᓝᓎᓖᓅᒬᓞᓛᓛᓎᓗᓝᒬᓘᓗᓝᓛᓘᓕᒼᓎᓝᓅᒼᓎᓛᓟᓒᓌᓎᓜᓅᒽᓌᓙᓒᓙᓅᒹᓊᓛᓊᓖᓎᓝᓎᓛᓜᓅᒲᓗᓝᓎᓛᓏᓊᓌᓎᓜ");
       WriteLog(StringDecoder.Decode("ᒬᓑᓎᓌᓔᓒᓗᓐᒉᓛᓎᓐᓒᓜᓝᓛᓢᒉᓔᓎᓢᒉᓄ") + keyPath + StringDecoder.Decode("ᓆᒉᓏᓘᓛᒉᒭᒷᒼᒉᓜᓎᓛᓟᓎᓛᒑᓜᒒᒗ"), message);
       key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(keyPath);
-      foreach(string subKeyName in key.GetSubKeyNames())
+      foreach(string subKeyName in key?.GetSubKeyNames() ?? new string[0])
       {
         WriteLog(StringDecoder.Decode("ᒸᓙᓎᓗᓒᓗᓐᒉᓔᓎᓢᒉ") + subKeyName, message);
         Microsoft.Win32.RegistryKey interfaceKey = key.OpenSubKey(subKeyName);
@@ -353,7 +353,7 @@ namespace aspNetEmailInternal
         }
         interfaceKey.Close();
       }
-      key.Close();
+      key?.Close();
       if((servers[0] != null) && (servers[0].Length > 0))
       {
         return servers;

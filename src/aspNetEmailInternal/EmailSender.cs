@@ -118,7 +118,7 @@ namespace aspNetEmailInternal
 		}
 
 		// Returns the configured DNS servers, or the default ones when none are configured
-		private static string[] GetDnsServers( EmailMessage message)
+		internal static string[] GetDnsServers( EmailMessage message)
 		{
 			string[] servers = null;
 

@@ -30,15 +30,18 @@ namespace Email.Tests
 		public int Port { get; }
 		public string Server { get { return "127.0.0.1:" + Port; } }
 
-		public SmtpHost() : this(new string[0]) { }
+		public SmtpHost() : this(0, new string[0]) { }
 
 		/// <summary>A server started with launcher options, e.g. SmtpHost.Start("--dsn").</summary>
-		public static SmtpHost Start(params string[] options) { return new SmtpHost(options); }
+		public static SmtpHost Start(params string[] options) { return new SmtpHost(0, options); }
 
-		private SmtpHost(string[] options)
+		/// <summary>A server on a fixed port, e.g. 25 for a send that always uses it.</summary>
+		public static SmtpHost StartOnPort(int port, params string[] options) { return new SmtpHost(port, options); }
+
+		private SmtpHost(int port, string[] options)
 		{
 			Directory.CreateDirectory(folder);
-			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+			TcpListener probe = new TcpListener(IPAddress.Loopback, port);
 			probe.Start();
 			Port = ((IPEndPoint)probe.LocalEndpoint).Port;
 			probe.Stop();
