@@ -515,12 +515,12 @@ namespace aspNetEmail
 			for(int ctr = this.mimeParts.Count - 1; ctr >= 0; ctr--)
 			{
 				MimeBodyPart part = (MimeBodyPart)this.mimeParts[ctr];
-				// A null name removes every part that carries a calendar. Otherwise parts are
+				// A null name removes every calendar part and summary part. Otherwise parts are
 				// matched by display name, trimmed and without regard to case, and every match is
 				// removed, not only the first.
 				if(calendarName == null)
 				{
-					if(part.GetCalendar() != null)
+					if(part.GetDisplayName() != null)
 					{
 						this.mimeParts.RemoveAt(ctr);
 					}
