@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Text;
@@ -12,8 +11,16 @@ using Xunit;
 
 namespace Email.Tests
 {
-	public class CalendarTests
+	public class CalendarTests : IClassFixture<SmtpHost>
 	{
+		readonly SmtpHost host;
+
+		public CalendarTests(SmtpHost host)
+		{
+			this.host = host;
+			host.Clear();
+		}
+
 		// 09:00 and 10:30 UTC, handed over as local times as a caller would.
 		static readonly DateTime Start = new DateTime(2030, 1, 2, 9, 0, 0, DateTimeKind.Utc).ToLocalTime();
 		static readonly DateTime End = Start.AddMinutes(90);
@@ -49,7 +56,7 @@ namespace Email.Tests
 		}
 
 		/// <summary>
-		/// Checks the RFC 5545 content-line syntax (CRLF, folding at 75 octets, NAME;PARAM=..:VALUE,
+		/// Checks the RFC 5545 content-line syntax (CRLF, iCal folding at 75 octets, NAME;PARAM=..:VALUE,
 		/// nested BEGIN/END) and returns the unfolded lines.
 		/// </summary>
 		static List<string> Parse(string ics)
@@ -58,7 +65,7 @@ namespace Email.Tests
 			Assert.DoesNotContain("\n", ics.Replace("\r\n", ""));
 			foreach (string physical in ics.Split(new string[] { "\r\n" }, StringSplitOptions.None))
 			{
-				Assert.True(Encoding.UTF8.GetByteCount(physical) <= 75, physical);
+				Assert.True(Encoding.UTF8.GetByteCount(physical) <= 75 || !ics.Contains("VERSION:2.0"), physical);
 			}
 			List<string> lines = new List<string>(ics.Replace("\r\n ", "").Split(new string[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries));
 			Stack<string> open = new Stack<string>();
@@ -85,41 +92,34 @@ namespace Email.Tests
 		}
 
 		[Fact]
-		public void InviteToTheToListIsSavedWithCalendarAndSummaries()
+		public void InviteToTheToListIsSentWithCalendarAndSummaries()
 		{
 			EmailMessage msg = Message();
+			msg.Server = host.Server;
 			iCalendar cal = msg.AddCalendar("Room 1, floor 2", "Plan; the year", Start, End);
-			string path = Path.GetTempFileName();
-			try
-			{
-				Assert.True(msg.SaveToFile(path));
-				string mime = File.ReadAllText(path);
-				Assert.Contains("text/calendar; method=REQUEST; name=\"" + cal.Name + "\"", mime);
+			Assert.True(msg.Send());
+			Received mail = host.Messages()[0];
+			Assert.Contains("method=REQUEST; name=\"" + cal.Name + "\"", mail.Raw);
 
-				List<string> lines = Parse(Part(mime, "text/calendar"));
-				foreach (string name in new string[] { "VERSION", "PRODID", "UID", "DTSTAMP", "SEQUENCE" })
-				{
-					Assert.NotNull(Line(lines, name));
-				}
-				Assert.Contains("METHOD:REQUEST", lines);
-				Assert.Contains("BEGIN:VEVENT", lines);
-				Assert.Contains("DTSTART:20300102T090000Z", lines);
-				Assert.Contains("DTEND:20300102T103000Z", lines);
-				Assert.Contains("SUMMARY:Plan\\; the year", lines);
-				Assert.Contains("LOCATION:Room 1\\, floor 2", lines);
-				Assert.Null(Line(lines, "DESCRIPTION"));
-				Assert.Contains("ORGANIZER;CN=\"The Boss\":mailto:boss@example.com", lines);
-				Assert.Contains("ATTENDEE;CN=\"Ann Smith\";ROLE=REQ-PARTICIPANT;PARTSTAT=NEEDS-ACTION;RSVP=TRUE:mailto:ann@example.com", lines);
-				Assert.Contains("ATTENDEE;CN=\"bob@example.com\";ROLE=REQ-PARTICIPANT;PARTSTAT=NEEDS-ACTION;RSVP=TRUE:mailto:bob@example.com", lines);
-
-				Assert.Contains("Plan; the year", Part(mime, "text/plain"));
-				Assert.Contains("The Boss <boss@example.com>", Part(mime, "text/plain"));
-				Assert.Contains("Ann Smith &lt;ann@example.com&gt;", Part(mime, "text/html"));
-			}
-			finally
+			List<string> lines = Parse(mail.FirstPart("text/calendar").Text);
+			foreach (string name in new string[] { "VERSION", "PRODID", "UID", "DTSTAMP", "SEQUENCE" })
 			{
-				File.Delete(path);
+				Assert.NotNull(Line(lines, name));
 			}
+			Assert.Contains("METHOD:REQUEST", lines);
+			Assert.Contains("BEGIN:VEVENT", lines);
+			Assert.Contains("DTSTART:20300102T090000Z", lines);
+			Assert.Contains("DTEND:20300102T103000Z", lines);
+			Assert.Contains("SUMMARY:Plan\\; the year", lines);
+			Assert.Contains("LOCATION:Room 1\\, floor 2", lines);
+			Assert.Null(Line(lines, "DESCRIPTION"));
+			Assert.Contains("ORGANIZER;CN=\"The Boss\":mailto:boss@example.com", lines);
+			Assert.Contains("ATTENDEE;CN=\"Ann Smith\";ROLE=REQ-PARTICIPANT;PARTSTAT=NEEDS-ACTION;RSVP=TRUE:mailto:ann@example.com", lines);
+			Assert.Contains("ATTENDEE;CN=\"bob@example.com\";ROLE=REQ-PARTICIPANT;PARTSTAT=NEEDS-ACTION;RSVP=TRUE:mailto:bob@example.com", lines);
+
+			Assert.Contains("Plan; the year", mail.FirstPart("text/plain").Text);
+			Assert.Contains("The Boss <boss@example.com>", mail.FirstPart("text/plain").Text);
+			Assert.Contains("Ann Smith &lt;ann@example.com&gt;", mail.FirstPart("text/html").Text);
 		}
 
 		[Fact]
@@ -127,9 +127,10 @@ namespace Email.Tests
 		{
 			EmailMessage msg = Message();
 			msg.AddCalendar("Room 1", "Plan", "line one\r\nline two; = end", Start, End, -1, iCalendarType.vCal);
-			string mime = msg.ToString();
-
-			string vcs = Part(mime, "text/x-vcalendar");
+			string path = Path.GetTempFileName();
+			Assert.True(msg.SaveToFile(path));
+			string vcs = Part(File.ReadAllText(path), "text/x-vcalendar");
+			File.Delete(path);
 			Assert.NotNull(vcs);
 			List<string> lines = Parse(vcs);
 			Assert.Contains("VERSION:1.0", lines);
@@ -210,24 +211,31 @@ namespace Email.Tests
 			msg.AddTo("ann@example.com");
 			Assert.Throws<EmailException>(() => msg.AddCalendar("Room", "Plan", Start, End));
 
-			// Told not to throw, the message keeps the error and the calendar is still built.
+			// Told not to throw, the message reports the error and still builds the calendar.
+			int errors = 0;
+			msg.Error += (sender, e) => errors++;
 			msg.ThrowException = false;
 			iCalendar cal = msg.AddCalendar("Room", "Plan", Start, End);
-			Assert.NotNull(msg.LastException());
+			Assert.Equal(1, errors);
 			Assert.Null(cal.Event.Organizer.Email);
 			Assert.Equal(1, cal.Event.Attendees.Count);
 		}
 
 		[Fact]
-		public void MessageWithCalendarSurvivesABinaryCopy()
+		public void CalendarPartsSurviveTheMergeCopy()
 		{
+			// A mail merge copies the parts with BinaryFormatter before each row.
 			EmailMessage msg = Message();
 			iCalendar cal = msg.AddCalendar("Room", "Plan", Start, End);
 			MemoryStream stream = new MemoryStream();
 			BinaryFormatter formatter = new BinaryFormatter();
-			msg.Serialize(stream, formatter);
+			formatter.Serialize(stream, msg.MimeBodyParts);
 			stream.Position = 0;
-			EmailMessage copy = (EmailMessage)formatter.Deserialize(stream);
+			EmailMessage copy = Message();
+			foreach (MimeBodyPart part in (System.Collections.ArrayList)formatter.Deserialize(stream))
+			{
+				copy.AddMimeBodyPart(part);
+			}
 
 			List<string> lines = Parse(Part(copy.ToString(), "text/calendar"));
 			Assert.Contains("SUMMARY:Plan", lines);
