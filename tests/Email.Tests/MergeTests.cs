@@ -269,7 +269,8 @@ namespace Email.Tests
 			Assert.Equal("Bob", Names(list));
 
 			Assert.True(m.SendMailMergeToMSPickup(People("Cy").CreateDataReader(), reader));
-			Assert.Equal("Cy", Names(reader));
+			Assert.True(m.SendMailMergeToMSPickup(people.Select("Name = 'Ann'"), reader));
+			Assert.Equal("Ann,Cy", Names(reader));
 
 			Assert.True(m.EndSendMailMergeToMSPickup(m.BeginSendMailMergeToMSPickup(People("Ann"), async, null, null)));
 			Assert.Equal("Ann", Names(async));
