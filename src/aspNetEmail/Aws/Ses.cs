@@ -164,7 +164,7 @@ namespace aspNetEmail.Aws
 				if (this._synchronizingObject != null)
 				{
 					this._synchronizingObject.BeginInvoke(this.CreateWebRequest, new object[] {
-					e });
+					this, e });
 
 					return;
 				}
@@ -182,7 +182,7 @@ namespace aspNetEmail.Aws
 				if (this._synchronizingObject != null)
 				{
 					this._synchronizingObject.BeginInvoke(this.BeforeWebRequest, new object[] {
-					e });
+					this, e });
 
 				    return;
 				}
@@ -531,9 +531,8 @@ namespace aspNetEmail.Aws
 		private string CreateAmzAuthorizationHeader(string stringToSign) {
 			string AWSAuthHeaderSignature = CreateAmzAuthorizationHeaderSignature(stringToSign);
 			// Placeholder {1} is skipped, so the "HTTPS" argument passed below never appears in
-			// the header. The header names HmacSHA256, while the signature is computed with
-			// HMACSHA1.
-			string AWSAuthHeader = "AWS3-HTTPS AWSAccessKeyId={0},Algorithm=HmacSHA256,Signature={2}";
+			// the header.
+			string AWSAuthHeader = "AWS3-HTTPS AWSAccessKeyId={0},Algorithm=HmacSHA1,Signature={2}";
 			AWSAuthHeader = string.Format(AWSAuthHeader, this.AccessKey, "HTTPS", AWSAuthHeaderSignature);
 			return AWSAuthHeader;
 		}
