@@ -39,7 +39,7 @@ class Handler(BaseHTTPRequestHandler):
 
 	def handle_ses(self):
 		if self.path.startswith("/time"):
-			return self.answer(200, "<time/>")
+			return self.answer(200, "")
 		if self.path.startswith("/raw"):
 			sent = ses_backends["123456789012"]["us-east-1"].sent_messages
 			return self.answer(200, sent[-1].raw_data if sent else "", "text/plain")

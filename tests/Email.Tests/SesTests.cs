@@ -129,7 +129,7 @@ namespace Email.Tests
 			Succeeded(quota, "GetSendQuota");
 			int before = Number(quota.ResultString, "SentLast24Hours");
 
-			string text = "From: text@example.test\r\nTo: a@example.test\r\nSubject: Raw\r\n\r\nRaw body\r\n";
+			string text = "From: text@example.test\r\nSubject: Raw\r\n\r\nRaw body\r\n";
 			SesResponse res = ses.SendEmailText(text, new string[] { "a@example.test", "", "b@example.test" }, "text@example.test");
 			Succeeded(res, "SendRawEmail");
 			Assert.NotEqual(string.Empty, res.MessageId());

@@ -436,6 +436,7 @@ namespace aspNetEmail.Aws
 		    // Returns the server's Date header as it is, or null if the header is absent. The
 		    // value then becomes both the request Date and the signed string.
 		    string awsDateTimeStamp = webResp.Headers["Date"];
+		    webResp.Close();
 		    
 		    WriteLineToLog("Amazon Webservice returned date header: " + awsDateTimeStamp + "...");
 		    
