@@ -34,6 +34,7 @@ namespace aspNetEmail
 		private int chunkDelayMs = -1;
 		private bool mergeRowsEnabled = false;
 		private bool MessageIdGenerated = false;
+		[NonSerialized]
 		private Regex templateRegex = null;
 		private bool calendarHeaderPending = true;
 		[XmlIgnore]

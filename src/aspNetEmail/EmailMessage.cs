@@ -668,8 +668,8 @@ namespace aspNetEmail
 						continue;
 
 					// A line with no separator gets an empty key and an empty value. A repeated
-					// key overwrites the earlier value. The value keeps its leading whitespace,
-					// because only the key is trimmed.
+					// key overwrites the earlier value. The whitespace after the separator is
+					// dropped, so the getter's output reads back unchanged.
 					int index = headerString.IndexOf ( StringDecoder.Decode ( "ᒣ" ) );
 					String key = String.Empty;
 					String val = String.Empty;
@@ -677,7 +677,7 @@ namespace aspNetEmail
 					{
 						key = headerString.Substring ( 0, index ).Trim ();
 						if ( index + 1 <= headerString.Length )
-							val = headerString.Substring ( index + 1 );
+							val = headerString.Substring ( index + 1 ).TrimStart ();
 					}
 					CustomHeaders [ key ] = val;
 				}

@@ -12,6 +12,7 @@ namespace aspNetEmail
 	/// Use it to indicate the machine name and domain the request is 
 	/// coming from.
 	/// </summary>
+	[Serializable]
 	public class NtlmAuthentication
 	{
 		private string m_domain ;
