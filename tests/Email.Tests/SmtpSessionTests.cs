@@ -202,6 +202,28 @@ namespace Email.Tests
 		}
 
 		[Fact]
+		public void PriorityXHeadersEightBitAndRawForms()
+		{
+			EmailMessage msg = NewMessage(host.Server);
+			msg.Priority = MailPriority.High;
+			msg.Importance = MailPriority.High;
+			msg.AddXHeader("Trace", "t1");
+			msg.CharSet = "utf-8";
+			msg.ContentTransferEncoding = MailEncoding.Bit8;
+			msg.Body = "Grüße";
+			MemoryStream stream = new MemoryStream();
+			msg.SaveToStream(stream);
+			Assert.Equal(msg.ToByteArray().Length, stream.ToArray().Length);
+			Assert.True(msg.Send());
+			Received r = host.Messages().Single();
+			Assert.NotNull(r.HeaderValue("X-Priority"));
+			Assert.NotNull(r.HeaderValue("Importance"));
+			Assert.Equal("t1", r.HeaderValue("X-Trace"));
+			Assert.Equal("8bit", r.Parts.Single().Encoding);
+			Assert.Equal("Grüße", r.Parts.Single().Text.TrimEnd());
+		}
+
+		[Fact]
 		public void EncodingAndAddressChecks()
 		{
 			Assert.Equal("aGk=", new EmailMessage().Base64Encode("hi"));
