@@ -34,6 +34,7 @@ namespace aspNetEmail
 		private int chunkDelayMs = -1;
 		private bool mergeRowsEnabled = false;
 		private bool MessageIdGenerated = false;
+		[NonSerialized]
 		private Regex templateRegex = null;
 		private bool calendarHeaderPending = true;
 		[XmlIgnore]
@@ -82,6 +83,7 @@ namespace aspNetEmail
 			// The whole argument is stored first, so a value with no usable port part still ends
 			// up as the server.
 			recipients = mailServer;
+			serverValue = mailServer;
 			if (mailServer != null) 
 			{
 				int i = mailServer.IndexOf(StringDecoder.Decode("ᒣ"));
