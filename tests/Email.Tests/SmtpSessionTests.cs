@@ -140,11 +140,14 @@ namespace Email.Tests
 			}
 		}
 
-		/// <summary>Mono reads the configuration file once; a new configuration system reads it again.</summary>
+		/// <summary>
+		/// Mono reads the configuration file once; a new desktop configuration system reads it again
+		/// (System.Web may have put its own in place).
+		/// </summary>
 		private static void ReloadConfiguration()
 		{
 			FieldInfo system = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.NonPublic | BindingFlags.Static);
-			system.SetValue(null, Activator.CreateInstance(system.GetValue(null).GetType(), true));
+			system.SetValue(null, Activator.CreateInstance(typeof(ConfigurationManager).Assembly.GetType("System.Configuration.ClientConfigurationSystem"), true));
 		}
 
 		[Fact]
