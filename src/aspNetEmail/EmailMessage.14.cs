@@ -40,7 +40,7 @@ namespace aspNetEmail
 					opened = true;
 				}
 				SendCommand("MAIL FROM:<" + (ReversePath != null && ReversePath.Length > 0 ? ReversePath : defaultFrom) + ">" + GetDeliveryNotificationText(), true, true, SmtpState.MailFrom);
-				ValidateServerReply(ShortCodes.Code07, "The server refused the sender. ", SmtpState.MailFrom, out cancelled);
+				ValidateServerReply(ShortCodes.Code07, StringDecoder.Decode("ᓒᓗᓟᓊᓕᓒᓍᒉᓘᓔᒉᓛᓎᓜᓙᓘᓗᓜᓎᒣ"), SmtpState.MailFrom, out cancelled);
 				foreach (NameValueCollection list in new NameValueCollection[] { CcAddresses, CarbonCopyAddresses, BccAddresses })
 				{
 					for (int i = 0; list != null && i < list.Count; i++)
@@ -48,7 +48,7 @@ namespace aspNetEmail
 						SendCommand("RCPT TO:<" + list.GetKey(i) + ">" + FormatDeliveryNotification(list.GetKey(i)), true, true, SmtpState.RcptTo);
 						try
 						{
-							ValidateServerReply(ShortCodes.Code07, "The server refused the recipient " + list.GetKey(i) + ". ", SmtpState.RcptTo, out cancelled);
+							ValidateServerReply(ShortCodes.Code07, StringDecoder.Decode("ᓒᓗᓟᓊᓕᓒᓍᒉᓘᓔᒉᓛᓎᓜᓙᓘᓗᓜᓎᒣ"), SmtpState.RcptTo, out cancelled);
 						}
 						catch (SmtpProtocolException ex)
 						{
@@ -63,9 +63,9 @@ namespace aspNetEmail
 					}
 				}
 				SendCommand("DATA", true, true, SmtpState.DataInit);
-				ValidateServerReply(ShortCodes.Code10, "The server refused the message data. ", SmtpState.DataInit, out cancelled);
+				ValidateServerReply(ShortCodes.Code10, StringDecoder.Decode("ᓒᓗᓟᓊᓕᓒᓍᒉᓘᓔᒉᓛᓎᓜᓙᓘᓗᓜᓎᒣ"), SmtpState.DataInit, out cancelled);
 				SendMessageData();
-				ValidateServerReply(ShortCodes.Code07, "The server refused the message. ", SmtpState.DataEnd, out cancelled);
+				ValidateServerReply(ShortCodes.Code07, StringDecoder.Decode("ᓒᓗᓟᓊᓕᓒᓍᒉᓘᓔᒉᓛᓎᓜᓙᓘᓗᓜᓎᒣ"), SmtpState.DataEnd, out cancelled);
 				sent = true;
 			}
 			catch (Exception ex)
@@ -77,7 +77,7 @@ namespace aspNetEmail
 					try
 					{
 						SendCommand("RSET", true, true, SmtpState.Rset);
-						ValidateServerReply(ShortCodes.Code07, "RSET ", SmtpState.Rset, out cancelled);
+						ValidateServerReply(ShortCodes.Code07, StringDecoder.Decode("ᓒᓗᓟᓊᓕᓒᓍᒉᓘᓔᒉᓛᓎᓜᓙᓘᓗᓜᓎᒣ"), SmtpState.Rset, out cancelled);
 					}
 					catch
 					{
