@@ -837,7 +837,7 @@ namespace aspNetEmail
             // body. Date and Subject lines are written even when their values are null.
             StringBuilder header = new StringBuilder();
 
-            header.Append("Original Message-----");
+            header.Append("-----Original Message-----");
 
             if (_OriginalMessage.FromName != null)
             {
@@ -906,7 +906,7 @@ namespace aspNetEmail
             // DateTime formatting.
             StringBuilder htmlHeader = new StringBuilder();
 
-            htmlHeader.Append("<table border=\"0\" cellspacing=\"2\" cellpadding=\"0\"><tr><td>-----Original Message-----</td></tr><tr><td>");
+            htmlHeader.Append("<table border=\"0\" cellspacing=\"2\" cellpadding=\"0\"><tr><td>-----Original Message-----</td></tr>");
 
             string fromName = string.Empty;
             string fromAddress = string.Empty;
@@ -949,8 +949,8 @@ namespace aspNetEmail
                     htmlHeader.AppendFormat("<a href=\"mailto:{0}\">{1}</a>;&nbsp;",
                                             WebUtility.HtmlEncode(address), WebUtility.HtmlEncode(name));
                 }
-                htmlHeader.Append("</td></tr>");
             }
+            htmlHeader.Append("</td></tr>");
 
             // Process any carbon copy recipients of the original message
             recipient = _OriginalMessage.GetExtraHeaders();

@@ -57,12 +57,12 @@ namespace aspNetEmail
 				{
 					if ( this.OriginalMessage.Cc != null )
 					{
-						this.FormattedMessage.Cc += this.OriginalMessage.Cc ;
+						this.FormattedMessage.Cc += aspNetEmailInternal.StringDecoder.Decode( "ᒕ" ) + this.OriginalMessage.Cc ;
 					}
 
 					if ( this.OriginalMessage.To != null )
 					{
-						this.FormattedMessage.To += this.OriginalMessage.To ;
+						this.FormattedMessage.To += aspNetEmailInternal.StringDecoder.Decode( "ᒕ" ) + this.OriginalMessage.To ;
 					}
 				}
 				

@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Text;
 
 using aspNetEmail;
 
@@ -10,22 +11,235 @@ namespace aspNetEmailInternal
 	/// </summary>
 	internal static class AddressParser2
 	{
-		internal static string[] SplitAddresses(string value) { throw new NotImplementedException(); }
-		internal static string Unquote(string value) { throw new NotImplementedException(); }
-		internal static string DecodeQuotedPrintable(string text, string charset) { throw new NotImplementedException(); }
-		internal static string DecodeBase64(string text, string charset) { throw new NotImplementedException(); }
-		internal static byte[] DecodeBase64Bytes(string text) { throw new NotImplementedException(); }
-		internal static string DecodeUtf7(string text) { throw new NotImplementedException(); }
-		internal static MimePart FindPart(ArrayList parts, string subtype) { throw new NotImplementedException(); }
-		internal static MimeBodyPart CreateMimeBodyPart(MimePart part) { throw new NotImplementedException(); }
-		internal static EmbeddedObject CreateEmbeddedObject(MimePart part) { throw new NotImplementedException(); }
-		internal static Attachment CreateAttachment(MimePart part) { throw new NotImplementedException(); }
-		internal static DateTime EmailDateToDateTime(string value) { throw new NotImplementedException(); }
-		internal static string SafeUTF8StringDecode(string base64, string charset) { throw new NotImplementedException(); }
-		internal static string GetStringByEncoding(string text, string encodingName) { throw new NotImplementedException(); }
-		internal static string QuotedPrintableEncode(string text) { throw new NotImplementedException(); }
+		#region Addresses
+
+		/// <summary>
+		/// Splits at commas and semicolons that are outside quotes and angle brackets. Entries are
+		/// trimmed and empty ones dropped.
+		/// </summary>
+		internal static string[] SplitAddresses(string value)
+		{
+			ArrayList list = new ArrayList();
+			StringBuilder entry = new StringBuilder();
+			bool inQuotes = false;
+			bool inBrackets = false;
+
+			foreach (char c in value + ",")
+			{
+				if (c == '"')
+				{
+					inQuotes = !inQuotes;
+				}
+				else if (c == '<' && !inQuotes)
+				{
+					inBrackets = true;
+				}
+				else if (c == '>' && !inQuotes)
+				{
+					inBrackets = false;
+				}
+				else if ((c == ',' || c == ';') && !inQuotes && !inBrackets)
+				{
+					if (entry.ToString().Trim().Length > 0)
+					{
+						list.Add(entry.ToString().Trim());
+					}
+					entry.Length = 0;
+					continue;
+				}
+				entry.Append(c);
+			}
+
+			return (string[])list.ToArray(typeof(string));
+		}
+
+		internal static string Unquote(string value)
+		{
+			if (value != null && value.Length > 1 && value[0] == '"' && value[value.Length - 1] == '"')
+			{
+				return value.Substring(1, value.Length - 2);
+			}
+			return value;
+		}
+
+		#endregion
+
+		#region Decoding
+
+		internal static string DecodeQuotedPrintable(string text, string charset)
+		{
+			return Encoding.GetEncoding(charset).GetString(MimePart.DecodeQuotedPrintableBytes(text));
+		}
+
+		internal static string DecodeBase64(string text, string charset)
+		{
+			return Encoding.GetEncoding(charset).GetString(DecodeBase64Bytes(text));
+		}
+
+		/// <summary>
+		/// Whitespace, line breaks included, is skipped.
+		/// </summary>
+		internal static byte[] DecodeBase64Bytes(string text)
+		{
+			return Convert.FromBase64String(text);
+		}
+
+		internal static string DecodeUtf7(string text)
+		{
+			return Encoding.UTF7.GetString(Encoding.ASCII.GetBytes(text));
+		}
+
+		/// <summary>
+		/// Decodes a base64 body in the charset, UTF-8 when none is given. Text that is not base64
+		/// is returned unchanged.
+		/// </summary>
+		internal static string SafeUTF8StringDecode(string base64, string charset)
+		{
+			try
+			{
+				return (charset == null || charset.Length == 0 ? Encoding.UTF8 : Encoding.GetEncoding(charset)).GetString(DecodeBase64Bytes(base64));
+			}
+			catch
+			{
+				return base64;
+			}
+		}
+
+		internal static string GetStringByEncoding(string text, string encodingName)
+		{
+			return SafeUTF8StringDecode(text, encodingName);
+		}
+
+		internal static string QuotedPrintableEncode(string text)
+		{
+			return ByteFormatter.QuotedPrintableEncode(text, Encoding.Default, 72, MailEncoding.QuotedPrintable);
+		}
+
 		internal static string ᐁ(string value, string charset) { return DecodeQuotedPrintable(value, charset); }
 		internal static string ᐂ(string value, string charset) { return DecodeBase64(value, charset); }
-		internal static string[] ᐁ(string text) { throw new NotImplementedException(); }
+
+		/// <summary>
+		/// Splits at CRLF, LF or CR. Null gives an empty array.
+		/// </summary>
+		internal static string[] ᐁ(string text)
+		{
+			if (text == null)
+			{
+				return new string[0];
+			}
+			return text.Split(new string[] { "\r\n", "\n", "\r" }, StringSplitOptions.None);
+		}
+
+		/// <summary>
+		/// Reads an RFC 2822 date; a trailing comment such as "(UTC)" is ignored. The time is
+		/// the sender's clock time. Throws when the text is not a date.
+		/// </summary>
+		internal static DateTime EmailDateToDateTime(string value)
+		{
+			int comment = value.IndexOf('(');
+			if (comment > -1)
+			{
+				value = value.Substring(0, comment);
+			}
+			return DateTimeOffset.Parse(value, System.Globalization.CultureInfo.InvariantCulture).DateTime;
+		}
+
+		#endregion
+
+		#region Parts
+
+		/// <summary>
+		/// The first part whose content type ends with the subtype (e.g. "/html"), or null.
+		/// </summary>
+		internal static MimePart FindPart(ArrayList parts, string subtype)
+		{
+			foreach (MimePart part in parts)
+			{
+				if (HasSubtype(part, subtype))
+				{
+					return part;
+				}
+			}
+			return null;
+		}
+
+		/// <summary>
+		/// The body holds the decoded text.
+		/// </summary>
+		internal static MimeBodyPart CreateMimeBodyPart(MimePart part)
+		{
+			if (part == null)
+			{
+				return null;
+			}
+
+			MimeBodyPart body = new MimeBodyPart(part.GetBodyText(), HasSubtype(part, StringDecoder.Decode("ᒘᓑᓝᓖᓕ")) ? MailFormat.Html : MailFormat.Text);
+			body.CharSet = part.GetCharsetName();
+			return body;
+		}
+
+		internal static EmbeddedObject CreateEmbeddedObject(MimePart part)
+		{
+			if (part == null)
+			{
+				return null;
+			}
+
+			EmbeddedObject obj = new EmbeddedObject(NameOf(part), part.GetBodyBytes(), part.Location2, part.Charset2);
+			obj.ContentID = part.ContentId2;
+			obj.FileName = part.Description2;
+			obj.ContentDisposition = part.MediaType2;
+			obj.ContentDescription = part.Disposition2;
+			return obj;
+		}
+
+		/// <summary>
+		/// Name comes from the content-type name, else the disposition file name; it stays null
+		/// when both are empty.
+		/// </summary>
+		internal static Attachment CreateAttachment(MimePart part)
+		{
+			if (part == null)
+			{
+				return null;
+			}
+
+			Attachment att = new Attachment();
+			att.Name = NameOf(part);
+			att.FileName = part.Description2;
+			att.ContentType = part.Charset2;
+			att.ContentDisposition = part.MediaType2;
+			att.Data = part.GetBodyBytes();
+
+			if (part.Location2.Length > 0)
+			{
+				att.AddHeader(ConfigStrings.Text09.TrimEnd(':'), part.Location2);
+			}
+			if (part.ContentId2.Length > 0)
+			{
+				att.AddHeader("Content-ID", "<" + part.ContentId2 + ">");
+			}
+			return att;
+		}
+
+		private static bool HasSubtype(MimePart part, string subtype)
+		{
+			return part.Charset2.ToLower(System.Globalization.CultureInfo.CurrentCulture).EndsWith(subtype);
+		}
+
+		private static string NameOf(MimePart part)
+		{
+			if (part.FileName2 != null && part.FileName2.Length > 0)
+			{
+				return part.FileName2;
+			}
+			if (part.Description2 != null && part.Description2.Length > 0)
+			{
+				return part.Description2;
+			}
+			return null;
+		}
+
+		#endregion
 	}
 }

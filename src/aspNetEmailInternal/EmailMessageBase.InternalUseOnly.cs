@@ -136,9 +136,9 @@ namespace aspNetEmailInternal
 			
 			while ( line != null )
 			{
-				// The pattern spans a line break, but it is matched against a single line from
-				// ReadLine, which contains no newline.
-				Match match = m_pattern.Match( line ) ;
+				// The pattern spans a line break, so it is matched against this line and the next.
+				string next = reader.ReadLine() ;
+				Match match = m_pattern.Match( line + "\n" + next ) ;
 				
 				if ( match.Length > 0 )
 				{
@@ -179,7 +179,7 @@ namespace aspNetEmailInternal
 								
 						// The loop covers the count in steps of 3. A missing trailing character
 						// stays zero in temp, and Decode turns that zero into 224.
-						for (int i = 1; i < read; i = i + 3 ) 
+						for (int i = 0; i < read; i = i + 3 ) 
 						{
 								
 							byte[] temp = new byte[ 4 ] ;
@@ -214,9 +214,8 @@ namespace aspNetEmailInternal
 							el[ 1 ] = enc2 ;
 							el[ 2 ] = enc3 ;
 								
-							// Three bytes are always written, so a line whose count is not a
-							// multiple of 3 gets extra bytes.
-							memory.Write( el , 0 , el.Length );
+							// The last group of a line writes only the bytes the count leaves.
+							memory.Write( el , 0 , Math.Min( el.Length , read - i ) );
 						}
 					}
 							
@@ -242,6 +241,7 @@ namespace aspNetEmailInternal
 					// A fresh stream is used for each attachment so the data of one never joins
 					// the next.
 					memory = new MemoryStream();
+					next = reader.ReadLine() ;
 				}
 				else{
 					// Lines are joined with "\n", so any original "\r\n" endings become "\n".
@@ -249,7 +249,7 @@ namespace aspNetEmailInternal
 					m_content.Append( "\n" );
 				}
 
-				line = reader.ReadLine() ;
+				line = next ;
 			}
 		}
 		

@@ -502,7 +502,7 @@ namespace aspNetEmailInternal
 		/// Walks the text once and writes each decoded byte to a buffer, so the result is never
 		/// longer than the input. For "A=3DB" the output is the three bytes 0x41, 0x3D, 0x42.
 		/// </summary>
-		private byte[] DecodeQuotedPrintableBytes(string text)
+		internal static byte[] DecodeQuotedPrintableBytes(string text)
 		{
 			System.IO.MemoryStream memoryStream = new System.IO.MemoryStream();
 			int i = 0;
