@@ -158,7 +158,7 @@ namespace Email.Tests
 		}
 
 		[Fact]
-		public void MalformedPartThrowsOnlyWhenAsked()
+		public void MalformedMessages()
 		{
 			Licence.Load();
 			string raw = "From: a@example.com\r\nSubject: bad\r\nContent-Type: text/plain; charset=no-such-charset\r\n" +
@@ -169,6 +169,14 @@ namespace Email.Tests
 			EmailMessage m = EmailMessage.Parse(raw, null, false);
 			Assert.Equal("bad", m.Subject);
 			Assert.Null(m.Body);
+
+			// An inner multipart without its closing boundary ends at the outer boundary.
+			m = EmailMessage.Parse("From: a@example.com\r\nContent-Type: multipart/mixed; boundary=\"o\"\r\n\r\n" +
+				"--o\r\nContent-Type: multipart/alternative; boundary=\"a\"\r\n\r\n--a\r\nContent-Type: text/plain\r\n\r\ntext\r\n" +
+				"--o\r\nContent-Type: application/octet-stream; name=\"x.bin\"\r\nContent-Disposition: attachment\r\n" +
+				"Content-Transfer-Encoding: base64\r\n\r\nAAEC\r\n--o--\r\n");
+			Assert.Equal("text", m.TextBodyPart);
+			Assert.Equal(new byte[] { 0, 1, 2 }, ((Attachment)m.Attachments[0]).Data);
 		}
 
 		static int Count(string text, string what)
