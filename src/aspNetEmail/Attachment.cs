@@ -2,6 +2,7 @@ using System;
 using System.Collections.Specialized;
 using System.IO;
 using System.Net.Mime;
+using System.Text;
 using System.Xml.Serialization;
 
 using aspNetEmailInternal;
@@ -15,7 +16,13 @@ namespace aspNetEmail
 	public class Attachment
 	{
 		public Attachment() { }
-		public Attachment(string filePathAndName) { throw new NotImplementedException(); }
+		/// <summary>
+		/// Loads the file, as LoadFromFile does.
+		/// </summary>
+		public Attachment(string filePathAndName)
+		{
+			LoadFromFile(filePathAndName);
+		}
 		public Attachment(string mailMergePath, AttachmentMMBehavior mailMergeBehavior)
 		{
 			zg = mailMergePath;
@@ -50,14 +57,129 @@ namespace aspNetEmail
 		private Stream sourceStream;
 		private NameValueCollection headers;
 
-		internal static void ᐌ(string directoryPath, StringCollection sc) { throw new NotImplementedException(); }
-		public static Attachment CreateFromException(Exception ex) { throw new NotImplementedException(); }
-		public Stream GetContentStream() { throw new NotImplementedException(); }
+		/// <summary>
+		/// Adds the path of every file in the folder and its sub-folders.
+		/// </summary>
+		internal static void ᐌ(string directoryPath, StringCollection sc)
+		{
+			sc.AddRange(Directory.GetFiles(directoryPath, "*", SearchOption.AllDirectories));
+		}
+
+		/// <summary>
+		/// A text attachment holding the exception; a null exception gives empty contents.
+		/// </summary>
+		public static Attachment CreateFromException(Exception ex)
+		{
+			Attachment att = new Attachment();
+			att.Name = att.FileName = "Exception.txt";
+			att.Contents = ex == null ? string.Empty : ex.ToString();
+			return att;
+		}
+
+		/// <summary>
+		/// A stream over the in-memory Data, or null when there is none.
+		/// </summary>
+		public Stream GetContentStream()
+		{
+			return data == null ? null : new MemoryStream(data, false);
+		}
+
 		internal Stream ᐁ() { return GetContentStream(); }
-		public void LoadFromFile(string path) { throw new NotImplementedException(); }
-		internal void WriteTo(EmailMessage msg, MessageBodyWriter tw) { throw new NotImplementedException(); }
-		public ContentDisposition GetContentType() { throw new NotImplementedException(); }
-		internal MimeBodyPart GetMimeBodyPart() { throw new NotImplementedException(); }
+
+		/// <summary>
+		/// Reads the file into Data; Name, FileName and ContentType follow the file.
+		/// </summary>
+		public void LoadFromFile(string path)
+		{
+			FileInfo fi = new FileInfo(path);
+			data = ByteFormatter.GetLocalFile(path);
+			name = fileName = fi.Name;
+			contentType = ByteFormatter.GetMimeType(fi.Extension);
+		}
+
+		/// <summary>
+		/// Writes the part headers and the encoded body, after the boundary line.
+		/// </summary>
+		internal void WriteTo(EmailMessage msg, MessageBodyWriter tw)
+		{
+			// A file source names the part when no name was given.
+			string n = name == null && sourceFileSystemPath != null ? Path.GetFileName(sourceFileSystemPath) : name;
+			string fn = fileName == null ? n : fileName;
+			string type = contentType == null ? ByteFormatter.ForExtension(fn == null ? string.Empty : fn) : contentType;
+
+			StringBuilder sb = new StringBuilder("Content-Type: " + type + ";");
+			if (n != null)
+				sb.Append(ConfigStrings.Text12 + ConfigStrings.Text19 + "name=\"" + n + "\"");
+			// Text contents are written in the message charset, so that charset is named.
+			if (data == null && contents != null && msg.CharSet != null)
+				sb.Append((n != null ? ";" : string.Empty) + ConfigStrings.Text12 + ConfigStrings.Text19 + "charset=" + msg.CharSet.Trim());
+			sb.Append(ConfigStrings.Text12 + ByteFormatter.EncodeToMime(contentTransferEncoding));
+			if (contentDisposition != null && contentDisposition.Length > 0)
+			{
+				sb.Append(ConfigStrings.Text08 + " " + contentDisposition);
+				if (fn != null && fn.Length > 0)
+					sb.Append("; filename=\"" + fn + "\"");
+				sb.Append(ConfigStrings.Text12);
+			}
+			if (headers != null)
+			{
+				foreach (string key in headers)
+					sb.Append(key + ": " + headers[key] + ConfigStrings.Text12);
+			}
+			sb.Append(ConfigStrings.Text12);
+			tw.Append(sb.ToString());
+
+			// Body source: Data, then Contents, then the source file, then the source stream.
+			byte[] bytes = data;
+			if (bytes == null && contents != null)
+			{
+				Encoding enc = Encoding.Default;
+				try { enc = Encoding.GetEncoding(msg.CharSet); } catch { }
+				bytes = enc.GetBytes(contents);
+			}
+			if (bytes == null && sourceFileSystemPath != null)
+				bytes = ByteFormatter.GetLocalFile(sourceFileSystemPath);
+			if (bytes == null && sourceStream != null)
+			{
+				MemoryStream ms = new MemoryStream();
+				sourceStream.CopyTo(ms);
+				bytes = ms.ToArray();
+			}
+			tw.Append(EmailMessage.Encode(bytes, msg.CharSet, contentTransferEncoding));
+		}
+
+		/// <summary>
+		/// Null without an explicit content type, else a disposition carrying the file name.
+		/// </summary>
+		public ContentDisposition GetContentType()
+		{
+			if (contentType == null)
+				return null;
+			ContentDisposition cd = new ContentDisposition();
+			cd.FileName = fileName;
+			return cd;
+		}
+
+		/// <summary>
+		/// Turns an inline HTML attachment into an HTML body part; Data goes as base64.
+		/// </summary>
+		internal MimeBodyPart GetMimeBodyPart()
+		{
+			MimeBodyPart body = new MimeBodyPart();
+			body.CharSet = Encoding.Default.WebName;
+			body.ContentType = contentType;
+			body.BodyFormat = MailFormat.Html;
+			if (headers != null)
+				body.ContentLocation = headers[ConfigStrings.Text09.TrimEnd(':')];
+			body.Body = contents;
+			if (data != null)
+			{
+				body.Body = ByteFormatter.ByteArrayToBase64String(data);
+				body.ContentTransferEncoding = MailEncoding.Base64;
+			}
+			return body;
+		}
+
 		public void AddHeader(string name, string value)
 		{
 			if (name == null)
