@@ -105,7 +105,7 @@ namespace aspNetEmail
 			// A file source names the part when no name was given.
 			string n = name == null && sourceFileSystemPath != null ? Path.GetFileName(sourceFileSystemPath) : name;
 			string fn = fileName == null ? n : fileName;
-			string type = contentType == null ? ByteFormatter.ForExtension(fn == null ? string.Empty : fn) : contentType;
+			string type = contentType == null ? ByteFormatter.ForExtension(fn) : contentType;
 
 			StringBuilder sb = new StringBuilder("Content-Type: " + type + ";");
 			if (n != null)
