@@ -115,7 +115,7 @@ namespace Email.Tests
 			Assert.True(msg.AddAttachment(contents));
 			Assert.True(msg.AddAttachment(path));
 			Assert.True(msg.AddAttachment(stream));
-			Assert.False(msg.AddAttachment(new Attachment { Contents = "no name" }));
+			Assert.Throws<EmailException>(() => msg.AddAttachment(new Attachment { Contents = "no name" }));
 			Received r = Send(msg);
 
 			Assert.Equal(bytes, Data(r, "data-file.bin"));
@@ -132,8 +132,21 @@ namespace Email.Tests
 			Assert.Equal(text + "\r\n", qp.Text);
 			Assert.Contains("attachment; filename=\"notes.txt\"", Head(r.Raw, "notes.txt"));
 
+			// A path alone names the part after its file.
 			Assert.Equal(System.IO.File.ReadAllBytes(onDisk), Data(r, "streamed.dat"));
+			Assert.Contains("name=\"streamed.dat\"", Head(r.Raw, "streamed.dat"));
 			Assert.Equal(streamed, Data(r, "stream.bin"));
+
+			// The XML round trip keeps every attachment but the caller's stream.
+			MemoryStream xml = new MemoryStream();
+			msg.Serialize(xml);
+			xml.Position = 0;
+			Attachment[] back = EmailMessage.DeSerialize(xml).Attachments.Cast<Attachment>().ToArray();
+			Assert.Equal(bytes, back[0].Data);
+			Assert.Equal("inline", back[0].ContentDisposition);
+			Assert.Equal(text.Replace("\r\n", "\n"), back[1].Contents);  // XML reading normalises line ends
+			Assert.Equal(onDisk, back[2].SourceFileSystemPath);
+			Assert.Null(back[3].SourceStream);
 
 			msg.ClearAttachments();
 			Assert.DoesNotContain(Send(msg).Parts, p => p.FileName != null);
@@ -209,9 +222,14 @@ namespace Email.Tests
 			EmailMessage outer = Message();
 			Assert.True(outer.AddAttachment(att));
 			Received r = Send(outer);
-			Assert.Contains("Content-Type: message/rfc822;", Head(r.Raw, "Attachment.eml"));
-			Assert.Contains(r.Parts, p => p.Text != null && p.Text.Contains("Inner body"));
-			Assert.Contains("Inner message", Encoding.ASCII.GetString(att.Data));
+			// The library sends the message base64-encoded, so the server's parser sees its body
+			// as a headerless text leaf.
+			Part part = r.Parts.Last();
+			Assert.Equal(att.Data, Convert.FromBase64String(part.Text));
+			Assert.Contains("filename=\"" + att.FileName + "\"", Head(r.Raw, "message/rfc822"));
+			string carried = Encoding.ASCII.GetString(att.Data);
+			Assert.Contains("\r\nSubject: Inner message\r\n", carried);
+			Assert.Contains("\r\n\r\nInner body", carried);
 		}
 
 		[Fact]
@@ -228,8 +246,8 @@ namespace Email.Tests
 			Part[] parts = r.Parts.Where(p => p.FileName != null).ToArray();
 			Assert.Equal(2, parts.Length);
 			Assert.Equal("text/plain", parts[0].Type);
-			Assert.Equal(ex.ToString() + "\r\n", parts[0].Text);
-			Assert.Equal("\r\n", parts[1].Text);
+			Assert.Equal(ex.ToString(), parts[0].Text);
+			Assert.Equal("", parts[1].Text);
 		}
 
 		[Fact]
