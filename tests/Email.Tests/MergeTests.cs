@@ -216,6 +216,9 @@ namespace Email.Tests
 			Received only = host.Messages().Single();
 			Assert.Equal(new[] { "ann@example.com" }, only.RcptTos);
 			Assert.Contains(only.Parts, p => p.FileName == "ann.txt");
+			string queue = NewDir();
+			Assert.True(new Rfc2822Queue(m) { Directory = queue }.SendMailMerge(t));
+			Assert.Contains("ann.txt", Files(queue).Single());
 
 			host.Clear();
 			EmailMessage w = SmtpTemplate();
@@ -223,6 +226,8 @@ namespace Email.Tests
 			Assert.True(w.SendMailMerge(t));
 			Received[] r = host.Messages();
 			Assert.Equal(3, r.Length);
+			Assert.Contains(r[0].Parts, p => p.FileName == "ann.txt");
+			Assert.DoesNotContain(r[1].Parts, p => p.FileName != null);
 			Assert.DoesNotContain(r[2].Parts, p => p.FileName != null);
 
 			EmailMessage x = SmtpTemplate();
