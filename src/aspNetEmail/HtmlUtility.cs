@@ -739,16 +739,16 @@ namespace aspNetEmail
 				matchName = string.Empty;
 				matchValue = string.Empty;
 
-				for (int i = 0; i < metaMatch.Groups["attname"].Captures.Count; i++)
+				for (int i = 0; i < metaMatch.Groups[StringDecoder.Decode("ᓊᓝᓝᒷᓊᓖᓎ")].Captures.Count; i++)
 				{
-					string pAttrib = metaMatch.Groups["attname"].Captures[i].Value.Trim().ToLower(CultureInfo.CurrentCulture);
+					string pAttrib = metaMatch.Groups[StringDecoder.Decode("ᓊᓝᓝᒷᓊᓖᓎ")].Captures[i].Value.Trim().ToLower(CultureInfo.CurrentCulture);
 					if ((pAttrib == "name") || (pAttrib == "http-equiv"))
 					{
-						matchName = metaMatch.Groups["attvalue"].Captures[i].Value;
+						matchName = metaMatch.Groups[StringDecoder.Decode("ᓊᓝᓝᒿᓊᓕᓞᓎ")].Captures[i].Value;
 					}
 					else if (pAttrib == "content")
 					{
-						matchValue = metaMatch.Groups["attvalue"].Captures[i].Value;
+						matchValue = metaMatch.Groups[StringDecoder.Decode("ᓊᓝᓝᒿᓊᓕᓞᓎ")].Captures[i].Value;
 					}
 				}
 
@@ -2070,7 +2070,7 @@ namespace aspNetEmail
                     continue;
                 }
 
-                string controlName = m.Groups["ctrlname"].Value.ToLower().Trim();
+                string controlName = m.Groups[StringDecoder.Decode("ᓝᓊᓐᓗᓊᓖᓎ")].Value.ToLower().Trim();
                 LogLine("  Control Name: " + controlName);
 
                 bool cancelParse = false;
@@ -2176,9 +2176,9 @@ namespace aspNetEmail
                 controlMatches = MailPatterns.EncodedWordMatcher.Matches(rawHtmlString);
                 foreach (Match m in controlMatches)
                 {
-                    if (m.Groups["sheethref"].Value.Length > 0)
+                    if (m.Groups[StringDecoder.Decode("ᓒᓖᓙᓘᓛᓝᓜ")].Value.Length > 0)
                     {
-                        string sheetLink = m.Groups["sheethref"].Value;
+                        string sheetLink = m.Groups[StringDecoder.Decode("ᓒᓖᓙᓘᓛᓝᓜ")].Value;
                         LogLine("  Replacing links for style sheet at: " + sheetLink + "\r\n");
                         _ssheets.Add(m);
                     }
@@ -2234,10 +2234,10 @@ namespace aspNetEmail
                 string href = null;
                 bool isStyleSheet = false;
 
-                for (int j = 0; j < m.Groups["attname"].Captures.Count; j++)
+                for (int j = 0; j < m.Groups[StringDecoder.Decode("ᓊᓝᓝᒷᓊᓖᓎ")].Captures.Count; j++)
                 {
-                    string attribute = m.Groups["attname"].Captures[j].Value.ToLower();
-                    string attValue = m.Groups["attvalue"].Captures[j].Value.Trim();
+                    string attribute = m.Groups[StringDecoder.Decode("ᓊᓝᓝᒷᓊᓖᓎ")].Captures[j].Value.ToLower();
+                    string attValue = m.Groups[StringDecoder.Decode("ᓊᓝᓝᒿᓊᓕᓞᓎ")].Captures[j].Value.Trim();
                     attValue = ByteFormatter.TrimQuotes(attValue);
 
                     if (attribute == StringDecoder.Decode("ᓑᓛᓎᓏ"))
@@ -2271,7 +2271,7 @@ namespace aspNetEmail
 
             foreach (Match m in sheets)
             {
-                string sheetLink = m.Groups["sheethref"].Value;
+                string sheetLink = m.Groups[StringDecoder.Decode("ᓒᓖᓙᓘᓛᓝᓜ")].Value;
                 urlToContent[m.Value] = sheetLink;
             }
 
@@ -2366,10 +2366,10 @@ namespace aspNetEmail
                 string href = null;
                 bool isStyleSheet = false;
 
-                for (int j = 0; j < m.Groups["attname"].Captures.Count; j++)
+                for (int j = 0; j < m.Groups[StringDecoder.Decode("ᓊᓝᓝᒷᓊᓖᓎ")].Captures.Count; j++)
                 {
-                    string attribute = m.Groups["attname"].Captures[j].Value.ToLower();
-                    string attValue = m.Groups["attvalue"].Captures[j].Value.Trim();
+                    string attribute = m.Groups[StringDecoder.Decode("ᓊᓝᓝᒷᓊᓖᓎ")].Captures[j].Value.ToLower();
+                    string attValue = m.Groups[StringDecoder.Decode("ᓊᓝᓝᒿᓊᓕᓞᓎ")].Captures[j].Value.Trim();
                     attValue = ByteFormatter.TrimQuotes(attValue);
 
                     if (attribute == StringDecoder.Decode("ᓑᓛᓎᓏ"))
@@ -2413,7 +2413,7 @@ namespace aspNetEmail
 
             foreach (Match m in sheets)
             {
-                string sheetLink = m.Groups["sheethref"].Value;
+                string sheetLink = m.Groups[StringDecoder.Decode("ᓒᓖᓙᓘᓛᓝᓜ")].Value;
                 if (!sheetLink.ToLower().StartsWith(StringDecoder.Decode("ᓑᓝᓝᓙ")))
                 {
                     string absoluteUrl = new System.Uri(baseUrl, sheetLink).ToString();
@@ -2442,11 +2442,11 @@ namespace aspNetEmail
 
             foreach (Match m in images)
             {
-                for (int j = 0; j < m.Groups["attname"].Captures.Count; j++)
+                for (int j = 0; j < m.Groups[StringDecoder.Decode("ᓊᓝᓝᒷᓊᓖᓎ")].Captures.Count; j++)
                 {
                     string src = null;
-                    string attribute = m.Groups["attname"].Captures[j].Value.ToLower();
-                    string attValue = m.Groups["attvalue"].Captures[j].Value.Trim();
+                    string attribute = m.Groups[StringDecoder.Decode("ᓊᓝᓝᒷᓊᓖᓎ")].Captures[j].Value.ToLower();
+                    string attValue = m.Groups[StringDecoder.Decode("ᓊᓝᓝᒿᓊᓕᓞᓎ")].Captures[j].Value.Trim();
                     attValue = ByteFormatter.TrimQuotes(attValue);
 
                     if (attribute == StringDecoder.Decode("ᓜᓛᓌ") || attribute == StringDecoder.Decode("ᓋᓊᓌᓔᓐᓛᓘᓞᓗᓍ"))
@@ -2724,10 +2724,10 @@ namespace aspNetEmail
                 string href = null;
                 bool isStyleSheet = false;
 
-                for (int j = 0; j < m.Groups["attname"].Captures.Count; j++)
+                for (int j = 0; j < m.Groups[StringDecoder.Decode("ᓊᓝᓝᒷᓊᓖᓎ")].Captures.Count; j++)
                 {
-                    string attribute = m.Groups["attname"].Captures[j].Value.ToLower(CultureInfo.CurrentCulture);
-                    string attValue = ByteFormatter.TrimQuotes(m.Groups["attvalue"].Captures[j].Value.Trim());
+                    string attribute = m.Groups[StringDecoder.Decode("ᓊᓝᓝᒷᓊᓖᓎ")].Captures[j].Value.ToLower(CultureInfo.CurrentCulture);
+                    string attValue = ByteFormatter.TrimQuotes(m.Groups[StringDecoder.Decode("ᓊᓝᓝᒿᓊᓕᓞᓎ")].Captures[j].Value.Trim());
 
                     if (attribute == StringDecoder.Decode("ᓑᓛᓎᓏ"))
                     {
@@ -2756,9 +2756,9 @@ namespace aspNetEmail
             matches = MailPatterns.EncodedWordMatcher.Matches(rawHtmlString);
             foreach (Match m in matches)
             {
-                if (m.Groups["sheethref"].Value.Length > 0)
+                if (m.Groups[StringDecoder.Decode("ᓒᓖᓙᓘᓛᓝᓜ")].Value.Length > 0)
                 {
-                    string sheetLink = m.Groups["sheethref"].Value;
+                    string sheetLink = m.Groups[StringDecoder.Decode("ᓒᓖᓙᓘᓛᓝᓜ")].Value;
                     sheetUrls[m.Value] = sheetLink;
                 }
             }
@@ -2967,10 +2967,10 @@ namespace aspNetEmail
             foreach (Match m in anchors)
             {
                 string href = string.Empty;
-                for (int j = 0; j < m.Groups["attname"].Captures.Count; j++)
+                for (int j = 0; j < m.Groups[StringDecoder.Decode("ᓊᓝᓝᒷᓊᓖᓎ")].Captures.Count; j++)
                 {
-                    string attribute = m.Groups["attname"].Captures[j].Value.ToLower(CultureInfo.CurrentCulture);
-                    string attValue = ByteFormatter.TrimQuotes(m.Groups["attvalue"].Captures[j].Value.Trim());
+                    string attribute = m.Groups[StringDecoder.Decode("ᓊᓝᓝᒷᓊᓖᓎ")].Captures[j].Value.ToLower(CultureInfo.CurrentCulture);
+                    string attValue = ByteFormatter.TrimQuotes(m.Groups[StringDecoder.Decode("ᓊᓝᓝᒿᓊᓕᓞᓎ")].Captures[j].Value.Trim());
                     if (attribute == StringDecoder.Decode("ᓑᓛᓎᓏ"))
                     {
                         href = attValue;

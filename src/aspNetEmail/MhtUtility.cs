@@ -424,7 +424,7 @@
                         continue;
                     }
 
-                    string tagId = match.Groups["Element"].Value.ToLower().Trim();
+                    string tagId = match.Groups[StringDecoder.Decode("ᓝᓊᓐᓗᓊᓖᓎ")].Value.ToLower().Trim();
 
                     WriteLog("-------HtmlElement tagId: '{0}'", tagId);
 
@@ -475,10 +475,10 @@
 
                     foreach (Match match in matchCollection)
                     {
-                        if (match.Groups["Content"].Value.Length > 0)
+                        if (match.Groups[StringDecoder.Decode("ᓒᓖᓙᓘᓛᓝᓜ")].Value.Length > 0)
                         {
                             // It might be a CSS link reference
-                            string url = match.Groups["Content"].Value;
+                            string url = match.Groups[StringDecoder.Decode("ᓒᓖᓙᓘᓛᓝᓜ")].Value;
                             WriteLog("- found candidate for CSS Link: '" + url + "'");
                             localCssReferences.Add(match);
                         }
@@ -514,10 +514,10 @@
                     string fileId = string.Empty;
                     // Only the first attribute giving a file url is used per tag. After that the
                     // loop stops.
-                    for (int i = 0; i < attribute.Groups["AttribTag"].Captures.Count; i++)
+                    for (int i = 0; i < attribute.Groups[StringDecoder.Decode("ᓊᓝᓝᒷᓊᓖᓎ")].Captures.Count; i++)
                     {
-                        string tagType = attribute.Groups["AttribTag"].Captures[i].Value.ToLower();
-                        string value = attribute.Groups["AttribValue"].Captures[i].Value.Trim();
+                        string tagType = attribute.Groups[StringDecoder.Decode("ᓊᓝᓝᒷᓊᓖᓎ")].Captures[i].Value.ToLower();
+                        string value = attribute.Groups[StringDecoder.Decode("ᓊᓝᓝᒿᓊᓕᓞᓎ")].Captures[i].Value.Trim();
                         value = ByteFormatter.RemoveQuotes(value);
                         if (tagType == StringDecoder.Decode("ᓜᓛᓌ") || tagType == StringDecoder.Decode("ᓋᓊᓌᓔᓐᓛᓘᓞᓗᓍ"))
                         {
@@ -658,10 +658,10 @@
                     string typeValue = null;
                     string hrefValue = null;
                     bool embed = false;
-                    for (int i = 0; i < attribute.Groups["AttribTag"].Captures.Count; i++)
+                    for (int i = 0; i < attribute.Groups[StringDecoder.Decode("ᓊᓝᓝᒷᓊᓖᓎ")].Captures.Count; i++)
                     {
-                        string tagType = attribute.Groups["AttribTag"].Captures[i].Value.ToLower();
-                        string value = attribute.Groups["AttribValue"].Captures[i].Value.Trim();
+                        string tagType = attribute.Groups[StringDecoder.Decode("ᓊᓝᓝᒷᓊᓖᓎ")].Captures[i].Value.ToLower();
+                        string value = attribute.Groups[StringDecoder.Decode("ᓊᓝᓝᒿᓊᓕᓞᓎ")].Captures[i].Value.Trim();
                         value = ByteFormatter.RemoveQuotes(value);
                         if (tagType == StringDecoder.Decode("ᓑᓛᓎᓏ"))
                         {
@@ -694,7 +694,7 @@
 
                 foreach (Match href in cssRefs)
                 {
-                    string value = href.Groups["Content"].Value;
+                    string value = href.Groups[StringDecoder.Decode("ᓒᓖᓙᓘᓛᓝᓜ")].Value;
                     // The same tag text as a key simply overwrites the earlier entry, so each
                     // distinct tag yields one sheet.
                     nameValues[href.Value] = value;
@@ -1051,10 +1051,10 @@
                 StringCollection checkList = new StringCollection();
                 foreach (Match scriptMatch in refs)
                 {
-                    for (int s = 0; s < scriptMatch.Groups["AttribTag"].Captures.Count; s++)
+                    for (int s = 0; s < scriptMatch.Groups[StringDecoder.Decode("ᓊᓝᓝᒷᓊᓖᓎ")].Captures.Count; s++)
                     {
-                        string tagType = scriptMatch.Groups["AttribTag"].Captures[s].Value.ToLower();
-                        string value = scriptMatch.Groups["AttribValue"].Captures[s].Value.Trim();
+                        string tagType = scriptMatch.Groups[StringDecoder.Decode("ᓊᓝᓝᒷᓊᓖᓎ")].Captures[s].Value.ToLower();
+                        string value = scriptMatch.Groups[StringDecoder.Decode("ᓊᓝᓝᒿᓊᓕᓞᓎ")].Captures[s].Value.Trim();
 
                         value = ByteFormatter.RemoveQuotes(value);
                         if (tagType == StringDecoder.Decode("ᓜᓛᓌ"))
@@ -1246,11 +1246,11 @@
 
                 foreach (Match fileMatch in files)
                 {
-                    for (int i2 = 0; i2 < fileMatch.Groups["AttribTag"].Captures.Count; i2++)
+                    for (int i2 = 0; i2 < fileMatch.Groups[StringDecoder.Decode("ᓊᓝᓝᒷᓊᓖᓎ")].Captures.Count; i2++)
                     {
                         string refId = null;
-                        string tagType = fileMatch.Groups["AttribTag"].Captures[i2].Value.ToLower();
-                        string match = fileMatch.Groups["AttribValue"].Captures[i2].Value.Trim();
+                        string tagType = fileMatch.Groups[StringDecoder.Decode("ᓊᓝᓝᒷᓊᓖᓎ")].Captures[i2].Value.ToLower();
+                        string match = fileMatch.Groups[StringDecoder.Decode("ᓊᓝᓝᒿᓊᓕᓞᓎ")].Captures[i2].Value.Trim();
 
                         match = ByteFormatter.RemoveQuotes(match);
                         if (tagType == StringDecoder.Decode("ᓜᓛᓌ") ||

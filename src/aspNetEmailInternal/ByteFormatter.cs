@@ -73,12 +73,80 @@ namespace aspNetEmailInternal
 
 		#region Quotes and entities
 
-		internal static string TrimQuotes(string value) { throw new NotImplementedException(); }
-		internal static string RemoveQuotes(string value) { throw new NotImplementedException(); }
-		internal static string Decode(string value) { throw new NotImplementedException(); }
-		internal static string ᐇ(string value) { throw new NotImplementedException(); }
-		internal static string HtmlEncode(string html, HtmlEncodeOption option) { throw new NotImplementedException(); }
-		internal static string GetFileName(string location) { throw new NotImplementedException(); }
+		private static readonly string[] latinEntities = ("nbsp iexcl cent pound curren yen brvbar sect uml copy ordf laquo not shy reg macr deg plusmn sup2 sup3 acute micro para middot cedil sup1 ordm raquo frac14 frac12 frac34 iquest "
+			+ "Agrave Aacute Acirc Atilde Auml Aring AElig Ccedil Egrave Eacute Ecirc Euml Igrave Iacute Icirc Iuml ETH Ntilde Ograve Oacute Ocirc Otilde Ouml times Oslash Ugrave Uacute Ucirc Uuml Yacute THORN szlig "
+			+ "agrave aacute acirc atilde auml aring aelig ccedil egrave eacute ecirc euml igrave iacute icirc iuml eth ntilde ograve oacute ocirc otilde ouml divide oslash ugrave uacute ucirc uuml yacute thorn yuml").Split(' ');
+
+		/// <summary>
+		/// Strips one surrounding pair of double or single quotes, nothing more.
+		/// </summary>
+		internal static string TrimQuotes(string value)
+		{
+			if (value != null && value.Length > 1 && (value[0] == '"' || value[0] == '\'') && value[value.Length - 1] == value[0])
+			{
+				return value.Substring(1, value.Length - 2);
+			}
+			return value;
+		}
+
+		internal static string RemoveQuotes(string value) { return TrimQuotes(value); }
+
+		/// <summary>
+		/// Strips the quotes, then decodes the HTML entities of an attribute value.
+		/// </summary>
+		internal static string Decode(string value) { return System.Web.HttpUtility.HtmlDecode(TrimQuotes(value)); }
+		internal static string ᐇ(string value) { return Decode(value); }
+
+		/// <summary>
+		/// Turns the characters above ASCII into entities: named ones where Latin-1 has a name and
+		/// NamedCodes is asked for, numbered ones otherwise. The markup itself is left alone.
+		/// </summary>
+		internal static string HtmlEncode(string html, HtmlEncodeOption option)
+		{
+			if (html == null || option == HtmlEncodeOption.None)
+			{
+				return html;
+			}
+			StringBuilder sb = new StringBuilder(html.Length);
+			for (int i = 0; i < html.Length; i++)
+			{
+				int c = html[i];
+				if (c < 128)
+				{
+					sb.Append(html[i]);
+				}
+				else if (option == HtmlEncodeOption.NamedCodes && c >= 160 && c < 256)
+				{
+					sb.Append('&').Append(latinEntities[c - 160]).Append(';');
+				}
+				else
+				{
+					if (char.IsSurrogatePair(html, i))
+					{
+						c = char.ConvertToUtf32(html, i++);
+					}
+					sb.Append("&#").Append(c).Append(';');
+				}
+			}
+			return sb.ToString();
+		}
+
+		/// <summary>
+		/// The last segment of a url or path, without its query. Never null.
+		/// </summary>
+		internal static string GetFileName(string location)
+		{
+			if (location == null)
+			{
+				return string.Empty;
+			}
+			int end = location.IndexOfAny(new char[] { '?', '#' });
+			if (end > -1)
+			{
+				location = location.Substring(0, end);
+			}
+			return location.Substring(location.LastIndexOfAny(new char[] { '/', '\\' }) + 1);
+		}
 
 		#endregion
 
@@ -112,38 +180,295 @@ namespace aspNetEmailInternal
 		/// </summary>
 		internal static class ContentLoader
 		{
+			private const RegexOptions PatternOptions = RegexOptions.IgnoreCase | RegexOptions.Singleline;
+			private static readonly Regex SelectTag = new Regex(@"<select\b[^>]*>.*?</select\s*>", PatternOptions);
+			private static readonly Regex OptionTag = new Regex(@"<option\b([^>]*)>([^<]*)", PatternOptions);
+			private static readonly Regex TextAreaTag = new Regex(@"<textarea\b[^>]*>(.*?)</textarea\s*>", PatternOptions);
+			private static readonly Regex InputValue = new Regex(@"<input\b[^>]*?(\bvalue\s*=\s*(""(?<v>[^""]*)""|'(?<v>[^']*)'|(?<v>[^\s>]*)))?[^>]*>", PatternOptions);
+			private static readonly Regex AnchorTag = new Regex(@"<a\b[^>]*>(.*?)</a\s*>", PatternOptions);
+			private static readonly HtmlRemovalOptions[] removalFlags = { HtmlRemovalOptions.HtmlComments, HtmlRemovalOptions.Scripts, HtmlRemovalOptions.AppletTag, HtmlRemovalOptions.ParamTag, HtmlRemovalOptions.EmbedTag,
+				HtmlRemovalOptions.ObjectTag, HtmlRemovalOptions.IFrame, HtmlRemovalOptions.FrameSet, HtmlRemovalOptions.FrameTag, HtmlRemovalOptions.ViewState, HtmlRemovalOptions.EventTarget, HtmlRemovalOptions.EventArgument,
+				HtmlRemovalOptions.NoScriptTag, HtmlRemovalOptions.FormTag, HtmlRemovalOptions.NoFramesTag, HtmlRemovalOptions.InputHiddenTag, HtmlRemovalOptions.InputSubmitTag, HtmlRemovalOptions.InputTag };
+			private static readonly Regex[] removalPatterns = { RegexPatterns.CommentBlock, Element("script"), Element("applet"), Tag("param"), Tag("embed"),
+				Element("object"), Element("iframe"), Element("frameset"), Tag("frame"), Input(@"name\s*=\s*['""]?__VIEWSTATE"), Input(@"name\s*=\s*['""]?__EVENTTARGET"), Input(@"name\s*=\s*['""]?__EVENTARGUMENT"),
+				Element("noscript"), Tag("form"), Element("noframes"), Input(@"type\s*=\s*['""]?hidden"), Input(@"type\s*=\s*['""]?submit"), Tag("input") };
+
+			private static Regex Element(string name) { return new Regex("<" + name + @"\b[^>]*?(/>|>.*?</" + name + @"\s*>)", PatternOptions); }
+			private static Regex Tag(string name) { return new Regex("</?" + name + @"\b[^>]*>", PatternOptions); }
+			private static Regex Input(string attribute) { return new Regex(@"<input\b[^>]*\b" + attribute + @"\b[^>]*>", PatternOptions); }
+
 			internal static bool HasFlag(HtmlFormOptions options, HtmlFormOptions flag) { return (options & flag) == flag; }
 			internal static bool HasOption(HtmlRemovalOptions options, HtmlRemovalOptions flag) { return (options & flag) == flag; }
 			internal static bool RemoveNecessaryContent(HtmlRemovalOptions options, HtmlRemovalOptions flag) { return HasOption(options, flag); }
-			internal static string RemoveHtml(string html, HtmlRemovalOptions options) { throw new NotImplementedException(); }
-			internal static string RemoveUnnecessaryContent(string html, HtmlRemovalOptions options) { throw new NotImplementedException(); }
-			internal static string StripHTML(string html, HtmlRemovalOptions options) { throw new NotImplementedException(); }
-			internal static string ProcessTags(string html, HtmlRemovalOptions options, EmailMessage.LogCallback log, Uri baseUri, HtmlUtility utility) { throw new NotImplementedException(); }
-			internal static string CleanHtml(string html, HtmlRemovalOptions options, EmailMessage.LogCallback log, Uri baseUri, HtmlUtility utility) { throw new NotImplementedException(); }
-			internal static string BaseUrl(Uri uri) { throw new NotImplementedException(); }
-			internal static string GetCharsetFromUri(Uri uri) { throw new NotImplementedException(); }
-			internal static string InsertBaseTag(string baseUrl, string html) { throw new NotImplementedException(); }
-			internal static string NormalizeTextFromHTML(string baseUrl, string text) { throw new NotImplementedException(); }
-			internal static string LocalFilePath(string fileUrl) { throw new NotImplementedException(); }
-			internal static string RenderControl(Control control) { throw new NotImplementedException(); }
-			internal static string GetControlContent(Control control) { throw new NotImplementedException(); }
-			internal static byte[] GetHttpResponse(string url, out string fileName) { throw new NotImplementedException(); }
-			internal static StyleSheetCollector GetUrlsFromCss(string css) { throw new NotImplementedException(); }
-			internal static EmbedItem[] CollectImages(StyleSheetCollector sheets, Uri baseUrl, out string errors, bool isRelative, HtmlUtility utility) { throw new NotImplementedException(); }
-			internal static EmbedItem[] CollectImages(string html, Uri baseUrl, out string errors, bool isRelative, HtmlUtility utility, bool isParentResource) { throw new NotImplementedException(); }
+
+			/// <summary>
+			/// Removes the elements (or, for form, embed, param, frame and input, the tags) that the options select.
+			/// </summary>
+			internal static string RemoveHtml(string html, HtmlRemovalOptions options)
+			{
+				if (html == null)
+				{
+					return string.Empty;
+				}
+				for (int i = 0; i < removalFlags.Length; i++)
+				{
+					if (HasOption(options, removalFlags[i]))
+					{
+						html = removalPatterns[i].Replace(html, string.Empty);
+					}
+				}
+				return html;
+			}
+
+			internal static string RemoveUnnecessaryContent(string html, HtmlRemovalOptions options) { return RemoveHtml(html, options); }
+			internal static string StripHTML(string html, HtmlRemovalOptions options) { return RemoveHtml(html, options); }
+
+			/// <summary>
+			/// The tag step of HTML to text: removes what the options select and turns selects,
+			/// inputs, text areas and anchors into their text as the options ask. Text between the
+			/// tags is left as it is.
+			/// </summary>
+			internal static string ProcessTags(string html, HtmlRemovalOptions options, EmailMessage.LogCallback log, Uri baseUri, HtmlUtility utility)
+			{
+				// Inputs go last, so that the values of the ones kept can replace them first.
+				html = RemoveHtml(html, options & ~HtmlRemovalOptions.InputTag);
+				if (HasOption(options, HtmlRemovalOptions.ReplaceSelectTagWithSelectedText))
+				{
+					html = SelectTag.Replace(html, SelectedText);
+				}
+				if (HasOption(options, HtmlRemovalOptions.ReplaceInputTextAreaWithValue))
+				{
+					html = TextAreaTag.Replace(html, "$1");
+					html = InputValue.Replace(html, "${v}");
+				}
+				if ((options & (HtmlRemovalOptions.AnchorTag | HtmlRemovalOptions.AnchorTagReplaceWithHref | HtmlRemovalOptions.AnchorTagHrefInBrackets)) != 0)
+				{
+					html = AnchorTag.Replace(html, delegate(Match m) { return AnchorText(m, options, baseUri); });
+				}
+				return RemoveHtml(html, options & HtmlRemovalOptions.InputTag);
+			}
+
+			/// <summary>
+			/// The final clean-up of rendered HTML: the same tag step, the result still HTML.
+			/// </summary>
+			internal static string CleanHtml(string html, HtmlRemovalOptions options, EmailMessage.LogCallback log, Uri baseUri, HtmlUtility utility)
+			{
+				log("  Cleaning html with options: " + options.ToString());
+				return ProcessTags(html, options, log, baseUri, utility);
+			}
+
+			/// <summary>
+			/// The selected option's text, or the first option's when none is selected.
+			/// </summary>
+			private static string SelectedText(Match select)
+			{
+				string text = string.Empty;
+				MatchCollection options = OptionTag.Matches(select.Value);
+				for (int i = options.Count - 1; i >= 0; i--)
+				{
+					if (i == 0 || Regex.IsMatch(options[i].Groups[1].Value, @"\bselected\b", RegexOptions.IgnoreCase))
+					{
+						text = options[i].Groups[2].Value.Trim();
+					}
+				}
+				return text;
+			}
+
+			/// <summary>
+			/// The anchor's text, its href, or both, with the href resolved against baseUri when given.
+			/// </summary>
+			private static string AnchorText(Match anchor, HtmlRemovalOptions options, Uri baseUri)
+			{
+				string href = RegexPatterns.AnchorHref.Match(anchor.Value).Groups[StringDecoder.Decode("ᓑᓛᓎᓏ")].Value.Trim();
+				if (baseUri != null && href.Length > 0)
+				{
+					try
+					{
+						href = new Uri(baseUri, href).ToString();
+					}
+					catch
+					{
+					}
+				}
+				if (HasOption(options, HtmlRemovalOptions.AnchorTagReplaceWithHref))
+				{
+					return href;
+				}
+				if (HasOption(options, HtmlRemovalOptions.AnchorTagHrefInBrackets) && href.Length > 0)
+				{
+					return anchor.Groups[1].Value + " (" + href + ")";
+				}
+				return anchor.Groups[1].Value;
+			}
+
+			/// <summary>
+			/// The directory form of the url, e.g. http://host/dir/ for http://host/dir/page.htm. Null gives null.
+			/// </summary>
+			internal static string BaseUrl(Uri uri) { return uri == null ? null : new Uri(uri, "./").ToString(); }
+			internal static string GetCharsetFromUri(Uri uri) { return BaseUrl(uri); }
+
+			/// <summary>
+			/// Adds a base tag inside the head (or in front of the html when there is no head),
+			/// unless the html has one already.
+			/// </summary>
+			internal static string InsertBaseTag(string baseUrl, string html)
+			{
+				if (baseUrl == null || html == null || Regex.IsMatch(html, @"<base\b", RegexOptions.IgnoreCase))
+				{
+					return html;
+				}
+				string baseTag = "<base href=\"" + baseUrl + "\">";
+				Match head = Regex.Match(html, @"<head\b[^>]*>", RegexOptions.IgnoreCase);
+				return head.Success ? html.Insert(head.Index + head.Length, baseTag) : baseTag + html;
+			}
+
+			internal static string NormalizeTextFromHTML(string baseUrl, string text) { return InsertBaseTag(baseUrl, text); }
+
+			internal static string LocalFilePath(string fileUrl) { return new Uri(fileUrl).LocalPath; }
+
+			/// <summary>
+			/// Renders a control to a string.
+			/// </summary>
+			internal static string RenderControl(Control control)
+			{
+				System.IO.StringWriter stringWriter = new System.IO.StringWriter();
+				HtmlTextWriter htmlWriter = new HtmlTextWriter(stringWriter);
+				control.RenderControl(htmlWriter);
+				htmlWriter.Flush();
+				return stringWriter.ToString();
+			}
+
+			internal static string GetControlContent(Control control) { return RenderControl(control); }
+
+			/// <summary>
+			/// Downloads a url. The file name comes from Content-Disposition, else from the last
+			/// path segment, else from the host, so it is never empty.
+			/// </summary>
+			internal static byte[] GetHttpResponse(string url, out string fileName)
+			{
+				System.Net.WebClient client = new System.Net.WebClient();
+				byte[] data = client.DownloadData(url);
+				fileName = null;
+				try
+				{
+					fileName = new System.Net.Mime.ContentDisposition(client.ResponseHeaders["Content-Disposition"]).FileName;
+				}
+				catch
+				{
+				}
+				Uri uri = new Uri(url);
+				if (fileName == null || fileName.Length == 0)
+				{
+					fileName = GetFileName(uri.AbsolutePath);
+				}
+				if (fileName.Length == 0)
+				{
+					fileName = uri.Host;
+				}
+				return data;
+			}
+
+			/// <summary>
+			/// One item for each url(...) or @import in the css. Never null.
+			/// </summary>
+			internal static StyleSheetCollector GetUrlsFromCss(string css)
+			{
+				StyleSheetCollector urls = new StyleSheetCollector();
+				for (Match m = RegexPatterns.Url.Match(css == null ? string.Empty : css); m.Success; m = m.NextMatch())
+				{
+					urls.Add(m.Groups["Url"].Value, m.Value);
+				}
+				return urls;
+			}
+
+			/// <summary>
+			/// Resolves each collected url and, unless !isRelative, downloads it (local files only
+			/// with AllowFileScheme). Failures are added to errors and the item is left without data;
+			/// nothing is thrown. Urls of other schemes (cid:, data:) are skipped.
+			/// </summary>
+			internal static EmbedItem[] CollectImages(StyleSheetCollector sheets, Uri baseUrl, out string errors, bool isRelative, HtmlUtility utility)
+			{
+				errors = string.Empty;
+				ArrayList images = new ArrayList();
+				foreach (EmbedItem item in sheets)
+				{
+					try
+					{
+						Uri location = new Uri(baseUrl, item.OriginalUrl);
+						if (location.Scheme != Uri.UriSchemeHttp && location.Scheme != Uri.UriSchemeHttps && !location.IsFile)
+						{
+							continue;
+						}
+						item.Location = location.ToString();
+						item.Name = GetFileName(location.AbsolutePath);
+						images.Add(item);
+						if (isRelative && location.IsFile)
+						{
+							if (!utility.AllowFileScheme)
+							{
+								throw new EmailException("AllowFileScheme is off and cannot download content from " + item.Location);
+							}
+							item.ContentType = GetMimeType(System.IO.Path.GetExtension(item.Name));
+							item.Data = System.IO.File.ReadAllBytes(location.LocalPath);
+						}
+						else if (isRelative)
+						{
+							item.Data = utility.DownloadBytes(item.Location, ref item.ContentType, null);
+						}
+					}
+					catch (Exception ex)
+					{
+						errors += "Failed to download image " + item.OriginalUrl + ": " + ex.Message + Environment.NewLine;
+					}
+				}
+				return (EmbedItem[])images.ToArray(typeof(EmbedItem));
+			}
+
+			/// <summary>
+			/// The same, for the url() values in html or css and, unless isParentResource (a sheet
+			/// or a style block), for the src and background attributes of the image-bearing tags.
+			/// </summary>
+			internal static EmbedItem[] CollectImages(string html, Uri baseUrl, out string errors, bool isRelative, HtmlUtility utility, bool isParentResource)
+			{
+				StyleSheetCollector sources = new StyleSheetCollector();
+				for (Match m = RegexPatterns.StyleUrl.Match(html); m.Success; m = m.NextMatch())
+				{
+					sources.Add(m.Groups[StringDecoder.Decode("ᓌᓜᓜᓞᓛᓕ")].Value, m.Value);
+				}
+				string[] imageTags = { "img", StringDecoder.Decode("ᓋᓘᓍᓢ"), StringDecoder.Decode("ᓝᓍ"), StringDecoder.Decode("ᓝᓑ"), StringDecoder.Decode("ᓝᓊᓋᓕᓎ"), StringDecoder.Decode("ᓒᓖᓊᓐᓎ"), StringDecoder.Decode("ᓒᓗᓙᓞᓝ") };
+				foreach (Match m in MailPatterns.HtmlTagMatcher.Matches(isParentResource ? string.Empty : html))
+				{
+					if (Array.IndexOf(imageTags, m.Groups[StringDecoder.Decode("ᓝᓊᓐᓗᓊᓖᓎ")].Value.ToLower().Trim()) < 0)
+					{
+						continue;
+					}
+					CaptureCollection names = m.Groups[StringDecoder.Decode("ᓊᓝᓝᒷᓊᓖᓎ")].Captures;
+					for (int j = 0; j < names.Count; j++)
+					{
+						string name = names[j].Value.ToLower();
+						string value = TrimQuotes(m.Groups[StringDecoder.Decode("ᓊᓝᓝᒿᓊᓕᓞᓎ")].Captures[j].Value.Trim());
+						if ((name == StringDecoder.Decode("ᓜᓛᓌ") || name == StringDecoder.Decode("ᓋᓊᓌᓔᓐᓛᓘᓞᓗᓍ")) && value.Length > 0)
+						{
+							sources.Add(value, m.Value);
+						}
+					}
+				}
+				return CollectImages(sources, baseUrl, out errors, isRelative, utility);
+			}
 		}
 
 		/// <summary>
-		/// Patterns that the HTML and MHT utilities share.
+		/// Patterns that the HTML and MHT utilities share. Group names are the ones their callers read.
 		/// </summary>
 		internal static class RegexPatterns
 		{
-			internal static readonly Regex Url = null;
-			internal static readonly Regex StyleUrl = null;
-			internal static readonly Regex HtmlCss = null;
-			internal static readonly Regex StyleBlock = null;
-			internal static readonly Regex CommentBlock = null;
-			internal static readonly Regex AnchorHref = null;
+			private const RegexOptions PatternOptions = RegexOptions.IgnoreCase | RegexOptions.Singleline;
+			internal static readonly Regex Url = new Regex(@"url\(\s*['""]?(?<Url>[^'"")]+?)['""]?\s*\)|@import\s+['""](?<Url>[^'""]+)['""]", PatternOptions);
+			internal static readonly Regex StyleUrl = new Regex(@"url\(\s*['""]?(?<" + StringDecoder.Decode("ᓌᓜᓜᓞᓛᓕ") + @">[^'"")]+?)['""]?\s*\)", PatternOptions);
+			internal static readonly Regex HtmlCss = new Regex(@"<style\b[^>]*>(?<" + StringDecoder.Decode("ᓜᓝᓢᓕᓎᓌᓘᓗᓝᓎᓗᓝᓜ") + @">.*?)</style\s*>", PatternOptions);
+			internal static readonly Regex StyleBlock = HtmlCss;
+			internal static readonly Regex CommentBlock = new Regex(@"<!--.*?-->", PatternOptions);
+			internal static readonly Regex AnchorHref = new Regex(@"<a\b[^>]*?\bhref\s*=\s*['""]?(?<" + StringDecoder.Decode("ᓑᓛᓎᓏ") + @">[^'""\s>]*)", PatternOptions);
 		}
 	}
 }
