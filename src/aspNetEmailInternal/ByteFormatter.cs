@@ -184,7 +184,7 @@ namespace aspNetEmailInternal
 			private static readonly Regex SelectTag = new Regex(@"<select\b[^>]*>.*?</select\s*>", PatternOptions);
 			private static readonly Regex OptionTag = new Regex(@"<option\b([^>]*)>([^<]*)", PatternOptions);
 			private static readonly Regex TextAreaTag = new Regex(@"<textarea\b[^>]*>(.*?)</textarea\s*>", PatternOptions);
-			private static readonly Regex InputValue = new Regex(@"<input\b[^>]*?(\bvalue\s*=\s*(""(?<v>[^""]*)""|'(?<v>[^']*)'|(?<v>[^\s>]*)))?[^>]*>", PatternOptions);
+			private static readonly Regex InputValue = new Regex(@"<input\b([^>]*?\bvalue\s*=\s*(""(?<v>[^""]*)""|'(?<v>[^']*)'|(?<v>[^\s>]*)))?[^>]*>", PatternOptions);
 			private static readonly Regex AnchorTag = new Regex(@"<a\b[^>]*>(.*?)</a\s*>", PatternOptions);
 			private static readonly HtmlRemovalOptions[] removalFlags = { HtmlRemovalOptions.HtmlComments, HtmlRemovalOptions.Scripts, HtmlRemovalOptions.AppletTag, HtmlRemovalOptions.ParamTag, HtmlRemovalOptions.EmbedTag,
 				HtmlRemovalOptions.ObjectTag, HtmlRemovalOptions.IFrame, HtmlRemovalOptions.FrameSet, HtmlRemovalOptions.FrameTag, HtmlRemovalOptions.ViewState, HtmlRemovalOptions.EventTarget, HtmlRemovalOptions.EventArgument,
@@ -262,16 +262,15 @@ namespace aspNetEmailInternal
 			/// </summary>
 			private static string SelectedText(Match select)
 			{
-				string text = string.Empty;
 				MatchCollection options = OptionTag.Matches(select.Value);
-				for (int i = options.Count - 1; i >= 0; i--)
+				for (int i = 0; i < options.Count; i++)
 				{
-					if (i == 0 || Regex.IsMatch(options[i].Groups[1].Value, @"\bselected\b", RegexOptions.IgnoreCase))
+					if (Regex.IsMatch(options[i].Groups[1].Value, @"\bselected\b", RegexOptions.IgnoreCase))
 					{
-						text = options[i].Groups[2].Value.Trim();
+						return options[i].Groups[2].Value.Trim();
 					}
 				}
-				return text;
+				return options.Count > 0 ? options[0].Groups[2].Value.Trim() : string.Empty;
 			}
 
 			/// <summary>

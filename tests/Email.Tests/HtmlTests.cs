@@ -47,14 +47,178 @@ namespace Email.Tests
 			Directory.Delete(folder, true);
 		}
 
-		[Fact]
-		public void Smoke()
+		private HtmlUtility Loaded()
 		{
-			HtmlUtility u = new HtmlUtility();
-			u.LoadString(Page, host.Url("index.html"));
-			u.CssOption = CssOption.EmbedLinkedSheets;
-			u.Render(EmbedImageOption.ConvertToAbsoluteUrl);
-			File.WriteAllText("/tmp/smoke.txt", u.RenderedHtmlContent + "\n----\n" + u.EmbeddedImages.Length + "\n" + u.HtmlTitle() + "|" + u.MetaTag("keywords") + "\n" + u.ToPlainText());
+			HtmlUtility utility = new HtmlUtility();
+			utility.LoadString(Page, host.Url("index.html"));
+			return utility;
+		}
+
+		[Fact]
+		public void RenderMakesImagesAbsoluteAndInlinesLinkedSheets()
+		{
+			HtmlUtility utility = Loaded();
+			string src = null;
+			utility.ParseHtmlTag += delegate(object sender, ParseHtmlTagEventArgs e) { if (e.Name == "img") { src = e.Attributes()["src"]; } };
+			utility.CssOption = CssOption.EmbedLinkedSheets;
+			utility.Render(EmbedImageOption.ConvertToAbsoluteUrl);
+			string html = utility.RenderedHtmlContent;
+
+			Assert.Equal("img/logo.gif", src);
+			Assert.Contains("<head><base href=\"" + host.Url("") + "\">", html);
+			Assert.Contains("<img src=\"" + host.Url("img/logo.gif") + "\"", html);
+			// The linked sheet is inlined, its url() resolved against the sheet's own folder.
+			Assert.DoesNotContain("<link", html);
+			Assert.Contains("h1 { background: url(" + host.Url("img/head.gif") + "); }</style>", html);
+			Assert.Contains("body { background: url(" + host.Url("img/back.gif") + "); }", html);
+			Assert.DoesNotContain("<script", html);
+			Assert.Contains("Caf&eacute;", html);
+			Assert.Empty(utility.EmbeddedImages);
+		}
+
+		[Fact]
+		public void CssConvertToAbsoluteUrlAndImportCss()
+		{
+			HtmlUtility utility = Loaded();
+			utility.HtmlEncodeOption = HtmlEncodeOption.NumberedCodes;
+			utility.CssOption = CssOption.ConvertToAbsoluteUrl;
+			Assert.True(utility.ImportCss(host.Url("css/site.css")));
+			utility.Render(EmbedImageOption.ConvertToAbsoluteUrl);
+			string html = utility.RenderedHtmlContent;
+
+			Assert.Contains("<link rel=\"stylesheet\" type=\"text/css\" href=\"" + host.Url("css/site.css") + "\">", html);
+			Assert.Contains("<style type=\"text/css\" id=\"ImportedStyleSheet\">h1 { background: url(" + host.Url("img/head.gif") + "); }</style>", html);
+			Assert.Contains("Caf&#233;", html);
+		}
+
+		[Fact]
+		public void LoadFileStringAndControl()
+		{
+			string path = Path.Combine(folder, "index.html");
+			HtmlUtility utility = new HtmlUtility();
+			utility.LoadFile(path);
+			Assert.EndsWith(Path.GetFileName(folder) + "/", utility.UrlContentBase);
+			Assert.Equal("Test Page", utility.HtmlTitle());
+
+			utility = new HtmlUtility();
+			utility.LoadFile(path, host.Url("index.html"));
+			utility.Render();
+			Assert.Contains("<base href=\"" + host.Url("") + "\">", utility.RenderedHtmlContent);
+
+			utility = new HtmlUtility();
+			utility.LoadControl(new System.Web.UI.LiteralControl("<p>from a control</p>"), host.Url("x/page.aspx"));
+			utility.LoadString("<p>appended</p>", null, true);
+			Assert.Equal("<p>from a control</p><p>appended</p>", utility.RawHtmlContent);
+			Assert.Equal(host.Url("x/"), utility.UrlContentBase);
+		}
+
+		[Fact]
+		public void SmallHttpJobs()
+		{
+			HtmlUtility utility = Loaded();
+			Assert.True(utility.IsAlive(host.Url("index.html")));
+			Assert.False(utility.IsAlive(host.Url("missing.html")));
+			string type;
+			Assert.Equal(Gif, utility.HttpData(host.Url("img/logo.gif"), null, out type));
+			Assert.Equal("image/gif", type);
+			Assert.Equal("Test Page", utility.HtmlTitle());
+			Assert.Equal("alpha, beta", utility.MetaTag("Keywords"));
+			Assert.Equal(string.Empty, utility.MetaTag("author"));
+
+			string saved = Path.Combine(folder, "saved.txt");
+			utility.Save(saved, MailFormat.Text);
+			Assert.Contains("Hello", File.ReadAllText(saved));
+			Assert.DoesNotContain("<", File.ReadAllText(saved));
+		}
+
+		[Fact]
+		public void HtmlToPlainText()
+		{
+			string html = "<p>See <a href=\"docs/a.html\">the docs</a> now.</p>"
+				+ "<select name=\"s\"><option>one</option><option selected>two</option></select>"
+				+ "<input type=\"text\" name=\"i\" value=\"typed\"><textarea>area</textarea><input type=\"hidden\" value=\"secret\">";
+			Assert.Equal("See the docs now.", EmailMessage.HtmlToPlainText(html.Substring(0, html.IndexOf("</p>") + 4)));
+
+			HtmlRemovalOptions options = HtmlRemovalOptions.All | HtmlRemovalOptions.InputHiddenTag | HtmlRemovalOptions.AnchorTagHrefInBrackets
+				| HtmlRemovalOptions.ReplaceSelectTagWithSelectedText | HtmlRemovalOptions.ReplaceInputTextAreaWithValue;
+			string text = EmailMessage.HtmlToPlainText(html, options, new Uri(host.Url("site/")));
+			Assert.Equal("See the docs (" + host.Url("site/docs/a.html") + ") now.twotypedarea", text);
+
+			HtmlUtility utility = Loaded();
+			Assert.Equal(host.Url("other.html"), utility.ToPlainText("<a href=\"other.html\">x</a>", HtmlRemovalOptions.AnchorTagReplaceWithHref));
+			MimeBodyPart part = utility.ToPlainTextPart();
+			Assert.Equal(MailFormat.Text, part.BodyFormat);
+			Assert.StartsWith("Hello", part.Body);
+			Assert.Contains("Caf\u00e9 other page", part.Body);
+		}
+
+		[Fact]
+		public void FormIsLoadedAndSubmitted()
+		{
+			int port = HttpHost.FreePort();
+			File.WriteAllText(Path.Combine(folder, "form.html"), "<html><body><form method=\"post\" action=\"http://127.0.0.1:" + port + "/submit\">"
+				+ "<input type=\"text\" name=\"q\" value=\"a&amp;b\"><input type=\"hidden\" name=\"h\" value=\"1\">"
+				+ "<input type=\"checkbox\" name=\"c\" checked><input type=\"checkbox\" name=\"d\"></form></body></html>");
+			System.Net.HttpListener listener = new System.Net.HttpListener();
+			listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+			listener.Start();
+			try
+			{
+				string received = null;
+				listener.BeginGetContext(delegate(IAsyncResult ar)
+				{
+					System.Net.HttpListenerContext context = listener.EndGetContext(ar);
+					received = context.Request.HttpMethod + " " + new StreamReader(context.Request.InputStream).ReadToEnd();
+					byte[] reply = Encoding.ASCII.GetBytes("<html>thanks</html>");
+					context.Response.OutputStream.Write(reply, 0, reply.Length);
+					context.Response.Close();
+				}, null);
+
+				HtmlFormUtility form = new HtmlFormUtility(new HtmlUtility());
+				form.LoadForm(host.Url("form.html"));
+				Assert.Equal("a%26b", form.FormValues["q"]);
+				form.AddFormValue("h", "2");
+				form.Submit();
+
+				Assert.Equal("POST q=a%26b&h=2&c=on", received);
+				Assert.Equal("<html>thanks</html>", form.RawText);
+			}
+			finally
+			{
+				listener.Close();
+			}
+		}
+
+		[Fact]
+		public void MissingPageAndBrokenImageTakeTheErrorPath()
+		{
+			HtmlUtility utility = new HtmlUtility();
+			Assert.Throws<EmailException>(() => utility.LoadUrl(host.Url("missing.html")));
+
+			utility.LoadString("<img src=\"img/none.gif\">", host.Url("index.html"));
+			EmailException error = Assert.Throws<EmailException>(() => utility.Render(EmbedImageOption.ContentLocation));
+			Assert.Contains("img/none.gif", error.Message);
+			Assert.Contains("img/none.gif", utility.RenderedHtmlContent);
+
+			EmailMessage message = new EmailMessage();
+			message.ThrowException = false;
+			utility = new HtmlUtility(message);
+			utility.LoadUrl(host.Url("missing.html"));
+			Assert.Null(utility.RawHtmlContent);
+			Assert.Contains("404", message.LastException().Message);
+		}
+
+		[Fact]
+		public void MessageBodyFromUrl()
+		{
+			EmailMessage message = new EmailMessage();
+			Assert.True(message.GetBodyFromURL(host.Url("index.html")));
+			Assert.Contains("<head><base href=\"" + host.Url("") + "\"><title>Test Page</title>", message.Body);
+			Assert.DoesNotContain("<script", message.Body);
+			Assert.Equal(host.Url(""), message.UrlContentBase);
+
+			Assert.True(message.AppendBodyFromUrl(host.Url("frame.html")));
+			Assert.EndsWith("<img src=\"img/logo.gif\"></body></html>", message.Body);
 		}
 	}
 }
