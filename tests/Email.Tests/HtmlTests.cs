@@ -77,6 +77,33 @@ namespace Email.Tests
 		}
 
 		[Fact]
+		public void RenderEmbedsImagesAndBuildsMessages()
+		{
+			HtmlUtility utility = Loaded();
+			utility.Render(EmbedImageOption.ContentId);
+			Assert.Equal(2, utility.EmbeddedImages.Length);
+			Assert.Contains("<img src=\"cid:image_0000\"", utility.RenderedHtmlContent);
+			Assert.Contains("url(cid:image_0001)", utility.RenderedHtmlContent);
+			EmailMessage message = utility.ToEmailMessage();
+			Assert.Equal(2, message.MimeBodyParts.Count);
+			Assert.Equal(2, message.EmbeddedObjects.Count);
+			Assert.Equal("image_0000", ((EmbeddedObject)message.EmbeddedObjects[0]).ContentID);
+
+			utility = Loaded();
+			utility.Render(EmbedImageOption.ContentLocation);
+			EmbeddedObject logo = utility.EmbeddedImages[0];
+			Assert.Equal(host.Url("img/logo.gif"), logo.ContentLocation);
+			Assert.Equal("image/gif", logo.ContentType);
+			Assert.Equal("logo.gif", logo.Name);
+			Assert.Contains("<img src=\"" + host.Url("img/logo.gif") + "\"", utility.RenderedHtmlContent);
+
+			message = HtmlUtility.ParseFile(Path.Combine(folder, "index.html"), host.Url("index.html"), EmbedImageOption.ContentId);
+			Assert.Equal(2, message.EmbeddedObjects.Count);
+			Assert.Contains("cid:image_0000", message.HtmlBodyPart);
+			Assert.StartsWith("Hello", message.TextBodyPart);
+		}
+
+		[Fact]
 		public void CssConvertToAbsoluteUrlAndImportCss()
 		{
 			HtmlUtility utility = Loaded();
@@ -124,6 +151,10 @@ namespace Email.Tests
 			Assert.Equal("Test Page", utility.HtmlTitle());
 			Assert.Equal("alpha, beta", utility.MetaTag("Keywords"));
 			Assert.Equal(string.Empty, utility.MetaTag("author"));
+
+			EmbeddedObject downloaded = utility.DownloadEmbeddedObject(host.Url("img/logo.gif"));
+			Assert.Equal("logo.gif", downloaded.Name);
+			Assert.Equal(Convert.ToBase64String(Gif), downloaded.Contents.Replace("\r\n", ""));
 
 			string saved = Path.Combine(folder, "saved.txt");
 			utility.Save(saved, MailFormat.Text);
@@ -219,6 +250,53 @@ namespace Email.Tests
 
 			Assert.True(message.AppendBodyFromUrl(host.Url("frame.html")));
 			Assert.EndsWith("<img src=\"img/logo.gif\"></body></html>", message.Body);
+		}
+
+		[Fact]
+		public void MhtArchives()
+		{
+			HtmlUtility utility = Loaded();
+			utility.HtmlRemovalOptions = HtmlRemovalOptions.None;
+			utility.OverrideScriptRemoval = true;
+			string mht = utility.ToMHTString();
+			Assert.Contains("Content-Location: " + host.Url("index.html"), mht);
+			// Every resource, the frame's own image too, becomes a part that the html points at by cid.
+			Assert.Contains("<img src=3D\"cid:image_0001\"", mht);
+			Assert.Contains("background: url(cid:image_0000)", mht);
+			Assert.Contains("href=3D\"cid:CSS_0002\">", mht);
+			Assert.Contains("Content-Id: <CSS_0002>\r\n\r\nh1 { background: url(../img/head.gif); }", mht);
+			Assert.Contains("src=3D\"cid:script_0003\"></script>", mht);
+			Assert.Contains("Content-Location: " + host.Url("app.js") + "\r\n\r\nvar a = 1;", mht);
+			Assert.Contains("<iframe src=3D\"cid:IFRAME_0005\">", mht);
+			Assert.Contains("Content-Id: <IFRAME_0005>\r\n\r\n<html><body><img src=3D\"cid:image_0004\"></body></html>", mht);
+			Assert.Equal(Page, utility.RawHtmlContent);
+
+			byte[] zipped = utility.ToMHTBytes(Encoding.UTF8, true, "page.mht");
+			using (System.IO.Compression.ZipArchive zip = new System.IO.Compression.ZipArchive(new MemoryStream(zipped)))
+			{
+				Assert.Equal("page.mht", zip.Entries[0].FullName);
+				Assert.Contains("cid:image_0000", new StreamReader(zip.Entries[0].Open()).ReadToEnd());
+			}
+			string file = Path.Combine(folder, "page.mht");
+			utility.ToMHTFile(file, Encoding.ASCII, true);
+			Assert.Equal(zipped.Length, File.ReadAllBytes(file).Length);
+			MemoryStream stream = new MemoryStream();
+			utility.WriteMHTStream(stream);
+			Assert.Contains("cid:image_0000", Encoding.ASCII.GetString(stream.ToArray()));
+		}
+
+		[Fact]
+		public void MessageBodyFromFileAndControl()
+		{
+			EmailMessage message = new EmailMessage();
+			Assert.True(message.AppendBodyFromFile(Path.Combine(folder, "frame.html")));
+			Assert.True(message.AppendControlToBody(new System.Web.UI.LiteralControl("<b>ctl</b>"), "<body>"));
+			Assert.Equal("<html><b>ctl</b><img src=\"img/logo.gif\"></body></html>", message.Body);
+			Assert.Equal(MailFormat.Html, message.BodyFormat);
+
+			message.ThrowException = false;
+			Assert.False(message.AppendBodyFromFile(Path.Combine(folder, "none.html")));
+			Assert.Contains("none.html", message.LastException().Message);
 		}
 	}
 }
