@@ -155,6 +155,9 @@ namespace Email.Tests
 			EmbeddedObject downloaded = utility.DownloadEmbeddedObject(host.Url("img/logo.gif"));
 			Assert.Equal("logo.gif", downloaded.Name);
 			Assert.Equal(Convert.ToBase64String(Gif), downloaded.Contents.Replace("\r\n", ""));
+			downloaded = new EmbeddedObject();
+			downloaded.Load(host.Url("img/logo.gif?v=1"), true);
+			Assert.Equal("image/gif", downloaded.ContentType);
 
 			string saved = Path.Combine(folder, "saved.txt");
 			utility.Save(saved, MailFormat.Text);
