@@ -58,6 +58,7 @@ namespace Email.Tests
 		public void RenderMakesImagesAbsoluteAndInlinesLinkedSheets()
 		{
 			HtmlUtility utility = Loaded();
+			utility.LoadString("<style>@import \"css/site.css\";</style>", null, true);
 			string src = null;
 			utility.ParseHtmlTag += delegate(object sender, ParseHtmlTagEventArgs e) { if (e.Name == "img") { src = e.Attributes()["src"]; } };
 			utility.CssOption = CssOption.EmbedLinkedSheets;
@@ -69,6 +70,8 @@ namespace Email.Tests
 			Assert.Contains("<img src=\"" + host.Url("img/logo.gif") + "\"", html);
 			// The linked sheet is inlined, its url() resolved against the sheet's own folder.
 			Assert.DoesNotContain("<link", html);
+			Assert.DoesNotContain("@import", html);
+			Assert.EndsWith("</html><style type=\"text/css\" id=\"ImportedStyleSheet\">h1 { background: url(" + host.Url("img/head.gif") + "); }</style>", html);
 			Assert.Contains("h1 { background: url(" + host.Url("img/head.gif") + "); }</style>", html);
 			Assert.Contains("body { background: url(" + host.Url("img/back.gif") + "); }", html);
 			Assert.DoesNotContain("<script", html);
@@ -109,11 +112,13 @@ namespace Email.Tests
 			HtmlUtility utility = Loaded();
 			utility.HtmlEncodeOption = HtmlEncodeOption.NumberedCodes;
 			utility.CssOption = CssOption.ConvertToAbsoluteUrl;
+			utility.LoadString("<style>@import \"css/site.css\";</style>", null, true);
 			Assert.True(utility.ImportCss(host.Url("css/site.css")));
 			utility.Render(EmbedImageOption.ConvertToAbsoluteUrl);
 			string html = utility.RenderedHtmlContent;
 
 			Assert.Contains("<link rel=\"stylesheet\" type=\"text/css\" href=\"" + host.Url("css/site.css") + "\">", html);
+			Assert.Contains("<style>@import \"" + host.Url("css/site.css") + "\";</style>", html);
 			Assert.Contains("<style type=\"text/css\" id=\"ImportedStyleSheet\">h1 { background: url(" + host.Url("img/head.gif") + "); }</style>", html);
 			Assert.Contains("Caf&#233;", html);
 		}
