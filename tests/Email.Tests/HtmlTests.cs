@@ -306,5 +306,70 @@ namespace Email.Tests
 			Assert.False(message.AppendBodyFromFile(Path.Combine(folder, "none.html")));
 			Assert.Contains("none.html", message.LastException().Message);
 		}
+
+		[Fact]
+		public void LoadUrlJobsAndSendWebPage()
+		{
+			HtmlUtility utility = new HtmlUtility();
+			utility.LoadUrl(host.Url("index.html"));
+			Assert.Equal(Page, utility.RawHtmlContent);
+			Assert.Equal(host.Url(""), utility.UrlContentBase);
+			Assert.Equal(host.Url("index.html"), utility.ContentLocation);
+
+			EmailMessage message = HtmlUtility.ParseUrl(host.Url("index.html"), EmbedImageOption.ContentId);
+			Assert.Equal(2, message.EmbeddedObjects.Count);
+			Assert.Contains("<img src=\"cid:image_0000\"", message.HtmlBodyPart);
+
+			message = new EmailMessage();
+			Assert.True(message.AppendBodyFromUrl(host.Url("index.html"), true, true));
+			Assert.Equal(MailFormat.Html, message.BodyFormat);
+			Assert.Contains("<img src=\"" + host.Url("img/logo.gif") + "\"", message.Body);
+			Assert.Equal(2, message.EmbeddedObjects.Count);
+			Assert.Equal(2, new MimeBodyPart("").AppendBodyFromUrl(host.Url("index.html"), true, true).Length);
+
+			using (SmtpHost smtp = SmtpHost.Start())
+			{
+				Assert.True(EmailMessage.SendWebPage("from@example.test", "to@example.test", "Page", smtp.Server, host.Url("index.html"), true, true));
+				Received received = smtp.Messages()[0];
+				Assert.Equal("Page", received.HeaderValue("Subject"));
+				Assert.Contains("<h1>Hello</h1>", received.FirstPart("text/html").Text);
+				Assert.NotNull(received.FirstPart("image/gif"));
+			}
+		}
+
+		[Fact]
+		public void MhtArchiveBecomesMessage()
+		{
+			string site = "http://site.test/";
+			string archive = "From: <Saved by a browser>\r\nSubject: Test Page\r\nMIME-Version: 1.0\r\n"
+				+ "Content-Type: multipart/related; type=\"text/html\"; boundary=\"B\"\r\n\r\n"
+				+ "--B\r\nContent-Type: text/html; charset=\"utf-8\"\r\nContent-Transfer-Encoding: quoted-printable\r\nContent-Location: " + site + "index.html\r\n\r\n"
+				+ "<html><head><link rel=3D\"stylesheet\" href=3D\"css/site.css\"><script src=3D\"app.js\"></script></head>"
+				+ "<body><img src=3D\"img/logo.gif\"><p>Hello</p></body></html>\r\n"
+				+ "--B\r\nContent-Type: image/gif\r\nContent-Transfer-Encoding: base64\r\nContent-Location: " + site + "img/logo.gif\r\n\r\n" + Convert.ToBase64String(Gif) + "\r\n"
+				+ "--B\r\nContent-Type: text/css\r\nContent-Location: " + site + "css/site.css\r\n\r\nh1 { color: red; }\r\n"
+				+ "--B\r\nContent-Type: application/javascript\r\nContent-Location: " + site + "app.js\r\n\r\nvar a = 1;\r\n--B--\r\n";
+			File.WriteAllText(Path.Combine(folder, "page.mht"), archive);
+
+			MhtUtility mht = new MhtUtility();
+			mht.EmbedImageOption = EmbedImageOption.ContentId;
+			mht.LoadFile(Path.Combine(folder, "page.mht"));
+			EmailMessage message = mht.ToEmailMessage();
+			EmbeddedObject logo = (EmbeddedObject)Assert.Single(message.EmbeddedObjects);
+			Assert.Equal("logo.gif", logo.Name);
+			string html = ((MimeBodyPart)message.MimeBodyParts[1]).Body;
+			Assert.Contains("<img src=\"cid:" + logo.ContentID + "\">", html);
+			Assert.Contains("<style type=\"text/css\">\r\n<!--\r\nh1 { color: red; }", html);
+			Assert.DoesNotContain("<script", html);
+			Assert.Equal("Hello", ((MimeBodyPart)message.MimeBodyParts[0]).Body);
+
+			foreach (Action<MhtUtility> load in new Action<MhtUtility>[] { m => m.LoadUrl(host.Url("page.mht")), m => m.LoadString(archive), m => m.LoadData(Encoding.ASCII.GetBytes(archive)) })
+			{
+				mht = new MhtUtility();
+				load(mht);
+				mht.Render();
+				Assert.Contains("h1 { color: red; }", ((MimeBodyPart)mht.ToEmailMessage().MimeBodyParts[1]).Body);
+			}
+		}
 	}
 }
