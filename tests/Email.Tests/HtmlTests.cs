@@ -340,26 +340,29 @@ namespace Email.Tests
 		[Fact]
 		public void MhtArchiveBecomesMessage()
 		{
-			string site = "http://site.test/";
-			string archive = "From: <Saved by a browser>\r\nSubject: Test Page\r\nMIME-Version: 1.0\r\n"
-				+ "Content-Type: multipart/related; type=\"text/html\"; boundary=\"B\"\r\n\r\n"
+			// Parts located under the placeholder base that MhtUtility resolves against.
+			string site = "http://tempuri.org/resources/";
+			string gif = "Content-Type: image/gif\r\nContent-Transfer-Encoding: base64\r\nContent-Location: " + site + "img/{0}.gif\r\n\r\n{1}\r\n--B\r\n";
+			string archive = "Subject: Test Page\r\nMIME-Version: 1.0\r\nContent-Type: multipart/related; type=\"text/html\"; boundary=\"B\"\r\n\r\n"
 				+ "--B\r\nContent-Type: text/html; charset=\"utf-8\"\r\nContent-Transfer-Encoding: quoted-printable\r\nContent-Location: " + site + "index.html\r\n\r\n"
 				+ "<html><head><link rel=3D\"stylesheet\" href=3D\"css/site.css\"><script src=3D\"app.js\"></script></head>"
-				+ "<body><img src=3D\"img/logo.gif\"><p>Hello</p></body></html>\r\n"
-				+ "--B\r\nContent-Type: image/gif\r\nContent-Transfer-Encoding: base64\r\nContent-Location: " + site + "img/logo.gif\r\n\r\n" + Convert.ToBase64String(Gif) + "\r\n"
-				+ "--B\r\nContent-Type: text/css\r\nContent-Location: " + site + "css/site.css\r\n\r\nh1 { color: red; }\r\n"
-				+ "--B\r\nContent-Type: application/javascript\r\nContent-Location: " + site + "app.js\r\n\r\nvar a = 1;\r\n--B--\r\n";
+				+ "<body><img src=3D\"img/logo.gif\"><p>Hello</p></body></html>\r\n--B\r\n"
+				+ string.Format(gif, "logo", Convert.ToBase64String(Gif)) + string.Format(gif, "unused", "R0lGODlh")
+				+ "Content-Type: text/css\r\nContent-Location: " + site + "css/site.css\r\n\r\nh1 { color: red; }\r\n--B\r\n"
+				+ "Content-Type: application/javascript\r\nContent-Location: " + site + "app.js\r\n\r\nvar a = 1;\r\n--B--\r\n";
 			File.WriteAllText(Path.Combine(folder, "page.mht"), archive);
 
 			MhtUtility mht = new MhtUtility();
 			mht.EmbedImageOption = EmbedImageOption.ContentId;
+			mht.RemoveUnreferencedImages = true;
 			mht.LoadFile(Path.Combine(folder, "page.mht"));
 			EmailMessage message = mht.ToEmailMessage();
 			EmbeddedObject logo = (EmbeddedObject)Assert.Single(message.EmbeddedObjects);
 			Assert.Equal("logo.gif", logo.Name);
 			string html = ((MimeBodyPart)message.MimeBodyParts[1]).Body;
 			Assert.Contains("<img src=\"cid:" + logo.ContentID + "\">", html);
-			Assert.Contains("<style type=\"text/css\">\r\n<!--\r\nh1 { color: red; }", html);
+			Assert.Contains("<!-- replacing css/site.css-->\r\n<style type=\"text/css\">", html);
+			Assert.DoesNotContain("<link", html);
 			Assert.DoesNotContain("<script", html);
 			Assert.Equal("Hello", ((MimeBodyPart)message.MimeBodyParts[0]).Body);
 
@@ -368,7 +371,8 @@ namespace Email.Tests
 				mht = new MhtUtility();
 				load(mht);
 				mht.Render();
-				Assert.Contains("h1 { color: red; }", ((MimeBodyPart)mht.ToEmailMessage().MimeBodyParts[1]).Body);
+				Assert.Contains("<img src=\"img/logo.gif\">", ((MimeBodyPart)mht.ToEmailMessage().MimeBodyParts[1]).Body);
+				Assert.Equal(2, mht.ToEmailMessage().EmbeddedObjects.Count);
 			}
 		}
 	}
