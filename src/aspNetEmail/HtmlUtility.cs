@@ -1478,7 +1478,7 @@ namespace aspNetEmail
 		    sb.AppendFormat ("{0}\r\n", charSetStr);
 			sb.Append(StringDecoder.Decode("ᒬᓘᓗᓝᓎᓗᓝᒖᒲᒭᒣᒉᒥᓜᓝᓊᓛᓝᓈᓑᓎᓛᓎᒧᑶᑳ"));
 			sb.Append("Content-Transfer-Encoding: Quoted-Printable\r\n");
-			sb.AppendFormat("Content-Location: {0}\r\n", _baseUrl.ToString());
+			sb.AppendFormat("Content-Location: {0}\r\n\r\n", _baseUrl.ToString());
 
 			sb.Append(ConvertHtmlToQuotedPrintableEncoding(orgHtmlText, _encoding));
 			sb.Append("\r\n");
@@ -1498,7 +1498,7 @@ namespace aspNetEmail
 					sb.Append("Content-type:text/html;charset=");	
 					sb.AppendFormat ("{0}\r\n", charSetStr);
 					sb.Append("Content-Transfer-Encoding: Quoted-Printable\r\n");
-					sb.AppendFormat("Content-Location: {0}\r\n", pIO.Url.ToString());
+					sb.AppendFormat("Content-Location: {0}\r\n\r\n", pIO.Url.ToString());
 					sb.Append(ConvertHtmlToQuotedPrintableEncoding(pIO.Html, _encoding));
 					sb.Append("\r\n");
 					sb.Append("\r\n");
@@ -3188,7 +3188,7 @@ namespace aspNetEmail
         /// </summary>
         private string UniqueBoundry()
 		{
-			string sb = "multipart/Related;\r\n\t"
+			string sb = "Content-Type: multipart/Related;\r\n\t"
                 + "Type=\"Multipart/Alternative\"; start=\"{0} CONTENT LOCATION: {2}\"; \r\n\t"
                 + "Boundary=\"{1}\"\r\n\r\n" + "This is a multi-part message in MIME format.\r\n\r\n";
 

@@ -374,6 +374,13 @@ namespace Email.Tests
 				Assert.Contains("<img src=\"img/logo.gif\">", ((MimeBodyPart)mht.ToEmailMessage().MimeBodyParts[1]).Body);
 				Assert.Equal(2, mht.ToEmailMessage().EmbeddedObjects.Count);
 			}
+
+			// An archive the library writes reads back.
+			HtmlUtility utility = new HtmlUtility();
+			utility.LoadString("<html><body><p>Round trip</p></body></html>", host.Url("index.html"));
+			mht = new MhtUtility();
+			mht.LoadString(utility.ToMHTString());
+			Assert.Equal("<html><body><p>Round trip</p></body></html>", ((MimeBodyPart)mht.ToEmailMessage().MimeBodyParts[1]).Body.Trim());
 		}
 	}
 }
