@@ -175,6 +175,7 @@ namespace aspNetEmailInternal
 
 			MimeBodyPart body = new MimeBodyPart(part.GetBodyText(), HasSubtype(part, StringDecoder.Decode("ᒘᓑᓝᓖᓕ")) ? MailFormat.Html : MailFormat.Text);
 			body.CharSet = part.GetCharsetName();
+			body.ContentLocation = part.Location2;
 			return body;
 		}
 
