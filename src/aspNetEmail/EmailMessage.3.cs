@@ -1054,7 +1054,7 @@ namespace aspNetEmail
 		/// <remarks>This method formats the passed in exception and optionally sends an html formatted error report.</remarks>
 		public void FormatException(Exception exception)
 		{
-			this.FormatException(this.BodyFormat, exception, true, new ServerErrorSection[]{ServerErrorSection.RequestInformation, ServerErrorSection.All});
+			this.FormatException(this.BodyFormat, exception, true, new ServerErrorSection[]{ServerErrorSection.All});
 		}
 
 		/// <summary > 
