@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Specialized;
+using System.Configuration;
+using System.Configuration.Internal;
 using System.Data;
 using System.Linq;
 using System.IO;
@@ -17,8 +19,10 @@ namespace Email.Tests
 	/// <summary>
 	/// Error reports and web forms, with an HttpContext built in process from Mono's System.Web.
 	/// </summary>
-	public class ErrorReportTests : IDisposable
+	public class ErrorReportTests : IClassFixture<SmtpHost>, IDisposable
 	{
+		private readonly SmtpHost host;
+
 		const string Url = "http://localhost/page.aspx";
 
 		// Section titles and link markup, through the literals the reporter uses.
@@ -32,8 +36,10 @@ namespace Email.Tests
 			StringDecoder.Decode("ᒼᒮᒻᒿᒮᒻᒉᒿᒪᒻᒲᒪᒫᒵᒮᒼ"), StringDecoder.Decode("ᒪᒹᒹᒵᒲᒬᒪᒽᒲᒸᒷᒉᒲᒷᒯᒸᒻᒶᒪᒽᒲᒸᒷ"),
 			StringDecoder.Decode("ᒬᒪᒬᒱᒮᒉᒲᒷᒯᒸᒻᒶᒪᒽᒲᒸᒷ"), StringDecoder.Decode("ᒼᒮᒼᒼᒲᒸᒷᒉᒲᒷᒯᒸᒻᒶᒪᒽᒲᒸᒷ") };
 
-		public ErrorReportTests()
+		public ErrorReportTests(SmtpHost host)
 		{
+			this.host = host;
+			host.Clear();
 			Licence.Load();
 		}
 
@@ -217,6 +223,89 @@ namespace Email.Tests
 			msg.LoadHtmlForm();
 			Assert.Contains(string.Format(row, "__VIEWSTATE", "vs"), msg.Body);
 			Assert.Contains(string.Format(row, "z", "<b>last</b>"), msg.Body);
+		}
+
+		[Fact]
+		public void FormatExceptionSendsTheReport()
+		{
+			HttpContext context = Page();
+			context.AddError(Thrown());
+			EmailMessage msg = new EmailMessage(host.Server);
+			msg.FromAddress = "site@example.test";
+			msg.To = "admin@example.test";
+			msg.BodyFormat = MailFormat.Html;
+			msg.FormatException();
+			Received r = host.Messages().Single();
+			Assert.Equal(SubjectPrefix + Url, r.HeaderValue("Subject"));
+			string html = r.FirstPart("text/html").Text;
+			Assert.Contains("&lt;boom&gt;", html);
+			Assert.Equal(1, Count(html, RequestTitle));
+		}
+
+		[Fact]
+		public void SendASPNETExceptionWithExplicitServer()
+		{
+			Page();
+			EmailMessage.SendASPNETException(host.Server, "site@example.test", "admin@example.test", "Failed " + StringDecoder.Decode("ᓤᒙᓦ"), MailFormat.Text, Thrown(), ServerErrorSection.Exception, ServerErrorSection.Form);
+			Received r = host.Messages().Single();
+			Assert.Equal(new[] { "admin@example.test" }, r.RcptTos);
+			Assert.Equal("Failed " + Url, r.HeaderValue("Subject"));
+			string text = r.FirstPart("text/plain").Text;
+			Assert.StartsWith(ExceptionTitle, text);
+			Assert.Contains("z: <b>last</b>", text);
+		}
+
+		[Fact]
+		public void SendASPNETExceptionFromAppSettings()
+		{
+			HttpContext context = Page();
+			string prefix = StringDecoder.Decode("ᓎᓖᓊᓒᓕᓖᓎᓜᓜᓊᓐᓎᒗ");
+			NameValueCollection settings = new NameValueCollection();
+			foreach(string keyPrefix in new string[] { "", "site2" })
+			{
+				settings[keyPrefix + prefix + StringDecoder.Decode("ᓜᓎᓛᓟᓎᓛ")] = host.Server;
+				settings[keyPrefix + prefix + StringDecoder.Decode("ᓏᓛᓘᓖᓊᓍᓍᓛᓎᓜᓜ")] = "site@example.test";
+				settings[keyPrefix + prefix + StringDecoder.Decode("ᓝᓘ")] = keyPrefix + "admin@example.test";
+			}
+			settings["site2" + prefix + StringDecoder.Decode("ᓋᓘᓍᓢᓏᓘᓛᓖᓊᓝ")] = "Text";
+			using(new AppSettings(settings))
+			{
+				context.AddError(Thrown());
+				EmailMessage.SendASPNETException();
+				EmailMessage.SendASPNETException("site2", Thrown(), ServerErrorSection.Exception);
+				// The setting the code reads as "do not append" keeps the report from being sent.
+				settings[("site2" + prefix + StringDecoder.Decode("ᒭᓘᒷᓘᓝᒼᓎᓗᓍᒮᓡᓌᓎᓙᓝᓒᓘᓗ")).ToLower()] = "true";
+				EmailMessage.SendASPNETException("site2", Thrown());
+			}
+			Received[] received = host.Messages();
+			Assert.Equal(2, received.Length);
+			Assert.Equal(new[] { "admin@example.test" }, received[0].RcptTos);
+			Assert.Equal(SubjectPrefix + Url, received[0].HeaderValue("Subject"));
+			Assert.Contains(FormTitle, received[0].Parts.First().Text);
+			Assert.Equal(new[] { "site2admin@example.test" }, received[1].RcptTos);
+			Assert.StartsWith(ExceptionTitle, received[1].FirstPart("text/plain").Text);
+		}
+
+		/// <summary>
+		/// Puts appSettings entries in force until disposed, through the config system that Mono's
+		/// ConfigurationManager lets System.Web swap.
+		/// </summary>
+		sealed class AppSettings : IInternalConfigSystem, IDisposable
+		{
+			static readonly MethodInfo change = typeof(ConfigurationManager).GetMethod("ChangeConfigurationSystem", BindingFlags.Static | BindingFlags.NonPublic);
+			readonly IInternalConfigSystem inner;
+			readonly NameValueCollection settings;
+
+			internal AppSettings(NameValueCollection settings)
+			{
+				this.settings = settings;
+				this.inner = (IInternalConfigSystem)change.Invoke(null, new object[] { this });
+			}
+
+			public object GetSection(string name) { return name == "appSettings" ? this.settings : this.inner.GetSection(name); }
+			public void RefreshConfig(string name) { this.inner.RefreshConfig(name); }
+			public bool SupportsUserConfig { get { return this.inner.SupportsUserConfig; } }
+			public void Dispose() { change.Invoke(null, new object[] { this.inner }); }
 		}
 	}
 }
