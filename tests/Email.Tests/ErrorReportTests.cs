@@ -243,6 +243,27 @@ namespace Email.Tests
 		}
 
 		[Fact]
+		public void AttachedExceptionTravelsWithTheReport()
+		{
+			HttpContext.Current = null;
+			EmailMessage msg = new EmailMessage(host.Server);
+			msg.FromAddress = "site@example.test";
+			msg.To = "admin@example.test";
+			msg.FormatException(MailFormat.Text, null, false, true, ServerErrorSection.Exception);
+			Assert.Equal(1, msg.Attachments.Count);
+
+			msg = new EmailMessage(host.Server);
+			msg.FromAddress = "site@example.test";
+			msg.To = "admin@example.test";
+			msg.FormatException(MailFormat.Text, Thrown(), true, true, ServerErrorSection.Exception);
+			Received r = host.Messages().Single();
+			Assert.Equal(2, r.Parts.Count);
+			Part attached = r.Parts[1];
+			string content = attached.Text ?? Encoding.UTF8.GetString(Convert.FromBase64String(attached.Data));
+			Assert.Contains("InvalidOperationException: <boom>", content);
+		}
+
+		[Fact]
 		public void SendASPNETExceptionWithExplicitServer()
 		{
 			Page();
