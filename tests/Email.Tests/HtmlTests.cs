@@ -287,7 +287,8 @@ namespace Email.Tests
 			}
 			string file = Path.Combine(folder, "page.mht");
 			utility.ToMHTFile(file, Encoding.ASCII, true);
-			Assert.Equal(zipped.Length, File.ReadAllBytes(file).Length);
+			using (System.IO.Compression.ZipArchive zip = new System.IO.Compression.ZipArchive(File.OpenRead(file)))
+				Assert.Contains("cid:image_0000", new StreamReader(zip.Entries[0].Open()).ReadToEnd());
 			MemoryStream stream = new MemoryStream();
 			utility.WriteMHTStream(stream);
 			Assert.Contains("cid:image_0000", Encoding.ASCII.GetString(stream.ToArray()));
