@@ -1,27 +1,100 @@
 using System;
+using System.IO;
 using System.Net;
+using System.Net.Security;
 using System.Net.Sockets;
+using System.Security.Authentication;
+using System.Security.Cryptography.X509Certificates;
 
 using aspNetEmail;
 
 namespace aspNetEmailInternal
 {
+	/// <summary>
+	/// The TLS transport behind LoadSslSocket: a TCP socket whose stream StartTLS wraps in an
+	/// SslStream. The handle sets the certificate policy: a RemoteCertificateValidationCallback
+	/// judges the server's certificate (otherwise the system's rules apply), an X509Certificate is
+	/// offered as the client certificate.
+	/// </summary>
 	internal class ExternalSocket : ISocketTransport
 	{
-		internal ExternalSocket(object handle, EmailMessage owner) { throw new NotImplementedException(); }
-		public Socket Socket { get { throw new NotImplementedException(); } }
-		public void Bind(IPEndPoint localEP) { throw new NotImplementedException(); }
-		public void Close() { throw new NotImplementedException(); }
-		public void Connect(string server, int port) { throw new NotImplementedException(); }
-		public void Connect(IPEndPoint remoteEP) { throw new NotImplementedException(); }
-		public string ProxyRemoteHost { get { throw new NotImplementedException(); } set { throw new NotImplementedException(); } }
-		public int ProxyRemotePort { get { throw new NotImplementedException(); } set { throw new NotImplementedException(); } }
-		public bool IsSecure() { throw new NotImplementedException(); }
-		public void InitSocket(AddressFamily addressFamily, SocketType socketType, ProtocolType protocolType, string serverName) { throw new NotImplementedException(); }
-		public void StartTLS() { throw new NotImplementedException(); }
-		public int Send(byte[] buffer, int offset, int size, SocketFlags socketFlags) { throw new NotImplementedException(); }
-		public int Receive(byte[] buffer, int size, SocketFlags socketFlags) { throw new NotImplementedException(); }
-		public void SetSocketOption(SocketOptionLevel optionLevel, SocketOptionName optionName, int optionValue) { throw new NotImplementedException(); }
-		public void FireBeforeSocketSend(byte[] data, int offset, int size) { throw new NotImplementedException(); }
+		private object handle;
+		private EmailMessage owner;
+		private Socket socket;
+		private Stream stream;
+		private string serverName;
+
+		internal ExternalSocket(object handle, EmailMessage owner)
+		{
+			this.handle = handle;
+			this.owner = owner;
+		}
+
+		public Socket Socket { get { return socket; } }
+		public string ProxyRemoteHost { get; set; }
+		public int ProxyRemotePort { get; set; }
+
+		public void Bind(IPEndPoint localEP)
+		{
+			socket.Bind(localEP);
+		}
+
+		public void Close()
+		{
+			stream?.Close();
+			socket.Close();
+		}
+
+		public void Connect(string server, int port)
+		{
+			Connect(new IPEndPoint(DnsResolver.Resolve(server, owner), port));
+		}
+
+		public void Connect(IPEndPoint remoteEP)
+		{
+			socket.Connect(remoteEP);
+			stream = new NetworkStream(socket);
+		}
+
+		public bool IsSecure()
+		{
+			return stream is SslStream;
+		}
+
+		public void InitSocket(AddressFamily addressFamily, SocketType socketType, ProtocolType protocolType, string serverName)
+		{
+			socket = new Socket(addressFamily, socketType, protocolType);
+			this.serverName = serverName;
+		}
+
+		public void StartTLS()
+		{
+			SslStream ssl = new SslStream(stream, false, handle as RemoteCertificateValidationCallback);
+			X509Certificate certificate = handle as X509Certificate;
+			ssl.AuthenticateAsClient(serverName, certificate == null ? null : new X509CertificateCollection(new X509Certificate[] { certificate }), SslProtocols.Tls12, false);
+			stream = ssl;
+		}
+
+		public int Send(byte[] buffer, int offset, int size, SocketFlags socketFlags)
+		{
+			FireBeforeSocketSend(buffer, offset, size);
+			stream.Write(buffer, offset, size);
+			return size;
+		}
+
+		public int Receive(byte[] buffer, int size, SocketFlags socketFlags)
+		{
+			return stream.Read(buffer, 0, size);
+		}
+
+		public void SetSocketOption(SocketOptionLevel optionLevel, SocketOptionName optionName, int optionValue)
+		{
+			socket.SetSocketOption(optionLevel, optionName, optionValue);
+		}
+
+		public void FireBeforeSocketSend(byte[] data, int offset, int size)
+		{
+			owner.RaiseBeforeSocketSend(data, offset, size);
+		}
 	}
 }

@@ -1,4 +1,6 @@
 using System;
+using System.IO;
+using System.Text;
 
 namespace aspNetEmailInternal
 {
@@ -7,8 +9,53 @@ namespace aspNetEmailInternal
 	/// </summary>
 	internal class NtlmMessageBuilder
 	{
-		internal string Domain { set { throw new NotImplementedException(); } }
-		internal string Hostname { set { throw new NotImplementedException(); } }
-		internal byte[] GetBytes() { throw new NotImplementedException(); }
+		private string domain;
+		private string hostname;
+
+		internal string Domain { set { domain = value; } }
+		internal string Hostname { set { hostname = value; } }
+
+		/// <summary>
+		/// Flags Unicode, OEM, request target, NTLM, domain and workstation supplied, always sign;
+		/// then the upper-case OEM domain and workstation names.
+		/// </summary>
+		internal byte[] GetBytes()
+		{
+			return Build(1, 0xb207, Encoding.ASCII.GetBytes((domain ?? string.Empty).ToUpperInvariant()), Encoding.ASCII.GetBytes((hostname ?? string.Empty).ToUpperInvariant()));
+		}
+
+		/// <summary>
+		/// An NTLMSSP message: the signature and the type, a security buffer (length, length,
+		/// offset) for each field, the flags (before the buffers in type 1, after them otherwise),
+		/// then the fields.
+		/// </summary>
+		internal static byte[] Build(int type, int flags, params byte[][] fields)
+		{
+			MemoryStream stream = new MemoryStream();
+			BinaryWriter writer = new BinaryWriter(stream);
+			writer.Write(Encoding.ASCII.GetBytes("NTLMSSP\0"));
+			writer.Write(type);
+			if (type == 1)
+			{
+				writer.Write(flags);
+			}
+			int offset = 16 + 8 * fields.Length;
+			foreach (byte[] field in fields)
+			{
+				writer.Write((short)field.Length);
+				writer.Write((short)field.Length);
+				writer.Write(offset);
+				offset += field.Length;
+			}
+			if (type != 1)
+			{
+				writer.Write(flags);
+			}
+			foreach (byte[] field in fields)
+			{
+				writer.Write(field);
+			}
+			return stream.ToArray();
+		}
 	}
 }

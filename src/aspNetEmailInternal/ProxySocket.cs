@@ -543,8 +543,19 @@ namespace aspNetEmailInternal
                 }
                 else
                 {
-                    message = null;
-                    return 0;
+                    // RFC 1929 login: version 1, then the user name and the password, each after
+                    // its length byte. SmtpProxy hands the password over as ProxyUserName.
+                    byte[] user = enc.GetBytes(this.ProxyUserId);
+                    byte[] password = enc.GetBytes(this.ProxyUserName);
+                    proxyMessage = new byte[3 + user.Length + password.Length];
+                    proxyMessage[0] = 1;
+                    proxyMessage[1] = (byte)user.Length;
+                    user.CopyTo(proxyMessage, 2);
+                    proxyMessage[2 + user.Length] = (byte)password.Length;
+                    password.CopyTo(proxyMessage, 3 + user.Length);
+                    message = proxyMessage;
+                    // The login reply is 2 bytes: the version and the status.
+                    return 2;
                 }
             }
             else
@@ -587,6 +598,16 @@ namespace aspNetEmailInternal
                     {
                         throw new SmtpProxyException(StringDecoder.Decode("ᒽᓑᓎᒉᒹᓛᓘᓡᓢᒉᓛᓎᓚᓞᓎᓜᓝᒉᓠᓊᓜᒉᓛᓎᓓᓎᓌᓝᓎᓍᒉᓘᓛᒉᓏᓊᓒᓕᓎᓍ"));
                     }
+                }
+                else
+                {
+                    // Status 0 accepts the login; step 2 then runs again as the CONNECT request.
+                    if(response[1] != 0)
+                    {
+                        throw new SmtpProxyException(StringDecoder.Decode("ᒽᓑᓎᒉᒹᓛᓘᓡᓢᒉᓛᓎᓚᓞᓎᓜᓝᒉᓠᓊᓜᒉᓛᓎᓓᓎᓌᓝᓎᓍᒉᓘᓛᒉᓏᓊᓒᓕᓎᓍ"));
+                    }
+                    this.ProxyAuthentication = SmtpProxyAuthentication.None;
+                    this.socksStep = 1;
                 }
             }
         }

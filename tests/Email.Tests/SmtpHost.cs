@@ -19,6 +19,10 @@ namespace Email.Tests
 	///                                to the final DATA reply
 	///   "--refuse", "addr"           answer RCPT TO for addr with 550 (repeatable)
 	///   "--drop", "addr"             close the connection on RCPT TO for addr (repeatable)
+	///   "--auth", "user", "password" offer AUTH LOGIN, PLAIN, CRAM-MD5, NTLM and XOAUTH for this
+	///                                user and password (the XOAUTH token is the password)
+	///   "--starttls", "cert", "key"  offer STARTTLS with this PEM certificate and key
+	///   "--tls", "cert", "key"       speak TLS from the first byte
 	/// Members: Port, Server ("127.0.0.1:port"), Messages() (every message received so far, in
 	/// order), Clear() (forget them).
 	/// </summary>
@@ -95,6 +99,10 @@ namespace Email.Tests
 		public List<string> MailOptions { get; set; }
 		public List<string> RcptTos { get; set; }
 		public List<List<string>> RcptOptions { get; set; }
+		/// <summary>The AUTH mechanism that succeeded in the session, or null.</summary>
+		public string Auth { get; set; }
+		/// <summary>Whether the session was encrypted.</summary>
+		public bool Tls { get; set; }
 		public List<Header> Headers { get; set; }
 		public List<Part> Parts { get; set; }
 		public string Raw { get; set; }
