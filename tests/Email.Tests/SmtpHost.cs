@@ -83,7 +83,7 @@ namespace Email.Tests
 			Directory.Delete(folder, true);
 		}
 
-		private static string RepoRoot()
+		internal static string RepoRoot()
 		{
 			string dir = new Uri(typeof(SmtpHost).Assembly.CodeBase).LocalPath;
 			while (!Directory.Exists(Path.Combine(dir, "stubs"))) dir = Path.GetDirectoryName(dir);
