@@ -3,8 +3,6 @@ using System.IO;
 using System.Net;
 using System.Net.Security;
 using System.Net.Sockets;
-using System.Security.Authentication;
-using System.Security.Cryptography.X509Certificates;
 
 using aspNetEmail;
 
@@ -12,9 +10,8 @@ namespace aspNetEmailInternal
 {
 	/// <summary>
 	/// The TLS transport behind LoadSslSocket: a TCP socket whose stream StartTLS wraps in an
-	/// SslStream. The handle sets the certificate policy: a RemoteCertificateValidationCallback
-	/// judges the server's certificate (otherwise the system's rules apply), an X509Certificate is
-	/// offered as the client certificate.
+	/// SslStream. A handle that is a RemoteCertificateValidationCallback judges the server's
+	/// certificate; with any other handle the system's rules apply.
 	/// </summary>
 	internal class ExternalSocket : ISocketTransport
 	{
@@ -70,8 +67,7 @@ namespace aspNetEmailInternal
 		public void StartTLS()
 		{
 			SslStream ssl = new SslStream(stream, false, handle as RemoteCertificateValidationCallback);
-			X509Certificate certificate = handle as X509Certificate;
-			ssl.AuthenticateAsClient(serverName, certificate == null ? null : new X509CertificateCollection(new X509Certificate[] { certificate }), SslProtocols.Tls12, false);
+			ssl.AuthenticateAsClient(serverName);
 			stream = ssl;
 		}
 

@@ -174,8 +174,8 @@ namespace Email.Tests
 			using (SmtpHost host = SmtpHost.Start(option, hosts.Cert, hosts.Key, "--auth", "user", "s3cret-word"))
 			{
 				EmailMessage msg = LoginMessage(host, SmtpAuthentication.AuthLogin, "s3cret-word");
-				RemoteCertificateValidationCallback policy = (sender, certificate, chain, errors) => certificate.GetCertHashString() == hosts.Certificate.GetCertHashString();
-				msg.LoadSslSocket(policy, implicitTls);
+				Action<EmailMessage, object> load = (m, handle) => { if (implicitTls) m.LoadSslSocket(handle, true); else m.LoadSslSocket(handle); };
+				load(msg, new RemoteCertificateValidationCallback((sender, certificate, chain, errors) => certificate.GetCertHashString() == hosts.Certificate.GetCertHashString()));
 				Assert.True(msg.Send());
 				Received r = host.Messages().Single();
 				Assert.True(r.Tls);
@@ -183,7 +183,7 @@ namespace Email.Tests
 
 				// A policy that refuses the certificate stops the send before any credentials go out.
 				msg = LoginMessage(host, SmtpAuthentication.AuthLogin, "s3cret-word");
-				msg.LoadSslSocket(new RemoteCertificateValidationCallback((sender, certificate, chain, errors) => false), implicitTls);
+				load(msg, new RemoteCertificateValidationCallback((sender, certificate, chain, errors) => false));
 				Assert.Throws<SmtpConnectionException>(() => msg.Send());
 				Assert.Single(host.Messages());
 			}
@@ -251,6 +251,22 @@ namespace Email.Tests
 				Assert.Throws<SmtpConnectionException>(() => msg.Send());
 				Assert.Single(host.Messages());
 			}
+		}
+	
+		[Fact]
+		public void AMessageWithLoginAndPopBeforeSmtpSettingsSerializesAsXml()
+		{
+			EmailMessage msg = NewMessage("127.0.0.1");
+			msg.Username = "user";
+			msg.Password = "s3cret-word";
+			msg.PopBeforeSmtp = new PopBeforeSmtp { Server = "pop.example.test", Port = 1110, Username = "popuser", Password = "popsecret", AutoExecute = false };
+			MemoryStream xml = new MemoryStream();
+			msg.Serialize(xml);
+			xml.Position = 0;
+			EmailMessage copy = EmailMessage.DeSerialize(xml);
+			Assert.Equal("s3cret-word", copy.Ntlm.Password);
+			PopBeforeSmtp pop = copy.PopBeforeSmtp;
+			Assert.Equal(new object[] { "pop.example.test", 1110, "popuser", "popsecret", false, copy }, new object[] { pop.Server, pop.Port, pop.Username, pop.Password, pop.AutoExecute, pop.EmailMessage });
 		}
 	}
 }
