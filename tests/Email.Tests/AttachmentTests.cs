@@ -72,6 +72,13 @@ namespace Email.Tests
 			return raw.Substring(start, raw.IndexOf("\r\n\r\n", at) - start);
 		}
 
+		/// <summary>The base64 body of the part whose headers contain the marker.</summary>
+		private static byte[] Body(string raw, string marker)
+		{
+			int start = raw.IndexOf("\r\n\r\n", raw.IndexOf(marker)) + 4;
+			return Convert.FromBase64String(raw.Substring(start, raw.IndexOf("\r\n--", start) - start));
+		}
+
 		[Fact]
 		public void FilesAndFoldersArriveByteForByte()
 		{
@@ -189,6 +196,75 @@ namespace Email.Tests
 
 			Assert.True(msg.ClearEmbeddedObjects());
 			Assert.DoesNotContain("Content-Id:", Send(msg).Raw);
+		}
+
+		[Fact]
+		public void ImagesLoadFromUrls()
+		{
+			byte[] png = System.IO.File.ReadAllBytes(File("web/logo.png", 500));
+			using (HttpHost web = new HttpHost(Path.Combine(dir, "web")))
+			{
+				EmailMessage msg = Message();
+				msg.Body = "<img src=\"cid:url\"><img src=\"cid:loaded\">";
+				Assert.True(msg.EmbedImage("url", web.Url("logo.png")));
+				EmbeddedObject loaded = new EmbeddedObject();
+				loaded.Load(web.Url("logo.png"), true);
+				loaded.ContentID = "loaded";
+				Assert.True(msg.EmbedObject(loaded));
+				msg.ThrowException = false;
+				Assert.False(msg.EmbedImage("gone", web.Url("gone.png")));
+				Received r = Send(msg);
+
+				Assert.Equal(new[] { "image/png", "image/png" }, r.Parts.Skip(1).Select(p => p.Type));
+				Assert.Equal(png, Convert.FromBase64String(r.Parts[1].Data));
+				Assert.Equal(png, Convert.FromBase64String(r.Parts[2].Data));
+				Assert.Contains("name=\"logo.png\"", Head(r.Raw, "Content-Id: <url>"));
+				Assert.Contains("Content-Id: <loaded>", r.Raw);
+			}
+		}
+
+		[Fact]
+		public void InlineHtmlAttachmentBecomesTheArchivePage()
+		{
+			// The page arrives as an inline attachment, so MhtUtility turns it into the HTML body
+			// and resolves the image against the page's own Content-Location.
+			string page = Convert.ToBase64String(Encoding.UTF8.GetBytes("<html><body><img src=\"img/logo.gif\"><p>caf\u00e9</p></body></html>"));
+			string archive = "Subject: Page\r\nMIME-Version: 1.0\r\nContent-Type: multipart/related; boundary=\"B\"\r\n\r\n"
+				+ "--B\r\nContent-Type: text/html\r\nContent-Disposition: inline; filename=\"page.html\"\r\nContent-Transfer-Encoding: base64\r\n"
+				+ "Content-Location: http://site.test/dir/page.html\r\n\r\n" + page + "\r\n--B\r\n"
+				+ "Content-Type: image/gif\r\nContent-Transfer-Encoding: base64\r\nContent-Location: http://site.test/dir/img/logo.gif\r\n\r\nR0lGODlh\r\n--B--\r\n";
+			MhtUtility mht = new MhtUtility();
+			mht.Encoding = Encoding.UTF8;
+			mht.EmbedImageOption = EmbedImageOption.ContentId;
+			mht.LoadString(archive);
+			EmailMessage message = mht.ToEmailMessage();
+			EmbeddedObject logo = (EmbeddedObject)Assert.Single(message.EmbeddedObjects);
+			Assert.Equal("<html><body><img src=\"cid:" + logo.ContentID + "\"><p>caf\u00e9</p></body></html>", ((MimeBodyPart)message.MimeBodyParts[1]).Body);
+		}
+
+		[Fact]
+		public void EachMergedRowCarriesItsOwnFile()
+		{
+			string spool = Path.Combine(dir, "spool");
+			Directory.CreateDirectory(spool);
+			System.Data.DataTable table = new System.Data.DataTable();
+			table.Columns.Add("Email");
+			table.Columns.Add("File");
+			table.Rows.Add("one@example.test", File("rows/one.bin", 40));
+			table.Rows.Add("two@example.test", File("rows/two.pdf", 90));
+			table.Rows.Add("three@example.test", Path.Combine(dir, "rows/missing.bin"));
+
+			EmailMessage msg = Message();
+			msg.To = "##Email##";
+			msg.AddAttachment("##File##", AttachmentMMBehavior.DoNotSend);
+			msg.SendMailMergeToIMailQueue(table, spool);
+			// Rows 0 and 1 each carry their own file; the row whose file is missing is not written.
+			string[] written = Directory.GetFiles(spool, "D*").OrderBy(f => f).Select(f => System.IO.File.ReadAllText(f)).ToArray();
+			Assert.Equal(2, written.Length);
+			Assert.Equal(System.IO.File.ReadAllBytes(Path.Combine(dir, "rows/one.bin")), Body(written[0], "filename=\"one.bin\""));
+			Assert.Equal(System.IO.File.ReadAllBytes(Path.Combine(dir, "rows/two.pdf")), Body(written[1], "filename=\"two.pdf\""));
+			Assert.Contains("Content-Type: application/pdf;", written[1]);
+			Assert.DoesNotContain("one.bin", written[1]);
 		}
 
 		[Fact]
