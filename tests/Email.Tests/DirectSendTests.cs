@@ -57,7 +57,8 @@ namespace Email.Tests
 				EmailMessage msg = new EmailMessage();
 				msg.ValidateAddress = false;
 				msg.FromAddress = "from@sender.test";
-				msg.To = "someone@localhost";
+				// The first recipient's domain picks the server; the others ride along to it.
+				msg.To = "someone@localhost, other@one.test";
 				msg.Subject = "no mx";
 				msg.Body = "body";
 				Assert.True(new DirectSend { EmailMessage = msg }.Send());
@@ -65,7 +66,7 @@ namespace Email.Tests
 				Received[] got = smtp.Messages();
 				Assert.Equal(new[] { "to@one.test" }, got[0].RcptTos);
 				Assert.Equal("via mx", got[0].HeaderValue("Subject"));
-				Assert.Equal(new[] { "someone@localhost" }, got[1].RcptTos);
+				Assert.Equal(new[] { "someone@localhost", "other@one.test" }, got[1].RcptTos);
 			}
 		}
 
