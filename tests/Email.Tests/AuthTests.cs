@@ -181,11 +181,18 @@ namespace Email.Tests
 				Assert.True(r.Tls);
 				Assert.Equal("LOGIN", r.Auth);
 
+				// Without a login the message still goes over TLS.
+				msg = NewMessage(host.Server);
+				msg.SmtpAuthentication = SmtpAuthentication.None;
+				load(msg, new RemoteCertificateValidationCallback((sender, certificate, chain, errors) => true));
+				Assert.True(msg.Send());
+				Assert.True(host.Messages().Last().Tls);
+
 				// A policy that refuses the certificate stops the send before any credentials go out.
 				msg = LoginMessage(host, SmtpAuthentication.AuthLogin, "s3cret-word");
 				load(msg, new RemoteCertificateValidationCallback((sender, certificate, chain, errors) => false));
 				Assert.Throws<SmtpConnectionException>(() => msg.Send());
-				Assert.Single(host.Messages());
+				Assert.Equal(2, host.Messages().Length);
 			}
 		}
 	
@@ -249,7 +256,7 @@ namespace Email.Tests
 				msg = NewMessage(host.Server);
 				msg.Proxy = new SmtpProxy("127.0.0.1", hosts.SocksLogin.Port) { Type = SmtpProxyType.Socks5, Username = "proxyuser", Password = "wrong" };
 				Assert.Throws<SmtpConnectionException>(() => msg.Send());
-				Assert.Single(host.Messages());
+				Assert.Equal(2, host.Messages().Length);
 			}
 		}
 	
