@@ -30,7 +30,7 @@ class Program
 		}
 		catch (Exception e)
 		{
-			Console.WriteLine("error: " + e.Message);
+			Console.WriteLine("error: " + e.Message.Split(new[] { '\n' })[0].Trim());
 		}
 		return 1;
 	}
