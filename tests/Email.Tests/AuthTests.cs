@@ -256,7 +256,7 @@ namespace Email.Tests
 				msg = NewMessage(host.Server);
 				msg.Proxy = new SmtpProxy("127.0.0.1", hosts.SocksLogin.Port) { Type = SmtpProxyType.Socks5, Username = "proxyuser", Password = "wrong" };
 				Assert.Throws<SmtpConnectionException>(() => msg.Send());
-				Assert.Equal(2, host.Messages().Length);
+				Assert.Single(host.Messages());
 			}
 		}
 	

@@ -76,8 +76,10 @@ namespace Email.Tests
 			DirectSend.DnsServers = new IPAddress[] { IPAddress.Parse("127.0.0.2") };
 			EmailMessage msg = new EmailMessage();
 			msg.ThrowException = false;
+			msg.ValidateAddress = false;
 			msg.FromAddress = "from@sender.test";
-			msg.To = "to@nowhere.invalid";
+			// The fallback server is the domain itself, here this machine, where port 25 is closed.
+			msg.To = "to@localhost";
 			Assert.False(DirectSend.Send(msg, 500));
 			Assert.NotNull(msg.LastException());
 
