@@ -13,10 +13,9 @@ namespace Email.Tests
 		public void WithoutLicenceConstructionIsRefused()
 		{
 			EmailMessage.UnloadLicense();
-			Assert.ThrowsAny<Exception>(() => new EmailMessage());
-			Assert.ThrowsAny<Exception>(() => new Ses());
-			Assert.ThrowsAny<Exception>(() => new HtmlUtility());
-			Assert.ThrowsAny<Exception>(() => new EmailLicense().CreateEmailMessage());
+			// Each is refused by the licence check itself.
+			foreach (Action make in new Action[] { () => new EmailMessage(), () => new Ses(), () => new HtmlUtility(), () => new EmailLicense().CreateEmailMessage() })
+				Assert.Contains("ValidateLicense", Assert.ThrowsAny<Exception>(make).StackTrace);
 		}
 
 		[Fact]
@@ -31,6 +30,8 @@ namespace Email.Tests
 				Assert.ThrowsAny<Exception>(() => new EmailLicense().LoadLicenseFile(""));
 				Assert.ThrowsAny<Exception>(() => new EmailLicense().LoadLicenseString(File.ReadAllText(path)));
 				EmailMessage.LoadLicenseResource();
+				Assert.Null(EmailMessage.SharedMimeHelper);
+				Assert.ThrowsAny<Exception>(() => EmailMessage.LoadLicenseResource("madeup.lic"));
 				Assert.Null(EmailMessage.SharedMimeHelper);
 			}
 			finally
