@@ -2172,13 +2172,13 @@ namespace aspNetEmail
                 System.Collections.ArrayList _ssheets = new System.Collections.ArrayList();
 
                 // This second pattern finds sheets pulled in from style content rather than
-                // through link tags. The named sheethref group is the only part used.
+                // through link tags. Its one capturing group is the only part used.
                 controlMatches = MailPatterns.EncodedWordMatcher.Matches(rawHtmlString);
                 foreach (Match m in controlMatches)
                 {
-                    if (m.Groups[StringDecoder.Decode("ᓒᓖᓙᓘᓛᓝᓜ")].Value.Length > 0)
+                    if (m.Groups[1].Value.Length > 0)
                     {
-                        string sheetLink = m.Groups[StringDecoder.Decode("ᓒᓖᓙᓘᓛᓝᓜ")].Value;
+                        string sheetLink = m.Groups[1].Value;
                         LogLine("  Replacing links for style sheet at: " + sheetLink + "\r\n");
                         _ssheets.Add(m);
                     }
@@ -2271,7 +2271,7 @@ namespace aspNetEmail
 
             foreach (Match m in sheets)
             {
-                string sheetLink = m.Groups[StringDecoder.Decode("ᓒᓖᓙᓘᓛᓝᓜ")].Value;
+                string sheetLink = m.Groups[1].Value;
                 urlToContent[m.Value] = sheetLink;
             }
 
@@ -2413,7 +2413,7 @@ namespace aspNetEmail
 
             foreach (Match m in sheets)
             {
-                string sheetLink = m.Groups[StringDecoder.Decode("ᓒᓖᓙᓘᓛᓝᓜ")].Value;
+                string sheetLink = m.Groups[1].Value;
                 if (!sheetLink.ToLower().StartsWith(StringDecoder.Decode("ᓑᓝᓝᓙ")))
                 {
                     string absoluteUrl = new System.Uri(baseUrl, sheetLink).ToString();
@@ -2756,9 +2756,9 @@ namespace aspNetEmail
             matches = MailPatterns.EncodedWordMatcher.Matches(rawHtmlString);
             foreach (Match m in matches)
             {
-                if (m.Groups[StringDecoder.Decode("ᓒᓖᓙᓘᓛᓝᓜ")].Value.Length > 0)
+                if (m.Groups[1].Value.Length > 0)
                 {
-                    string sheetLink = m.Groups[StringDecoder.Decode("ᓒᓖᓙᓘᓛᓝᓜ")].Value;
+                    string sheetLink = m.Groups[1].Value;
                     sheetUrls[m.Value] = sheetLink;
                 }
             }

@@ -469,16 +469,16 @@
                     WriteLog("Converting external css to inline css");
 
                     ArrayList localCssReferences = new ArrayList();
-                    // Content-group matches from this second pattern are also treated as possible
+                    // Group matches from this second pattern are also treated as possible
                     // stylesheet references. They are resolved together with the link tags.
                     matchCollection = MailPatterns.EncodedWordMatcher.Matches(s);
 
                     foreach (Match match in matchCollection)
                     {
-                        if (match.Groups[StringDecoder.Decode("ᓒᓖᓙᓘᓛᓝᓜ")].Value.Length > 0)
+                        if (match.Groups[1].Value.Length > 0)
                         {
                             // It might be a CSS link reference
-                            string url = match.Groups[StringDecoder.Decode("ᓒᓖᓙᓘᓛᓝᓜ")].Value;
+                            string url = match.Groups[1].Value;
                             WriteLog("- found candidate for CSS Link: '" + url + "'");
                             localCssReferences.Add(match);
                         }
@@ -694,7 +694,7 @@
 
                 foreach (Match href in cssRefs)
                 {
-                    string value = href.Groups[StringDecoder.Decode("ᓒᓖᓙᓘᓛᓝᓜ")].Value;
+                    string value = href.Groups[1].Value;
                     // The same tag text as a key simply overwrites the earlier entry, so each
                     // distinct tag yields one sheet.
                     nameValues[href.Value] = value;

@@ -3,12 +3,17 @@ using System.IO;
 using System.Text;
 
 using aspNetEmail;
+using aspNetEmailInternal;
 using Xunit;
 
 namespace Email.Tests
 {
 	public class HtmlTests : IDisposable
 	{
+		// Content-ID prefixes and the sheet comment are the library's own, built from its literals.
+		private static readonly string Image = StringDecoder.Decode("ᓒᓖᓊᓐᓎᓈ"), Css = StringDecoder.Decode("ᒬᒼᒼᓈ"), Script = StringDecoder.Decode("ᓜᓌᓛᓒᓙᓝᓈ"),
+			Frame = StringDecoder.Decode("ᒲᒯᒻᒪᒶᒮᓈ"), Replacing = StringDecoder.Decode("ᒥᒊᒖᒖᒉᓛᓎᓙᓕᓊᓌᓒᓗᓐᒉ");
+
 		private static readonly byte[] Gif = Convert.FromBase64String("R0lGODlhAQABAIAAAAAAAP///yH5BAEAAAAALAAAAAABAAEAAAIBRAA7");
 		private const string Page = "<html><head><title>Test Page</title>\n"
 			+ "<meta name=\"keywords\" content=\"alpha, beta\">\n"
@@ -85,12 +90,12 @@ namespace Email.Tests
 			HtmlUtility utility = Loaded();
 			utility.Render(EmbedImageOption.ContentId);
 			Assert.Equal(2, utility.EmbeddedImages.Length);
-			Assert.Contains("<img src=\"cid:image_0000\"", utility.RenderedHtmlContent);
-			Assert.Contains("url(cid:image_0001)", utility.RenderedHtmlContent);
+			Assert.Contains("<img src=\"cid:" + Image + "0000\"", utility.RenderedHtmlContent);
+			Assert.Contains("url(cid:" + Image + "0001)", utility.RenderedHtmlContent);
 			EmailMessage message = utility.ToEmailMessage();
 			Assert.Equal(2, message.MimeBodyParts.Count);
 			Assert.Equal(2, message.EmbeddedObjects.Count);
-			Assert.Equal("image_0000", ((EmbeddedObject)message.EmbeddedObjects[0]).ContentID);
+			Assert.Equal(Image + "0000", ((EmbeddedObject)message.EmbeddedObjects[0]).ContentID);
 
 			utility = Loaded();
 			utility.Render(EmbedImageOption.ContentLocation);
@@ -102,7 +107,7 @@ namespace Email.Tests
 
 			message = HtmlUtility.ParseFile(Path.Combine(folder, "index.html"), host.Url("index.html"), EmbedImageOption.ContentId);
 			Assert.Equal(2, message.EmbeddedObjects.Count);
-			Assert.Contains("cid:image_0000", message.HtmlBodyPart);
+			Assert.Contains("cid:" + Image + "0000", message.HtmlBodyPart);
 			Assert.StartsWith("Hello", message.TextBodyPart);
 		}
 
@@ -269,29 +274,29 @@ namespace Email.Tests
 			string mht = utility.ToMHTString();
 			Assert.Contains("Content-Location: " + host.Url("index.html"), mht);
 			// Every resource, the frame's own image too, becomes a part that the html points at by cid.
-			Assert.Contains("<img src=3D\"cid:image_0001\"", mht);
-			Assert.Contains("background: url(cid:image_0000)", mht);
-			Assert.Contains("href=3D\"cid:CSS_0002\">", mht);
-			Assert.Contains("Content-Id: <CSS_0002>\r\n\r\nh1 { background: url(../img/head.gif); }", mht);
-			Assert.Contains("src=3D\"cid:script_0003\"></script>", mht);
+			Assert.Contains("<img src=3D\"cid:" + Image + "0001\"", mht);
+			Assert.Contains("background: url(cid:" + Image + "0000)", mht);
+			Assert.Contains("href=3D\"cid:" + Css + "0002\">", mht);
+			Assert.Contains("Content-Id: <" + Css + "0002>\r\n\r\nh1 { background: url(../img/head.gif); }", mht);
+			Assert.Contains("src=3D\"cid:" + Script + "0003\"></script>", mht);
 			Assert.Contains("Content-Location: " + host.Url("app.js") + "\r\n\r\nvar a = 1;", mht);
-			Assert.Contains("<iframe src=3D\"cid:IFRAME_0005\">", mht);
-			Assert.Contains("Content-Id: <IFRAME_0005>\r\n\r\n<html><body><img src=3D\"cid:image_0004\"></body></html>", mht);
+			Assert.Contains("<iframe src=3D\"cid:" + Frame + "0005\">", mht);
+			Assert.Contains("Content-Id: <" + Frame + "0005>\r\n\r\n<html><body><img src=3D\"cid:" + Image + "0004\"></body></html>", mht);
 			Assert.Equal(Page, utility.RawHtmlContent);
 
 			byte[] zipped = utility.ToMHTBytes(Encoding.UTF8, true, "page.mht");
 			using (System.IO.Compression.ZipArchive zip = new System.IO.Compression.ZipArchive(new MemoryStream(zipped)))
 			{
 				Assert.Equal("page.mht", zip.Entries[0].FullName);
-				Assert.Contains("cid:image_0000", new StreamReader(zip.Entries[0].Open()).ReadToEnd());
+				Assert.Contains("cid:" + Image + "0000", new StreamReader(zip.Entries[0].Open()).ReadToEnd());
 			}
 			string file = Path.Combine(folder, "page.mht");
 			utility.ToMHTFile(file, Encoding.ASCII, true);
 			using (System.IO.Compression.ZipArchive zip = new System.IO.Compression.ZipArchive(File.OpenRead(file)))
-				Assert.Contains("cid:image_0000", new StreamReader(zip.Entries[0].Open()).ReadToEnd());
+				Assert.Contains("cid:" + Image + "0000", new StreamReader(zip.Entries[0].Open()).ReadToEnd());
 			MemoryStream stream = new MemoryStream();
 			utility.WriteMHTStream(stream);
-			Assert.Contains("cid:image_0000", Encoding.ASCII.GetString(stream.ToArray()));
+			Assert.Contains("cid:" + Image + "0000", Encoding.ASCII.GetString(stream.ToArray()));
 		}
 
 		[Fact]
@@ -319,7 +324,7 @@ namespace Email.Tests
 
 			EmailMessage message = HtmlUtility.ParseUrl(host.Url("index.html"), EmbedImageOption.ContentId);
 			Assert.Equal(2, message.EmbeddedObjects.Count);
-			Assert.Contains("<img src=\"cid:image_0000\"", message.HtmlBodyPart);
+			Assert.Contains("<img src=\"cid:" + Image + "0000\"", message.HtmlBodyPart);
 
 			message = new EmailMessage();
 			Assert.True(message.AppendBodyFromUrl(host.Url("index.html"), true, true));
@@ -362,7 +367,7 @@ namespace Email.Tests
 			Assert.Equal("logo.gif", logo.Name);
 			string html = ((MimeBodyPart)message.MimeBodyParts[1]).Body;
 			Assert.Contains("<img src=\"cid:" + logo.ContentID + "\">", html);
-			Assert.Contains("<!-- replacing css/site.css-->\r\n<style type=\"text/css\">", html);
+			Assert.Contains(Replacing + "css/site.css-->\r\n<style type=\"text/css\">", html);
 			Assert.DoesNotContain("<link", html);
 			Assert.DoesNotContain("<script", html);
 			Assert.Equal("Hello", ((MimeBodyPart)message.MimeBodyParts[0]).Body);

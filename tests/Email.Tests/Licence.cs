@@ -13,18 +13,19 @@ namespace Email.Tests
 	/// </summary>
 	internal static class Licence
 	{
-		internal static MessageHeader Header(DateTime expires)
+		internal static void Load()
+		{
+			Load(DateTime.Now.AddYears(1));
+		}
+
+		/// <summary>A header that expires at the given time.</summary>
+		internal static void Load(DateTime expires)
 		{
 			MessageHeader h = new MessageHeader();
 			h.Id = "1";
 			h.From = "tests";
 			h.Date = expires;
-			return h;
-		}
-
-		internal static void Load()
-		{
-			EmailMessage.SharedMimeHelper = Header(DateTime.Now.AddYears(1));
+			EmailMessage.SharedMimeHelper = h;
 		}
 	}
 }

@@ -44,10 +44,10 @@ namespace Email.Tests
 		public void LoadedHeaderGivesExpiryAndUnloadBringsCheckBack()
 		{
 			DateTime expires = new DateTime(2999, 3, 4);
-			EmailMessage.SharedMimeHelper = Licence.Header(expires);
+			Licence.Load(expires);
 			Assert.Equal("2999-03-04", new EmailMessage().ExpirationDate());
 
-			EmailMessage.SharedMimeHelper = Licence.Header(DateTime.Now.AddDays(-1));
+			Licence.Load(DateTime.Now.AddDays(-1));
 			Assert.ThrowsAny<Exception>(() => new EmailMessage());
 
 			Licence.Load();
