@@ -15,7 +15,13 @@ namespace aspNetEmail
 	[Serializable]
 	public class Attachment
 	{
+		#region Constructors
+
+		/// <summary>
+		/// An empty attachment, base64 encoded.
+		/// </summary>
 		public Attachment() { }
+
 		/// <summary>
 		/// Loads the file, as LoadFromFile does.
 		/// </summary>
@@ -23,32 +29,53 @@ namespace aspNetEmail
 		{
 			LoadFromFile(filePathAndName);
 		}
+
+		/// <summary>
+		/// An attachment whose file is named, per merged row, by the merge field text.
+		/// </summary>
 		public Attachment(string mailMergePath, AttachmentMMBehavior mailMergeBehavior)
 		{
 			zg = mailMergePath;
 			mergeBehavior = mailMergeBehavior;
 		}
 
+		#endregion
+
+		#region Properties
+
 		internal string zg;
 		internal string mergeField { get { return zg; } }
 		internal string AttachmentFile { get { return zg; } }
 		internal AttachmentMMBehavior mergeBehavior;
 
+		/// <summary>The name parameter of the Content-Type header.</summary>
 		public string Name { get { return name; } set { name = value; } }
+		/// <summary>The filename parameter of the Content-Disposition header.</summary>
 		public string FileName { get { return fileName; } set { fileName = value; } }
+		/// <summary>The MIME type; when null it comes from the file name's extension.</summary>
 		public string ContentType { get { return contentType; } set { contentType = value; } }
+		/// <summary>Attachment or inline.</summary>
 		public string ContentDisposition { get { return contentDisposition; } set { contentDisposition = value; } }
+		/// <summary>The encoding of the part's body.</summary>
 		public MailEncoding ContentTransferEncoding { get { return contentTransferEncoding; } set { contentTransferEncoding = value; } }
+		/// <summary>The binary body.</summary>
 		public byte[] Data { get { return data; } set { data = value; } }
+		/// <summary>The text body, used when Data is null.</summary>
 		public string Contents { get { return contents; } set { contents = value; } }
+		/// <summary>A file read when the message is written.</summary>
 		public string SourceFileSystemPath { get { return sourceFileSystemPath; } set { sourceFileSystemPath = value; } }
+		/// <summary>A stream read when the message is written.</summary>
 		[XmlIgnore]
 		public Stream SourceStream { get { return sourceStream; } set { sourceStream = value; } }
+
+		#endregion
+
+		#region Private variables
 
 		private string name;
 		private string fileName;
 		private string contentType;
-		private string contentDisposition = "attachment";
+		private string contentDisposition = StringDecoder.Decode("ᓊᓝᓝᓊᓌᓑᓖᓎᓗᓝ");
 		private MailEncoding contentTransferEncoding = MailEncoding.Base64;
 		private byte[] data;
 		private string contents;
@@ -56,6 +83,10 @@ namespace aspNetEmail
 		[NonSerialized]
 		private Stream sourceStream;
 		private NameValueCollection headers;
+
+		#endregion
+
+		#region Methods
 
 		/// <summary>
 		/// Adds the path of every file in the folder and its sub-folders.
@@ -107,7 +138,7 @@ namespace aspNetEmail
 			string fn = fileName == null ? n : fileName;
 			string type = contentType == null ? ByteFormatter.ForExtension(fn) : contentType;
 
-			StringBuilder sb = new StringBuilder("Content-Type: " + type + ";");
+			StringBuilder sb = new StringBuilder(StringDecoder.Decode("ᒬᓘᓗᓝᓎᓗᓝᒖᒽᓢᓙᓎᒣᒉ") + type + ";");
 			if (n != null)
 				sb.Append(ConfigStrings.Text12 + ConfigStrings.Text19 + "name=\"" + n + "\"");
 			// Text contents are written in the message charset, so that charset is named.
@@ -180,6 +211,9 @@ namespace aspNetEmail
 			return body;
 		}
 
+		/// <summary>
+		/// Adds a header written after the part's own; a name given again replaces its value.
+		/// </summary>
 		public void AddHeader(string name, string value)
 		{
 			if (name == null)
@@ -188,5 +222,7 @@ namespace aspNetEmail
 				headers = new NameValueCollection();
 			headers[name] = value == null ? string.Empty : value;
 		}
+
+		#endregion
 	}
 }

@@ -78,7 +78,9 @@ public class DirectSend {
                     }
                 }
             }
-            else DnsServerStrings = null;
+            else {
+                DnsServerStrings = null;
+            }
         }
         get {
             return dnsServers;

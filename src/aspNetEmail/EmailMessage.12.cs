@@ -92,8 +92,8 @@ namespace aspNetEmail
 
 		/// <summary>
 		/// The checks run in order. Ehlo, a client certificate, accounting, an active delivery
-		/// notice, NTLM with a username or a loaded TLS socket (STARTTLS follows EHLO) always require
-		/// the extended greeting. Otherwise Authentication set to None returns false.
+		/// notice or NTLM with a username always require the extended greeting. Authentication set
+		/// to None returns false unless a TLS socket is loaded, since STARTTLS follows EHLO.
 		/// </summary>
 		private bool RequiresExtendedSmtp()
 		{
@@ -113,13 +113,13 @@ namespace aspNetEmail
 			{
 				return true;
 			}
+			if (this.Authentication == SmtpAuthentication.None && !this.RequiresAuthentication)
+			{
+				return false;
+			}
 			if (this.RequiresAuthentication)
 			{
 				return true;
-			}
-			if (this.Authentication == SmtpAuthentication.None)
-			{
-				return false;
 			}
 			return false;
 		}

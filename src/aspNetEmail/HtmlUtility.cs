@@ -3188,7 +3188,7 @@ namespace aspNetEmail
         /// </summary>
         private string UniqueBoundry()
 		{
-			string sb = "Content-Type: multipart/Related;\r\n\t"
+			string sb = StringDecoder.Decode("ᒬᓘᓗᓝᓎᓗᓝᒖᒽᓢᓙᓎᒣᒉ") + "multipart/Related;\r\n\t"
                 + "Type=\"Multipart/Alternative\"; start=\"{0} CONTENT LOCATION: {2}\"; \r\n\t"
                 + "Boundary=\"{1}\"\r\n\r\n" + "This is a multi-part message in MIME format.\r\n\r\n";
 

@@ -149,7 +149,7 @@ namespace aspNetEmailInternal
 		#region Parts
 
 		/// <summary>
-		/// The first part whose content type ends with the subtype (e.g. "/html"), or null.
+		/// The first part whose content type ends with the subtype, or null.
 		/// </summary>
 		internal static MimePart FindPart(ArrayList parts, string subtype)
 		{

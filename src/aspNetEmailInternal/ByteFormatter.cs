@@ -215,7 +215,7 @@ namespace aspNetEmailInternal
 		#region MIME type names
 
 		/// <summary>
-		/// text/html for Html, text/plain otherwise.
+		/// The HTML type for Html, the plain-text type otherwise.
 		/// </summary>
 		internal static string MailFormatToMessageType(MailFormat format) { return format == MailFormat.Html ? StringDecoder.Decode("ᓝᓎᓡᓝᒘᓑᓝᓖᓕ") : StringDecoder.Decode("ᓝᓎᓡᓝᒘᓙᓕᓊᓒᓗ"); }
 		internal static string GetMimeType(MailFormat format) { return MailFormatToMessageType(format); }
@@ -497,9 +497,9 @@ namespace aspNetEmailInternal
 			private static readonly HtmlRemovalOptions[] removalFlags = { HtmlRemovalOptions.HtmlComments, HtmlRemovalOptions.Scripts, HtmlRemovalOptions.AppletTag, HtmlRemovalOptions.ParamTag, HtmlRemovalOptions.EmbedTag,
 				HtmlRemovalOptions.ObjectTag, HtmlRemovalOptions.IFrame, HtmlRemovalOptions.FrameSet, HtmlRemovalOptions.FrameTag, HtmlRemovalOptions.ViewState, HtmlRemovalOptions.EventTarget, HtmlRemovalOptions.EventArgument,
 				HtmlRemovalOptions.NoScriptTag, HtmlRemovalOptions.FormTag, HtmlRemovalOptions.NoFramesTag, HtmlRemovalOptions.InputHiddenTag, HtmlRemovalOptions.InputSubmitTag, HtmlRemovalOptions.InputTag };
-			private static readonly Regex[] removalPatterns = { RegexPatterns.CommentBlock, Element("script"), Element("applet"), Tag("param"), Tag("embed"),
+			private static readonly Regex[] removalPatterns = { RegexPatterns.CommentBlock, Element("script"), Element("applet"), Tag("param"), Tag(StringDecoder.Decode("ᓎᓖᓋᓎᓍ")),
 				Element("object"), Element("iframe"), Element("frameset"), Tag("frame"), Input(@"name\s*=\s*['""]?__VIEWSTATE"), Input(@"name\s*=\s*['""]?__EVENTTARGET"), Input(@"name\s*=\s*['""]?__EVENTARGUMENT"),
-				Element("noscript"), Tag("form"), Element("noframes"), Input(@"type\s*=\s*['""]?hidden"), Input(@"type\s*=\s*['""]?submit"), Tag("input") };
+				Element("noscript"), Tag(StringDecoder.Decode("ᓏᓘᓛᓖ")), Element("noframes"), Input(@"type\s*=\s*['""]?hidden"), Input(@"type\s*=\s*['""]?submit"), Tag(StringDecoder.Decode("ᓒᓗᓙᓞᓝ")) };
 
 			private static Regex Element(string name) { return new Regex("<" + name + @"\b[^>]*?(/>|>.*?</" + name + @"\s*>)", PatternOptions); }
 			private static Regex Tag(string name) { return new Regex("</?" + name + @"\b[^>]*>", PatternOptions); }
@@ -742,7 +742,7 @@ namespace aspNetEmailInternal
 				{
 					sources.Add(m.Groups[StringDecoder.Decode("ᓌᓜᓜᓞᓛᓕ")].Value, m.Value);
 				}
-				string[] imageTags = { "img", StringDecoder.Decode("ᓋᓘᓍᓢ"), StringDecoder.Decode("ᓝᓍ"), StringDecoder.Decode("ᓝᓑ"), StringDecoder.Decode("ᓝᓊᓋᓕᓎ"), StringDecoder.Decode("ᓒᓖᓊᓐᓎ"), StringDecoder.Decode("ᓒᓗᓙᓞᓝ") };
+				string[] imageTags = { StringDecoder.Decode("ᓒᓖᓐ"), StringDecoder.Decode("ᓋᓘᓍᓢ"), StringDecoder.Decode("ᓝᓍ"), StringDecoder.Decode("ᓝᓑ"), StringDecoder.Decode("ᓝᓊᓋᓕᓎ"), StringDecoder.Decode("ᓒᓖᓊᓐᓎ"), StringDecoder.Decode("ᓒᓗᓙᓞᓝ") };
 				foreach (Match m in MailPatterns.HtmlTagMatcher.Matches(isParentResource ? string.Empty : html))
 				{
 					if (Array.IndexOf(imageTags, m.Groups[StringDecoder.Decode("ᓝᓊᓐᓗᓊᓖᓎ")].Value.ToLower().Trim()) < 0)

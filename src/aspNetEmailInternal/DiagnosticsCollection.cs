@@ -175,7 +175,7 @@ namespace aspNetEmailInternal
 				if(IsMarked(row[1]))
 				{
 					// Marked values carry markup (the URL link), which text leaves out.
-					value = Regex.Replace(value, "<[^>]*>", string.Empty);
+					value = Regex.Replace(value, StringDecoder.Decode("ᒥᓄᓇᒧᓆᒓᒧ"), string.Empty);
 				}
 				builder.Append(Strip(row[0]).TrimEnd(' ', ':') + ": " + value + "\r\n");
 			}
@@ -190,7 +190,7 @@ namespace aspNetEmailInternal
 		private void Add(string name, string value)
 		{
 			name = name == null ? string.Empty : name;
-			// Skips ASP.NET's own fields such as __VIEWSTATE.
+			// Skips the framework's own fields such as __VIEWSTATE.
 			if(this.ignoreUnderscoreNames && name.StartsWith("_"))
 			{
 				return;
