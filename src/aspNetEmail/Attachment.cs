@@ -173,6 +173,8 @@ namespace aspNetEmail
 			if (bytes == null && sourceStream != null)
 			{
 				MemoryStream ms = new MemoryStream();
+				if (sourceStream.CanSeek)
+					sourceStream.Position = 0;
 				sourceStream.CopyTo(ms);
 				bytes = ms.ToArray();
 			}

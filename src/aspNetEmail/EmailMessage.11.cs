@@ -320,7 +320,7 @@ namespace aspNetEmail
         private string GetDeliveryNotificationText()
         {
             string text = string.Empty;
-            if(this.DeliveryNotification != null)
+            if(this.DeliveryNotification != null && disposed2)
             {
                 text = this.DeliveryNotification.GetEnvelopeParameter();
             }
@@ -330,7 +330,7 @@ namespace aspNetEmail
         private string FormatDeliveryNotification(string address)
         {
             string text = string.Empty;
-            if(this.DeliveryNotification != null)
+            if(this.DeliveryNotification != null && disposed2)
             {
                 text = this.DeliveryNotification.BuildNotifyParameter(address);
             }

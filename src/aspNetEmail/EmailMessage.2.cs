@@ -118,6 +118,7 @@ namespace aspNetEmail
 		public EmailMessage(string MailServer, string FromAddress) : this() 
 		{
 			recipients = MailServer;
+			serverValue = MailServer;
 			defaultFrom = FromAddress;
 		}
 
@@ -135,6 +136,7 @@ namespace aspNetEmail
 		public EmailMessage(string MailServer, string FromAddress, string RecipientAddress) : this() 
 		{
 			recipients = MailServer;
+			serverValue = MailServer;
 			defaultFrom = FromAddress;
 			AddTo(RecipientAddress);
 		}
@@ -162,6 +164,7 @@ namespace aspNetEmail
 			bool SendMail) : this() 
 		{
 			recipients = MailServer;
+			serverValue = MailServer;
 			defaultFrom = FromAddress;
 			AddTo(RecipientAddress);
 			organization = Subject;

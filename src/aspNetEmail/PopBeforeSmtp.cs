@@ -103,9 +103,10 @@ namespace aspNetEmail
 		/// </summary>
 		private void Command(TcpClient client, StreamReader reader, string line, string logLine)
 		{
+			string shown = logLine != null ? logLine : line;
 			if (line != null)
 			{
-				emailMessage.WriteLineToLog(logLine ?? line);
+				emailMessage.WriteLineToLog(shown);
 				byte[] bytes = Encoding.ASCII.GetBytes(line + StringDecoder.Decode("ᑶᑳ"));
 				client.GetStream().Write(bytes, 0, bytes.Length);
 			}
@@ -113,7 +114,7 @@ namespace aspNetEmail
 			emailMessage.WriteLineToLog(reply);
 			if (reply == null || !reply.StartsWith("+OK"))
 			{
-				throw new EmailException("The POP3 server refused " + (logLine ?? line ?? "the connection") + ": " + reply);
+				throw new EmailException("The POP3 server refused " + (shown != null ? shown : "the connection") + ": " + reply);
 			}
 		}
 	}

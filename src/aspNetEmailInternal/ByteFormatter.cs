@@ -129,23 +129,24 @@ namespace aspNetEmailInternal
 			}
 			string prefix = "=?" + charSet + (base64 ? "?B?" : "?Q?");
 			StringBuilder sb = new StringBuilder();
-			System.Collections.Generic.List<byte> word = new System.Collections.Generic.List<byte>();
+			byte[] word = new byte[0];
 			int room = maxLineLength - firstLineOffset;
 			for (int i = 0; i < text.Length; i++)
 			{
 				// A surrogate pair stays whole inside one encoded word.
 				byte[] bytes = encoding.GetBytes(char.IsHighSurrogate(text[i]) && i + 1 < text.Length ? text.Substring(i++, 2) : text[i].ToString());
-				System.Collections.Generic.List<byte> next = new System.Collections.Generic.List<byte>(word);
-				next.AddRange(bytes);
-				if (word.Count > 0 && prefix.Length + EncodeWord(next.ToArray(), base64).Length + 2 > room)
+				byte[] next = new byte[word.Length + bytes.Length];
+				word.CopyTo(next, 0);
+				bytes.CopyTo(next, word.Length);
+				if (word.Length > 0 && prefix.Length + EncodeWord(next, base64).Length + 2 > room)
 				{
-					sb.Append(prefix + EncodeWord(word.ToArray(), base64) + "?=" + ConfigStrings.Text12 + StringDecoder.Decode("ᒉ"));
+					sb.Append(prefix + EncodeWord(word, base64) + "?=" + ConfigStrings.Text12 + StringDecoder.Decode("ᒉ"));
 					room = maxLineLength - 1;
-					next = new System.Collections.Generic.List<byte>(bytes);
+					next = bytes;
 				}
 				word = next;
 			}
-			return sb.Append(prefix + EncodeWord(word.ToArray(), base64) + "?=").ToString();
+			return sb.Append(prefix + EncodeWord(word, base64) + "?=").ToString();
 		}
 
 		/// <summary>
@@ -420,7 +421,8 @@ namespace aspNetEmailInternal
 						properties = System.ComponentModel.TypeDescriptor.GetProperties(item);
 						foreach (System.ComponentModel.PropertyDescriptor property in properties)
 						{
-							table.Columns.Add(property.Name, Nullable.GetUnderlyingType(property.PropertyType) ?? property.PropertyType);
+							Type type = Nullable.GetUnderlyingType(property.PropertyType);
+							table.Columns.Add(property.Name, type != null ? type : property.PropertyType);
 						}
 					}
 				}
@@ -437,7 +439,8 @@ namespace aspNetEmailInternal
 					DataRow newRow = table.NewRow();
 					foreach (System.ComponentModel.PropertyDescriptor property in properties)
 					{
-						newRow[property.Name] = property.GetValue(item) ?? DBNull.Value;
+						object value = property.GetValue(item);
+						newRow[property.Name] = value != null ? value : DBNull.Value;
 					}
 					table.Rows.Add(newRow);
 				}

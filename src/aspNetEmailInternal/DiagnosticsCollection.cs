@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -20,7 +19,7 @@ namespace aspNetEmailInternal
 		private string title;
 		private bool ignoreUnderscoreNames;
 		private bool sortItems;
-		private List<string[]> rows = new List<string[]>();
+		private ArrayList rows = new ArrayList();
 
 		#endregion
 
@@ -198,13 +197,24 @@ namespace aspNetEmailInternal
 			this.rows.Add(new string[]{ name, value });
 		}
 
-		private List<string[]> Rows()
+		private ArrayList Rows()
 		{
 			if(this.sortItems)
 			{
-				this.rows.Sort(delegate(string[] a, string[] b) { return string.Compare(Strip(a[0]), Strip(b[0]), StringComparison.OrdinalIgnoreCase); });
+				this.rows.Sort(new NameComparer());
 			}
 			return this.rows;
+		}
+
+		/// <summary>
+		/// Orders rows by their names without the marker, ignoring case.
+		/// </summary>
+		private class NameComparer : IComparer
+		{
+			public int Compare(object a, object b)
+			{
+				return string.Compare(Strip(((string[])a)[0]), Strip(((string[])b)[0]), StringComparison.OrdinalIgnoreCase);
+			}
 		}
 
 		private static bool IsMarked(string text)

@@ -314,12 +314,20 @@ namespace aspNetEmailInternal
         key.Close();
         return servers;
       }
-      key?.Close();
+      if((key != null))
+      {
+        key.Close();
+      }
       WriteLog(StringDecoder.Decode("ᒷᓘᒉᒭᒷᒼᒉᒼᓎᓛᓟᓎᓛᓜᒉᓠᓎᓛᓎᒉᓏᓘᓞᓗᓍᒗ"), message);
       keyPath = StringDecoder.Decode("ᒼᓢᓜᓝᓎᓖᓅᒬᓞᓛᓛᓎᓗᓝᒬᓘᓗᓝᓛᓘᓕᒼᓎᓝᓅᒼᓎᓛᓟᓒᓌᓎᓜᓅᒽᓌᓙᓒᓙᓅᒹᓊᓛᓊᓖᓎᓝᓎᓛᓜᓅᒲᓗᓝᓎᓛᓏᓊᓌᓎᓜ");
       WriteLog(StringDecoder.Decode("ᒬᓑᓎᓌᓔᓒᓗᓐᒉᓛᓎᓐᓒᓜᓝᓛᓢᒉᓔᓎᓢᒉᓄ") + keyPath + StringDecoder.Decode("ᓆᒉᓏᓘᓛᒉᒭᒷᒼᒉᓜᓎᓛᓟᓎᓛᒑᓜᒒᒗ"), message);
       key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(keyPath);
-      foreach(string subKeyName in key?.GetSubKeyNames() ?? new string[0])
+      string[] subKeyNames = new string[0];
+      if((key != null))
+      {
+        subKeyNames = key.GetSubKeyNames();
+      }
+      foreach(string subKeyName in subKeyNames)
       {
         WriteLog(StringDecoder.Decode("ᒸᓙᓎᓗᓒᓗᓐᒉᓔᓎᓢᒉ") + subKeyName, message);
         Microsoft.Win32.RegistryKey interfaceKey = key.OpenSubKey(subKeyName);
@@ -353,7 +361,10 @@ namespace aspNetEmailInternal
         }
         interfaceKey.Close();
       }
-      key?.Close();
+      if((key != null))
+      {
+        key.Close();
+      }
       if((servers[0] != null) && (servers[0].Length > 0))
       {
         return servers;

@@ -20,6 +20,8 @@ namespace aspNetEmailInternal
 		private Socket socket;
 		private Stream stream;
 		private string serverName;
+		private string proxyRemoteHost;
+		private int proxyRemotePort;
 
 		internal ExternalSocket(object handle, EmailMessage owner)
 		{
@@ -28,8 +30,8 @@ namespace aspNetEmailInternal
 		}
 
 		public Socket Socket { get { return socket; } }
-		public string ProxyRemoteHost { get; set; }
-		public int ProxyRemotePort { get; set; }
+		public string ProxyRemoteHost { get { return proxyRemoteHost; } set { proxyRemoteHost = value; } }
+		public int ProxyRemotePort { get { return proxyRemotePort; } set { proxyRemotePort = value; } }
 
 		public void Bind(IPEndPoint localEP)
 		{
@@ -38,7 +40,8 @@ namespace aspNetEmailInternal
 
 		public void Close()
 		{
-			stream?.Close();
+			if (stream != null)
+				stream.Close();
 			socket.Close();
 		}
 

@@ -2,7 +2,6 @@ namespace aspNetEmailInternal
 {
 	using System;
 	using System.Collections;
-	using System.Collections.Generic;
 
 	internal partial class MimePart
 	{
@@ -14,7 +13,7 @@ namespace aspNetEmailInternal
 		private void Parse(MimeReader reader, ArrayList mimeParts)
 		{
 			string line;
-			List<string> lines = new List<string>();
+			ArrayList lines = new ArrayList();
 			headers = new ArrayList();
 			encoding = reader.Encoding;
 
@@ -50,7 +49,7 @@ namespace aspNetEmailInternal
 				{
 					lines.Add(line);
 				}
-				preamble = String.Join("\r\n", lines.ToArray());
+				preamble = String.Join("\r\n", (string[])lines.ToArray(typeof(string)));
 
 				while (line != null && line.TrimEnd() == open)
 				{
@@ -75,7 +74,7 @@ namespace aspNetEmailInternal
 				{
 					lines.Add(line);
 				}
-				content = String.Join("\r\n", lines.ToArray());
+				content = String.Join("\r\n", (string[])lines.ToArray(typeof(string)));
 				rawData = TextEncoding.GetBytes(content);
 			}
 

@@ -21,7 +21,9 @@ namespace aspNetEmailInternal
 		/// </summary>
 		internal byte[] GetBytes()
 		{
-			return Build(1, 0xb207, Encoding.ASCII.GetBytes((domain ?? string.Empty).ToUpperInvariant()), Encoding.ASCII.GetBytes((hostname ?? string.Empty).ToUpperInvariant()));
+			string oemDomain = domain != null ? domain.ToUpperInvariant() : string.Empty;
+			string oemHostname = hostname != null ? hostname.ToUpperInvariant() : string.Empty;
+			return Build(1, 0xb207, Encoding.ASCII.GetBytes(oemDomain), Encoding.ASCII.GetBytes(oemHostname));
 		}
 
 		/// <summary>

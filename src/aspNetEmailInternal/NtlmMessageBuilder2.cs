@@ -41,7 +41,7 @@ namespace aspNetEmailInternal
 				(password.Length > i * 7 ? Des(oemPassword, i * 7, Encoding.ASCII.GetBytes("KGS!@#$%")) : EmptyHalf).CopyTo(lmHash, i * 8);
 			}
 			byte[] ntHash = Md4HashBase.Create().ComputeHash(Encoding.Unicode.GetBytes(password));
-			return NtlmMessageBuilder.Build(3, 0x8201, Response(lmHash), Response(ntHash), Encoding.Unicode.GetBytes(domain ?? string.Empty), Encoding.Unicode.GetBytes(user), Encoding.Unicode.GetBytes(host ?? string.Empty), new byte[0]);
+			return NtlmMessageBuilder.Build(3, 0x8201, Response(lmHash), Response(ntHash), Encoding.Unicode.GetBytes(domain != null ? domain : string.Empty), Encoding.Unicode.GetBytes(user), Encoding.Unicode.GetBytes(host != null ? host : string.Empty), new byte[0]);
 		}
 
 		/// <summary>

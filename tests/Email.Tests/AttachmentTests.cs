@@ -143,6 +143,8 @@ namespace Email.Tests
 			Assert.Equal(System.IO.File.ReadAllBytes(onDisk), Data(r, "streamed.dat"));
 			Assert.Contains("name=\"streamed.dat\"", Head(r.Raw, "streamed.dat"));
 			Assert.Equal(streamed, Data(r, "stream.bin"));
+			// A second write reads the stream from its start again.
+			Assert.Equal(streamed, Data(Send(msg), "stream.bin"));
 
 			// The XML round trip keeps every attachment but the caller's stream.
 			MemoryStream xml = new MemoryStream();

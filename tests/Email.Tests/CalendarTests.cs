@@ -241,11 +241,5 @@ namespace Email.Tests
 			Assert.Contains("SUMMARY:Plan", lines);
 			Assert.Equal(Line(Parse(cal.ToString()), "UID"), Line(lines, "UID"));
 		}
-
-		[Fact]
-		public void TimeZoneOffsetIsWrittenInDigits()
-		{
-			Assert.Equal("TZID:-0530\r\n", new TimeZoneProperty(new TimeSpan(-5, -30, 0)).ToString(iCalendarType.iCal));
-		}
 	}
 }

@@ -86,6 +86,14 @@ namespace Email.Tests
 				Assert.Contains("ORCPT=rfc822;to@example.test", r.RcptOptions[0]);
 				Assert.Equal("42", msg.XAccounting.Find("account").Value);
 			}
+			// A server that does not offer DSN gets no DSN parameters.
+			EmailMessage plain = NewMessage(host.Server);
+			plain.DeliveryNotification = new DeliveryNotification();
+			plain.DeliveryNotification.Condition = DeliveryNotificationCondition.Failure;
+			Assert.True(plain.Send());
+			Received p = host.Messages().Single();
+			Assert.Empty(p.MailOptions);
+			Assert.Empty(p.RcptOptions[0]);
 		}
 
 		[Fact]

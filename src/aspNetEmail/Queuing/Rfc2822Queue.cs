@@ -189,7 +189,7 @@ namespace aspNetEmail.Queuing
 				fileName = this.EmailMessage.BaseEFN + postfix + StringDecoder.Decode("ᓈᓤᒙᓦ");
 			}
 
-			// The name ends in a row placeholder, so a merge writes one file per row.
+			// The extension follows the row placeholder, which a merge fills with the row index.
 			fileName = fileName + this.FileExtension;
 
 			return fileName;
