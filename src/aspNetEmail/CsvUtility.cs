@@ -51,8 +51,9 @@ namespace aspNetEmail {
         encoding = Encoding.UTF8;
       }
 
-      // The reader is closed only on the normal path at the end of the method.
+      // The reader is closed at the end of the method, whether or not parsing succeeds.
       StreamReader sr = new StreamReader(filename, encoding);
+      try {
 
       // Used to read in the CSV lines.
       String l = sr.ReadLine();
@@ -80,8 +81,10 @@ namespace aspNetEmail {
         csvData.Rows.Add(r);
       }
 
-      sr.Close();
       return csvData;
+      } finally {
+        sr.Close();
+      }
     }
 
     ///<summary>Given a filename, this static method will open the file and parse its contents and return
