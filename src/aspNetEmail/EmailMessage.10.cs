@@ -103,7 +103,7 @@ namespace aspNetEmail
 		/// Steps run in a fixed order. The default sender is checked first, recipients are
 		/// validated next, and the body is rendered into messageBody before the header is built.
 		/// The file name is a new GUID per call, so concurrent merge rows do not overwrite each
-		/// other. Returns false only when an exception escapes the outer block.
+		/// other. Returns false when an exception escapes the outer block or the file cannot be written.
 		/// </summary>
 		private bool WriteMessageFile(string directory, PathResolver pathResolver, PickupFormat context)
 		{
@@ -232,8 +232,9 @@ namespace aspNetEmail
 					catch(Exception ex)
 					{
 						// Failures while creating or writing the file are passed to HandleError
-						// here. They do not reach the outer catches, so they do not set the return
-						// value to false.
+						// here. They do not reach the outer catches, so the return value is set to
+						// false here.
+						retVal = false;
 						HandleError(StringDecoder.Decode("ᒾᓗᓊᓋᓕᓎᒉᓝᓘᒉᓌᓛᓎᓊᓝᓎᒉᓊᓗᓍᒉᓠᓛᓒᓝᓎᒉᓎᓖᓊᓒᓕᒉᓝᓘᒉᓝᓑᓎᒉᓏᓒᓕᓎᓜᓢᓜᓝᓎᓖᒗ"), ex);
 					}
 					finally
