@@ -260,7 +260,7 @@ namespace aspNetEmail
             {
                 // Line breaks are removed from the value before it is encoded, so a CR or LF
                 // inside a caller's value cannot begin a new header line.
-                tw.Append(StringDecoder.Decode("ᓁᒖᒻᒬᒹᒽᒖᒽᒸᒣᒉᒥ") + customHeader2 + StringDecoder.Decode("ᒧ") + lineBreak);
+                tw.Append(StringDecoder.Decode("ᓁᒖᒻᒬᒹᒽᒖᒽᒸᒣᒉᒥ") + RemoveLineBreaks(customHeader2) + StringDecoder.Decode("ᒧ") + lineBreak);
             }
             
             if(additionalHeaders != null && additionalHeaders.Count > 0)
