@@ -255,11 +255,10 @@ namespace aspNetEmail
 				string aemKeyFormat = boundaryPrefix + aspNetEmailInternal.StringDecoder.Decode("ᓤᒙᓦ");
 				if (iterat == 1)
 				{
-					// If keyprefix is null, we do not execute the second iteration of the loop.
-					// If keyPrefix is an empty string, yes we execute the second iteration of the loop,
-					// but it does the exactly same things as the first iteration of the loop.
-					// So it is harmless if we failed to check whether the prefix is an empty string.
-					if (keyPrefix == null)
+					// If keyprefix is null or an empty string, we do not execute the second iteration of the loop.
+					// With an empty prefix it would do exactly the same things as the first iteration of the loop,
+					// and settings that add content, such as attachments, would be applied twice.
+					if (keyPrefix == null || keyPrefix.Length == 0)
 						break;
 
 					aemKeyFormat = keyPrefix + boundaryPrefix + aspNetEmailInternal.StringDecoder.Decode("ᓤᒙᓦ");
