@@ -55,6 +55,7 @@ namespace aspNetEmail {
 			catch (Exception exx) {
 				res = false;
 				HandleError(String.Empty, exx);
+				return res;
 			}
 			// Save the buffer to the file
 			try {
