@@ -309,12 +309,10 @@ namespace aspNetEmail {
 				// The GUID without dashes is 32 hex digits. It makes each queued message's file
 				// names unique without checking the folder.
 				string recNameSuggestion = guid.ToString().Replace("-", string.Empty);
-				string recName = string.Format(ConfigStrings.Text33, recNameSuggestion);
 				string recextractmailDir = ResolveQueueFolder(spoolDirectoryPath);
-				// The recipient text is built before the handler runs. It uses the resolved queue
-				// folder and default name, whatever the handler later chooses.
+				// The line naming the body file is put in front once the handler has run, so it
+				// names the folder and file that are actually written.
 				StringBuilder recData = new StringBuilder();
-				recData.AppendFormat(ConfigStrings.Text38, recextractmailDir + recName);
 				// A non-empty fileNameColumn takes precedence over defaultFrom for both lines. The
 				// domain line is derived from the same address as the address line.
 				if(fileNameColumn != null && fileNameColumn.Length > 0) {
@@ -368,6 +366,7 @@ namespace aspNetEmail {
 					destinationDirectory = args.Directory;
 					doWrite = args.DoWrite;
 				}
+				recData.Insert(0, string.Format(ConfigStrings.Text38, destinationDirectory + filename));
 
 				// do the actual writes!
 				if(doWrite) {
@@ -385,6 +384,7 @@ namespace aspNetEmail {
 						allWritesSuccessful = true;
 					} catch {
 						allWritesSuccessful = false;
+						success = false;
 						this.HandleError(string.Empty, new EmailException(StringDecoder.Decode("ᒾᓗᓊᓋᓕᓎᒉᓝᓘᒉᓌᓛᓎᓊᓝᓎᒉᓊᓗᓍᒉᓠᓛᓒᓝᓎᒉᓝᓑᓎᒉᒐᒭᒐᒉᓎᓖᓊᓒᓕᒉᓖᓎᓜᓜᓊᓐᓎᒉᓝᓘᒉᓝᓑᓎᒉᒲᒶᓊᓒᓕᒉᒼᓙᓘᓘᓕᒉᒭᓒᓛᓎᓌᓝᓘᓛᓢᒉᒑᒉ") + destinationDirectory + filename + StringDecoder.Decode("ᒉᒒ")));
 					} finally {
 						// Close failures are swallowed so that they cannot replace the error
@@ -408,6 +408,7 @@ namespace aspNetEmail {
 							writer.Write(recData.ToString());
 							writer.Flush();
 						} catch {
+							success = false;
 							this.HandleError(string.Empty, new EmailException(StringDecoder.Decode("ᒾᓗᓊᓋᓕᓎᒉᓝᓘᒉᓌᓛᓎᓊᓝᓎᒉᓊᓗᓍᒉᓠᓛᓒᓝᓎᒉᓝᓑᓎᒉᒐᒺᒐᒉᓎᓖᓊᓒᓕᒉᓖᓎᓜᓜᓊᓐᓎᒉᓝᓘᒉᓝᓑᓎᒉᒲᒶᓊᓒᓕᒉᒼᓙᓘᓘᓕᒉᒭᓒᓛᓎᓌᓝᓘᓛᓢᒉᒑᒉ") + destinationDirectory + StringDecoder.Decode("ᒉᒒ")));
 						} finally {
 							try {
