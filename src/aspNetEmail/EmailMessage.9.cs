@@ -187,7 +187,6 @@ namespace aspNetEmail
 								string baseMsgAndGuid = String.Format(ConfigStrings.Text34, String.Format(messageId, i));
 							
 								StringBuilder pickupBuilder = new StringBuilder();
-								pickupBuilder.AppendFormat(ConfigStrings.Text38, (realSpoolDirectory + baseMsg));
 
 								// The header file names one primary recipient, plus a domain
 								// derived from it, then one entry per Cc, carbon-copy and Bcc
@@ -256,6 +255,8 @@ namespace aspNetEmail
 									doWrite = beforeQueueWriteEventArgs.DoWrite;
 								}
 
+								pickupBuilder.Insert(0, String.Format(ConfigStrings.Text38, (roundDirectory + baseMsg)));
+
 								if (doWrite) {
 									StreamWriter writeStreamReferences = null;
 								
@@ -307,6 +308,7 @@ namespace aspNetEmail
 											// If this fails, the message file is left behind
 											// without its header file.
 											HandleError(String.Empty, new EmailException(StringDecoder.Decode("ᒾᓗᓊᓋᓕᓎᒉᓝᓘᒉᓌᓛᓎᓊᓝᓎᒉᓊᓗᓍᒉᓠᓛᓒᓝᓎᒉᓎᓖᓊᓒᓕᒉᒐᒺᒐᒉᓏᓒᓕᓎᒉᓝᓘᒉᓝᓑᓎᒉᒲᒶᓊᓒᓕᒉᒺᓞᓎᓞᓎᒉᒭᓒᓛᓎᓌᓝᓘᓛᓢᒉᒑᒉ") + roundDirectory + baseMsgAndGuid + StringDecoder.Decode("ᒉᒒ")));
+											exceptionRaised = false;
 										} finally {
 											try {
 												if (writeStreamReferences != null) {
