@@ -283,6 +283,7 @@ namespace aspNetEmail
 							sb.Append( sbb.ToString() );
 
 							charsInLine = 0;
+							pos = 0;
 							sbb = new StringBuilder();
 						}
 					}
@@ -765,7 +766,7 @@ namespace aspNetEmail
 					// the data ends in a line feed, or the server closes (Receive returns 0). A
 					// final line with a different three-digit code and a space stops early so the
 					// caller can report the mismatch instead of blocking on Receive.
-					while ( index < blength - 1 )
+					while ( index < blength )
 					{
 						if ( ( blength - index ) < pos )
 						{
