@@ -478,7 +478,7 @@ namespace aspNetEmail
 			}
 			catch {}
 
-			if (contentType.Length > 0)
+			if (contentType != null && contentType.Length > 0)
 			{
 				// The type is lowercased, and only the exact value "text/html" switches to Html. A
 				// type that carries parameters stays in the default format.
