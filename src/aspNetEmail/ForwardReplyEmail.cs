@@ -1022,10 +1022,10 @@ namespace aspNetEmail
             if (_OriginalMessage != null)
             {
                 string originalBody = String.Empty;
-                // The body source is chosen in priority order: text part, plain body, HTML body
-                // stripped of tags, then the HTML body part. An earlier match wins even when a
-                // later source also exists. A Base64 transfer encoding is decoded using the
-                // message's or part's CharSet.
+                // The body source is chosen in priority order: text part, plain body, HTML body,
+                // then the HTML body part; both HTML sources are stripped of tags. An earlier
+                // match wins even when a later source also exists. A Base64 transfer encoding is
+                // decoded, using the message's or part's CharSet, before tags are stripped.
                 if (_OriginalMessage.TextBodyPart != null)
                 {
                     originalBody = _OriginalMessage.TextBodyPart;
@@ -1044,13 +1044,13 @@ namespace aspNetEmail
                 }
                 else if (_OriginalMessage.BodyFormat == MailFormat.Html && _OriginalMessage.Body != null)
                 {
-                    // Tags are stripped before the Base64 decode, so the decode runs on the
-                    // stripped text.
-                    originalBody = HtmlTextCleaner.StripHtml(_OriginalMessage.Body, null);
+                    // The Base64 decode runs first, so tags are stripped from the decoded text.
+                    originalBody = _OriginalMessage.Body;
                     if (_OriginalMessage.ContentTransferEncoding == MailEncoding.Base64)
                     {
                         originalBody = AddressParser2.SafeUTF8StringDecode(originalBody, _OriginalMessage.CharSet);
                     }
+                    originalBody = HtmlTextCleaner.StripHtml(originalBody, null);
                 }
                 else if (_OriginalMessage.HtmlBodyPart != null)
                 {
@@ -1062,6 +1062,7 @@ namespace aspNetEmail
                         {
                             originalBody = AddressParser2.SafeUTF8StringDecode(originalBody, bodyPart.CharSet);
                         }
+                        originalBody = HtmlTextCleaner.StripHtml(originalBody, null);
                     }
                 }
 
