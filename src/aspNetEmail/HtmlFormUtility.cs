@@ -52,15 +52,14 @@ namespace aspNetEmail {
         return;
       }
 
-      // Computed before the null check so that it can be used further down. It is stored only when
-      // overwrite is false and the name is new. The overwrite branch stores the raw value, so
-      // entries in FormValues can be encoded or unencoded depending on how they were added.
+      // Computed before the null check so that it can be used further down. It is stored by both
+      // branches, so entries in FormValues are always encoded.
       string encodedValue = HttpUtility.UrlEncodeUnicode(value);
       this._trace(StringDecoder.Decode("ᒹᓛᓘᓌᓎᓜᓜᓒᓗᓐᒉᓝᓑᓎᒉᓏᓘᓕᓕᓘᓠᓒᓗᓐᒉᓗᓊᓖᓎᒘᓟᓊᓕᓞᓎᒉᓄ") + name + StringDecoder.Decode("ᒦᒋ") + value + StringDecoder.Decode("ᒋᓆᑶᑳ"));
 
       if(overwrite) {
         if(value != null) {
-          formValues[name] = value;
+          formValues[name] = encodedValue;
         }
         else {
           // With overwrite set, passing null deletes the field, so that field is not sent on
@@ -219,7 +218,7 @@ namespace aspNetEmail {
         string formInputData = string.Empty;
         // build the input data for this form
         foreach(string key in this.formValues) {
-          formInputData += key + StringDecoder.Decode("ᒦ") + this.formValues[key] + StringDecoder.Decode("ᒏ");
+          formInputData += HttpUtility.UrlEncodeUnicode(key) + StringDecoder.Decode("ᒦ") + this.formValues[key] + StringDecoder.Decode("ᒏ");
         }
         // remove the last "&"
         if(formInputData.EndsWith(StringDecoder.Decode("ᒏ"))) {
