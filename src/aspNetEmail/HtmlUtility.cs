@@ -799,7 +799,7 @@ namespace aspNetEmail
 
 			string cssContent = string.Empty;
 
-			if (cssUrl.ToLower(CultureInfo.CurrentCulture).StartsWith("http://"))
+			if (cssUrl.ToLower(CultureInfo.CurrentCulture).StartsWith("http://") || cssUrl.ToLower(CultureInfo.CurrentCulture).StartsWith(StringDecoder.Decode("ᓑᓝᓝᓙᓜᒣᒘᒘ")))
 			{
                 try
                 {
@@ -816,6 +816,11 @@ namespace aspNetEmail
 			}
 			else
 			{
+				if (!_allowFileScheme)
+				{
+					LogLine("AllowFileScheme is off and cannot download content from " + cssUrl + "\r\n");
+					return false;
+				}
 				cssContent = ServerFile(cssUrl);
 			}
 
@@ -983,6 +988,11 @@ namespace aspNetEmail
         /// <param name="url">The Url to load HTML source content from.</param>
         public void LoadUrl(string url, bool append)
 		{
+			LoadUrl(url, append, new StringCollection());
+		}
+
+        private void LoadUrl(string url, bool append, StringCollection visitedUrls)
+		{
 			if ((url == null) || (url.Trim().Length == 0))
 			{
 				return;
@@ -1090,14 +1100,16 @@ namespace aspNetEmail
 
 			if (_followMetaTagRedirects)
 			{
+				visitedUrls.Add(_baseUrl.ToString());
 				string newUrl = MetaTagUrlRedirect(email_raw_html, _baseUrl);
 
-				if (newUrl.Length > 0)
+				// A redirect to a page already loaded in this chain is not followed.
+				if (newUrl.Length > 0 && !visitedUrls.Contains(new System.Uri(_baseUrl, newUrl).ToString()))
 				{
 					LogLine("  ...Found one! redirecting to " + newUrl + "\r\n");
 					// The redirect replaces the content, not appends, even when append was
 					// requested.
-					LoadUrl(newUrl);
+					LoadUrl(newUrl, false, visitedUrls);
 				}
 				else
 				{
@@ -1223,7 +1235,7 @@ namespace aspNetEmail
                 // The base url is lower-cased as a whole, which also changes case-sensitive path
                 // parts. Anything not starting with http or www is treated as a file path.
                 baseUrl = baseUrl.Trim().ToLower(CultureInfo.CurrentCulture);
-                if (!baseUrl.StartsWith("http://"))
+                if (!baseUrl.StartsWith("http://") && !baseUrl.StartsWith(StringDecoder.Decode("ᓑᓝᓝᓙᓜᒣᒘᒘ")))
                 {
                     if (baseUrl.StartsWith("www."))
                     {
@@ -3145,7 +3157,7 @@ namespace aspNetEmail
             }
 
             content = content.Trim();
-            string full_body_content = MetaTag("Base", content);
+            string full_body_content = MetaTag("Refresh", content);
 
             string base_html_url = string.Empty;
             if (full_body_content.Trim().Length > 0)
@@ -3221,7 +3233,16 @@ namespace aspNetEmail
             // A private list is passed so that MHT images are not mixed into _binaryResources or
             // EmbeddedImages. ContentLocation mode is used so that the tags hold absolute
             // locations before they are swapped for cids.
-            EmbedImage(ref rawHtmlString, ref exceptionMessage, aspNetEmail.EmbedImageOption.ContentLocation, ref images, false);
+            System.Uri pageBaseUrl = _baseUrl;
+            _baseUrl = baseUrl;
+            try
+            {
+                EmbedImage(ref rawHtmlString, ref exceptionMessage, aspNetEmail.EmbedImageOption.ContentLocation, ref images, false);
+            }
+            finally
+            {
+                _baseUrl = pageBaseUrl;
+            }
 
             EmbeddedObject[] embeddedImages = (EmbeddedObject[])images.ToArray(typeof(EmbeddedObject));
             for (int i = 0; i < embeddedImages.Length; i++)
@@ -3510,6 +3531,7 @@ namespace aspNetEmail
 					{
 						LogLine("* -- 404 ERROR REQUESTING: " + url + "\r\n");
 						LogLine(web_ex.ToString());
+						curResponse.Close();
 						resp = null;
 						return resp;
 					}
@@ -3522,6 +3544,7 @@ namespace aspNetEmail
 						// callers read the server's error page as content.
 						if (Ignore500Content)
 						{
+							curResponse.Close();
 							return null;
 						}
 						else
@@ -3582,6 +3605,10 @@ namespace aspNetEmail
 					// Without a parent message this throws an EmailException. With a parent
 					// message, null is returned after the error is handled there.
 					OnException(exceptionAdditionalMessage, web_ex);
+				}
+				else
+				{
+					OnException(string.Empty, web_ex);
 				}
 			}
 			catch (Exception ex)
@@ -3674,6 +3701,11 @@ namespace aspNetEmail
         /// </summary>
         private string ServerFile(string url, string referrerUrl)
 		{
+			return ServerFile(url, referrerUrl, new StringCollection());
+		}
+
+        private string ServerFile(string url, string referrerUrl, StringCollection visitedUrls)
+		{
             WebResponse resp = OpenUrl(url, referrerUrl);
 
 			if ((resp == null))
@@ -3695,14 +3727,16 @@ namespace aspNetEmail
 			}
 
 			// Meta redirects restart the download with the same referrer and are followed until a
-			// page has none.
+			// page has none or points to a url already visited.
 			if (_followMetaTagRedirects)
 			{
-				string metaRedirectUrl = MetaTagUrlRedirect(exec, new System.Uri(url));
+				System.Uri currentUri = new System.Uri(url);
+				visitedUrls.Add(currentUri.ToString());
+				string metaRedirectUrl = MetaTagUrlRedirect(exec, currentUri);
 
-				if (metaRedirectUrl.Length > 0)
+				if (metaRedirectUrl.Length > 0 && !visitedUrls.Contains(new System.Uri(currentUri, metaRedirectUrl.Trim()).ToString()))
 				{
-                    exec = ServerFile(metaRedirectUrl.Trim(), referrerUrl);
+                    exec = ServerFile(metaRedirectUrl.Trim(), referrerUrl, visitedUrls);
 				}
 			}
 
