@@ -192,9 +192,14 @@
                 }
 
                 // The body parts list can still be null or empty here when the archive held no
-                // HTML part at all, and the foreach would then throw. htmlMimeBodyPart stays null
-                // when no part is HTML.
+                // HTML part at all; a null list is replaced by an empty one. htmlMimeBodyPart stays
+                // null when no part is HTML.
                 ArrayList mimeBodyParts = this.emailMessageParser.MimeBodyParts;
+                if (mimeBodyParts == null)
+                {
+                    mimeBodyParts = new ArrayList();
+                    this.emailMessageParser.MimeBodyParts = mimeBodyParts;
+                }
                 MimeBodyPart htmlMimeBodyPart = null;
                 foreach (MimeBodyPart part in mimeBodyParts)
                 {
@@ -205,9 +210,8 @@
                     }
                 }
 
-                // Duplicates and script parts are removed before content locations are filled in
-                // and content ids are assigned. That way the ids are numbered over the final list
-                // only.
+                // Duplicates are removed before content locations are filled in and content ids
+                // are assigned. Script and style parts are removed once the stylesheets were read.
                 if (RemoveDuplicateAttachments)
                 {
                     RemoveDuplicatedAttachmentsFromList(emailMessageParser.Attachments);
@@ -221,7 +225,6 @@
                 // Remove script and etc. attachments
 
                 RemoveScriptOrStyleAttachments(emailMessageParser.Attachments);
-                RemoveScriptOrStyleAttachments(emailMessageParser.EmbeddedObjects);
 
 
 
@@ -301,6 +304,8 @@
                     }
                 }
 
+                RemoveScriptOrStyleAttachments(emailMessageParser.EmbeddedObjects);
+
                 // AddStyleBlockUrls runs after RenderEachAttribute, so the urls from linked sheets
                 // that were just inlined as style blocks also count as referenced.
                 if (RemoveUnreferencedImages)
@@ -333,10 +338,9 @@
                 {
                     htmlMimeBodyParts.ContentLocation = baseFileUri;
                 }
-                // htmlMimeBodyPart is read without a null check, so a message with no HTML part
-                // reaches this line with a null reference. Get returned an empty string for that
-                // case, but this line does not guard it.
-                if (htmlMimeBodyPart.CharSet != null)
+                // htmlMimeBodyPart is null for a message with no HTML part. Get returned an empty
+                // string for that case, and the charset is then left unset.
+                if (htmlMimeBodyPart != null && htmlMimeBodyPart.CharSet != null)
                 {
                     htmlMimeBodyParts.CharSet = htmlMimeBodyPart.CharSet;
                 }
@@ -1336,10 +1340,9 @@
                                             break;
                                         }
                                     }
-                                    else
+                                    else if (eo.ContentLocation != null)
                                     {
-                                        // This branch assumes ContentLocation is set. An object
-                                        // without one throws here.
+                                        // This branch runs only when ContentLocation is set.
                                         string allPaths = eo.ContentLocation.Trim().ToLower();
                                         string qualifiedPath = new Uri(baseFileUri, allPaths).ToString().ToLower();
                                         if (qualifiedPath == value)
