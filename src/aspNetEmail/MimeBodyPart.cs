@@ -166,7 +166,7 @@ namespace aspNetEmail
 				contentType = value;
 				// The cached upper-case value follows whichever of ContentType or BodyFormat was
 				// set last.
-				formatForUpperCaseContentType = value.ToUpper(CultureInfo.CurrentCulture);
+				formatForUpperCaseContentType = (value != null) ? value.ToUpper(CultureInfo.CurrentCulture) : ByteFormatter.MailFormatToMessageType(format).ToUpper(CultureInfo.CurrentCulture);
 			}
 		}
 
