@@ -117,10 +117,9 @@ namespace aspNetEmail.Queuing
 			{
 				if (null != SynchronizingObject)
 				{
-					// When a synchronizing object is set, handlers run asynchronously, so
-					// WriteOutMessage may read the event args before any handler has changed them
-					// or set Cancel.
-					SynchronizingObject.BeginInvoke(PickupWrite,new object[] {this,e});
+					// When a synchronizing object is set, handlers run on its thread and the call
+					// waits for them, so WriteOutMessage reads the args after any changes or Cancel.
+					SynchronizingObject.Invoke(PickupWrite,new object[] {this,e});
 				}
 				else 
 				{
