@@ -110,13 +110,13 @@ namespace aspNetEmail.Queuing
 		/// </summary>
 		protected virtual void OnMailEnableWrite(MailEnableWriteEventArgs e) 
 		{
-			// With a SynchronizingObject the handlers are queued through BeginInvoke, so this
-			// method returns without waiting for them to run.
+			// With a SynchronizingObject the handlers are run through Invoke, so this
+			// method waits for them to finish before returning.
 			if (onMailEnableWriteEvent != null) 
 			{
 				if (SynchronizingObject != null) 
 				{
-					SynchronizingObject.BeginInvoke(onMailEnableWriteEvent, new object[] { this, e });
+					SynchronizingObject.Invoke(onMailEnableWriteEvent, new object[] { this, e });
 				} 
 				else 
 				{
