@@ -61,10 +61,9 @@ namespace aspNetEmail.Queuing
 			{
 				if (SynchronizingObject != null)
 				{
-					// With a synchronizing object the handler runs through BeginInvoke and this
-					// method does not wait for it. CreateFilesAndClose then reads the args before
-					// the handler may have run, so changes or Cancel may be missed.
-					SynchronizingObject.BeginInvoke(_onSmarterMailWrite,new object[]{this,e});
+					// With a synchronizing object the handler runs through Invoke and this
+					// method waits for it, so CreateFilesAndClose reads the args after the handler ran.
+					SynchronizingObject.Invoke(_onSmarterMailWrite,new object[]{this,e});
 				}
 				else
 				{
