@@ -52,21 +52,21 @@ namespace aspNetEmailInternal
 		{
 			// Extract IPv6 address hexes and delimit them...
 
-			string eth = Convert.ToString(b[c++], 16) + Convert.ToString(b[c++], 16);
+			string eth = Convert.ToString(b[c++], 16).PadLeft(2, '0') + Convert.ToString(b[c++], 16).PadLeft(2, '0');
 
-			eth += StringDecoder.Decode("ᒣ") + Convert.ToString(b[c++], 16) + Convert.ToString(b[c++], 16);
+			eth += StringDecoder.Decode("ᒣ") + Convert.ToString(b[c++], 16).PadLeft(2, '0') + Convert.ToString(b[c++], 16).PadLeft(2, '0');
 
-			eth += StringDecoder.Decode("ᒣ") + Convert.ToString(b[c++], 16) + Convert.ToString(b[c++], 16);
+			eth += StringDecoder.Decode("ᒣ") + Convert.ToString(b[c++], 16).PadLeft(2, '0') + Convert.ToString(b[c++], 16).PadLeft(2, '0');
 
-			eth += StringDecoder.Decode("ᒣ") + Convert.ToString(b[c++], 16) + Convert.ToString(b[c++], 16);
+			eth += StringDecoder.Decode("ᒣ") + Convert.ToString(b[c++], 16).PadLeft(2, '0') + Convert.ToString(b[c++], 16).PadLeft(2, '0');
 
-			eth += StringDecoder.Decode("ᒣ") + Convert.ToString(b[c++], 16) + Convert.ToString(b[c++], 16);
+			eth += StringDecoder.Decode("ᒣ") + Convert.ToString(b[c++], 16).PadLeft(2, '0') + Convert.ToString(b[c++], 16).PadLeft(2, '0');
 
-			eth += StringDecoder.Decode("ᒣ") + Convert.ToString(b[c++], 16) + Convert.ToString(b[c++], 16);
+			eth += StringDecoder.Decode("ᒣ") + Convert.ToString(b[c++], 16).PadLeft(2, '0') + Convert.ToString(b[c++], 16).PadLeft(2, '0');
 
-			eth += StringDecoder.Decode("ᒣ") + Convert.ToString(b[c++], 16) + Convert.ToString(b[c++], 16);
+			eth += StringDecoder.Decode("ᒣ") + Convert.ToString(b[c++], 16).PadLeft(2, '0') + Convert.ToString(b[c++], 16).PadLeft(2, '0');
 
-			eth += StringDecoder.Decode("ᒣ") + Convert.ToString(b[c++], 16) + Convert.ToString(b[c++], 16);
+			eth += StringDecoder.Decode("ᒣ") + Convert.ToString(b[c++], 16).PadLeft(2, '0') + Convert.ToString(b[c++], 16).PadLeft(2, '0');
 
 			return eth;
 		}
@@ -349,6 +349,7 @@ namespace aspNetEmailInternal
 				{
 					break;
 				}
+				if (s.Length > 0) s += StringDecoder.Decode("ᒗ");
 				if ((w & 0xc0) == 0xc0)
 				{
 					// I've found a sub-string that points an offset
