@@ -195,10 +195,9 @@ namespace aspNetEmailInternal
 						// lookup. For example, a code of 65 becomes a single char with value 65.
 						if (code > 8)
 						{
-							// The cast to char keeps only the low 16 bits of the code in an
-							// unchecked context, and the result is returned without consulting the
-							// tables.
-							result = ((char) code).ToString();
+							// Codes above the basic plane become a surrogate pair, others a single
+							// char, and the result is returned without consulting the tables.
+							result = code > 0xFFFF ? Char.ConvertFromUtf32(code) : ((char) code).ToString();
 							return result;
 						}
 					}
