@@ -74,7 +74,7 @@ namespace aspNetEmailInternal
 				sourceIndex = (int) num2;
 				while ((sourceIndex + 0x3f) < cbSize)
 				{
-					this.MD5Transform(state, array, sourceIndex);
+					this.MD5Transform(state, array, ibStart + sourceIndex);
 					sourceIndex += 0x40;
 				}
 				num = 0;
