@@ -238,8 +238,8 @@ namespace aspNetEmailInternal {
 					else 
 					{
 						message.TraceLine(StringDecoder.Decode("ᓄ")+key+StringDecoder.Decode("ᓆᒉᓒᓜᒉᓗᓘᓝᒉᓊᒉᓖᓊᓒᓕᒉᓖᓎᓛᓐᓎᒉᓟᓊᓕᓞᓎᒗᒉᓞᓜᓒᓗᓐᒉᓒᓝᒉᓊᓜᒉᓊᓗᒉᓎᓖᓊᓒᓕᒗ"));
-						// Non-merge keys are copied trimmed; a null value here throws on Trim.
-						tempCollection[key.Trim()]=addresses[key].Trim();
+						// Non-merge keys are copied trimmed; a null value gives an empty name.
+						tempCollection[key.Trim()]=addresses[key] == null ? string.Empty : addresses[key].Trim();
 					}
 				}
 			} 
