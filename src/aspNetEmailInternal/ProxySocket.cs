@@ -34,6 +34,7 @@ namespace aspNetEmailInternal
         private EndPoint remoteEndPoint;
         private string proxyUserId = string.Empty;
         private bool sendHostNameToProxy = false;
+        private Exception connectError;
 
         public bool UseProxy
         {
@@ -217,6 +218,7 @@ namespace aspNetEmailInternal
             // Codes for the outstanding socket call: 0 connect, 1 send, 2 receive. EndConnect uses
             // this to end whichever call is pending.
             this.pendingOperation = 0;
+            this.connectError = null;
 
             if(this.UseProxy == true && this.ProxyType != SmtpProxyType.None && this.socket.ProtocolType == ProtocolType.Tcp)
             {
@@ -251,6 +253,13 @@ namespace aspNetEmailInternal
             }
             else
             {
+                if(this.connectError != null)
+                {
+                    Exception error = this.connectError;
+                    this.connectError = null;
+                    this.pendingOperation = 0;
+                    throw error;
+                }
                 if(this.pendingOperation == 0)
                 {
                     this.socket.EndConnect(this.pendingResult);
@@ -416,7 +425,7 @@ namespace aspNetEmailInternal
                 proxyMessage[this.ProxyUserId.Length + 8] = 0;
 
                 //HostName
-                if(this.SendHostNameToProxy == true && this.ProxyRemoteHost.Length > 0)
+                if(this.SendHostNameToProxy == true && this.ProxyRemoteHost != null && this.ProxyRemoteHost.Length > 0)
                 {
                     Array.Copy(enc.GetBytes(this.ProxyRemoteHost), 0, proxyMessage, this.ProxyUserId.Length + 9, this.ProxyRemoteHost.Length);
                     proxyMessage[this.ProxyUserId.Length + 9 + this.ProxyRemoteHost.Length] = 0;
@@ -520,8 +529,9 @@ namespace aspNetEmailInternal
                         proxyMessage[4] = (byte)this.ProxyRemoteHost.Length;
                         Array.Copy(enc.GetBytes(this.ProxyRemoteHost), 0, proxyMessage, 5, this.ProxyRemoteHost.Length);
 
-                        proxyMessage[proxyMessage.Length - 2] = (byte)((this.ProxyRemotePort / 256) & 0xFF);
-                        proxyMessage[proxyMessage.Length - 1] = (byte)((this.ProxyRemotePort % 256) & 0xFF);
+                        int remotePort = this.RemoteEndPoint != null ? ((IPEndPoint)this.RemoteEndPoint).Port : this.ProxyRemotePort;
+                        proxyMessage[proxyMessage.Length - 2] = (byte)((remotePort / 256) & 0xFF);
+                        proxyMessage[proxyMessage.Length - 1] = (byte)((remotePort % 256) & 0xFF);
                     }
                     else
                     {
@@ -696,10 +706,11 @@ namespace aspNetEmailInternal
                 try
                 {
                     this.pendingResult = this.socket.BeginSend(proxyMessage, 0, proxyMessage.Length, System.Net.Sockets.SocketFlags.None, new System.AsyncCallback(this.OnProxySent), null);
-                }catch{
+                }catch(Exception ex){
+                    this.connectError = ex;
                     this.socket.Close();
                     this.asyncResult.Complete();
-                    this.connectCallback(result);
+                    this.connectCallback(this.asyncResult);
                 }
             }
         }
@@ -715,10 +726,11 @@ namespace aspNetEmailInternal
                 {
                     this.responseBuffer = new byte[this.responseLength];
                     this.pendingResult = this.socket.BeginReceive(this.responseBuffer, 0, this.responseLength, System.Net.Sockets.SocketFlags.None, new System.AsyncCallback(this.OnProxyReceived), null);
-                }catch{
+                }catch(Exception ex){
+                    this.connectError = ex;
                     this.socket.Close();
                     this.asyncResult.Complete();
-                    this.connectCallback(result);
+                    this.connectCallback(this.asyncResult);
                 }
             }
         }
@@ -736,7 +748,7 @@ namespace aspNetEmailInternal
                     {
                         this.CheckSocks4Response(this.responseBuffer);
                         this.asyncResult.Complete();
-                        this.connectCallback(result);
+                        this.connectCallback(this.asyncResult);
                     }
                     else
                     {
@@ -751,13 +763,14 @@ namespace aspNetEmailInternal
                         else
                         {
                             this.asyncResult.Complete();
-                            this.connectCallback(result);
+                            this.connectCallback(this.asyncResult);
                         }
                     }
-                }catch{
+                }catch(Exception ex){
+                    this.connectError = ex;
                     this.socket.Close();
                     this.asyncResult.Complete();
-                    this.connectCallback(result);
+                    this.connectCallback(this.asyncResult);
                 }
             }
         }
@@ -831,7 +844,7 @@ namespace aspNetEmailInternal
                 // The wait handle is created lazily on first request.
                 if(this.waitHandle == null)
                 {
-                    this.waitHandle = new System.Threading.ManualResetEvent(false);
+                    this.waitHandle = new System.Threading.ManualResetEvent(this.isCompleted);
                 }
                 return this.waitHandle;
             }
@@ -852,12 +865,11 @@ namespace aspNetEmailInternal
 
         internal void Complete()
         {
-            this.asyncState = null;
             this.isCompleted = true;
 
             if(this.waitHandle != null)
             {
-                this.waitHandle.Reset();
+                this.waitHandle.Set();
             }
         }
     }
