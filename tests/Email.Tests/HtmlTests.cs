@@ -222,9 +222,10 @@ namespace Email.Tests
 				form.LoadForm(host.Url("form.html"));
 				Assert.Equal("a%26b", form.FormValues["q"]);
 				form.AddFormValue("h", "2");
+				form.AddFormValue("e", "x&y");
 				form.Submit();
 
-				Assert.Equal("POST q=a%26b&h=2&c=on", received);
+				Assert.Equal("POST q=a%26b&h=2&c=on&e=x%26y", received);
 				Assert.Equal("<html>thanks</html>", form.RawText);
 			}
 			finally
@@ -321,6 +322,14 @@ namespace Email.Tests
 			Assert.Equal(Page, utility.RawHtmlContent);
 			Assert.Equal(host.Url(""), utility.UrlContentBase);
 			Assert.Equal(host.Url("index.html"), utility.ContentLocation);
+
+			// Meta refreshes are followed, but not back to a page already loaded.
+			File.WriteAllText(Path.Combine(folder, "a.html"), "<html><head><meta http-equiv=\"refresh\" content=\"0; url=b.html\"></head></html>");
+			File.WriteAllText(Path.Combine(folder, "b.html"), "<html><head><meta http-equiv=\"refresh\" content=\"0; url=a.html\"></head>b</html>");
+			HtmlUtility redirected = new HtmlUtility();
+			redirected.FollowMetaTagRedirects = true;
+			redirected.LoadUrl(host.Url("a.html"));
+			Assert.EndsWith("b</html>", redirected.RawHtmlContent);
 
 			EmailMessage message = HtmlUtility.ParseUrl(host.Url("index.html"), EmbedImageOption.ContentId);
 			Assert.Equal(2, message.EmbeddedObjects.Count);

@@ -326,6 +326,16 @@ namespace Email.Tests
 			Assert.Contains(string.Format(ConfigStrings.Text36, "sender@example.com"), q);
 			Assert.Contains(string.Format(ConfigStrings.Text35, "solo@example.com"), q);
 
+			// The queue file names the data file that a write handler chose, on its own and in a merge.
+			string data = string.Format(ConfigStrings.Text33, "renamed"), renamed = NewDir(), mergeRenamed = NewDir();
+			one.BeforeQueueWrite += (s, e) => e.Filenames[1] = data;
+			Assert.True(one.SendToIMailQueue(renamed));
+			Assert.StartsWith(string.Format(ConfigStrings.Text38, Path.Combine(renamed, data)), Files(renamed, qFiles).Single());
+			EmailMessage handled = Template();
+			handled.BeforeQueueWrite += (s, e) => e.Filenames[1] = data;
+			Assert.True(handled.SendMailMergeToIMailQueue(People("Cy"), mergeRenamed));
+			Assert.StartsWith(string.Format(ConfigStrings.Text38, Path.Combine(mergeRenamed, data)), Files(mergeRenamed, qFiles).Single());
+
 			EmailMessage m = Template();
 			string table = NewDir(), view = NewDir(), list = NewDir(), async = NewDir();
 			Assert.True(m.SendMailMergeToIMailQueue(People("Ann", "Bob"), table));
@@ -513,6 +523,8 @@ namespace Email.Tests
 			DataTable people = People("Ann", "Bob", "Cy");
 			people.Rows[1]["Email"] = DBNull.Value;
 			m.ThrowException = false;
+			Assert.False(m.SendToMSPickup(Path.Combine(root, "missing")));
+			Assert.False(m.SendToIMailQueue(Path.Combine(root, "missing")));
 			foreach (QueueBase writer in new QueueBase[] { new IISSmtp(m) { PickupDirectory = NewDir() }, new Rfc2822Queue(m) { Directory = NewDir() } })
 			{
 				ArrayList outcomes = new ArrayList();

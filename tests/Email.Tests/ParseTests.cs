@@ -232,6 +232,14 @@ namespace Email.Tests
 				Assert.Contains("<b>hi</b>", fw.FormattedMessage.Body);
 			}
 
+			// A Base64 HTML original is decoded before its tags are stripped for the text quote.
+			ForwardEmail html = new ForwardEmail();
+			html.LoadString("From: a@example.com\r\nSubject: s\r\nContent-Type: text/html\r\nContent-Transfer-Encoding: base64\r\n\r\n" + Convert.ToBase64String(Encoding.UTF8.GetBytes("<b>hi</b>")) + "\r\n");
+			html.Render();
+			string quote = html.OriginalPlainTextFormatted();
+			Assert.Contains("hi", quote);
+			Assert.DoesNotContain("<b>", quote);
+
 			ForwardEmail asAttachment = new ForwardEmail();
 			asAttachment.LoadString(Mixed);
 			asAttachment.SendAsAttachment = true;

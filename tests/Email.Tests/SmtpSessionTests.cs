@@ -168,7 +168,8 @@ namespace Email.Tests
 				{ StringDecoder.Decode("ᓜᓎᓛᓟᓎᓛ"), host.Server },
 				{ StringDecoder.Decode("ᓏᓛᓘᓖᓊᓍᓍᓛᓎᓜᓜ"), "config@example.test" },
 				{ StringDecoder.Decode("ᓝᓘ"), "to@example.test" },
-				{ StringDecoder.Decode("ᓜᓞᓋᓓᓎᓌᓝ"), "From config" } };
+				{ StringDecoder.Decode("ᓜᓞᓋᓓᓎᓌᓝ"), "From config" },
+				{ StringDecoder.Decode("ᓊᓝᓝᓊᓌᓑᓖᓎᓗᓝᓙᓊᓝᓑ"), typeof(EmailMessage).Assembly.Location } };
 			XElement appSettings = new XElement("appSettings");
 			for (int i = 0; i < settings.GetLength(0); i++)
 				appSettings.Add(new XElement("add", new XAttribute("key", prefix + settings[i, 0]), new XAttribute("value", settings[i, 1])));
@@ -180,6 +181,7 @@ namespace Email.Tests
 				EmailMessage msg = new EmailMessage();
 				msg.LoadFromConfig();
 				Assert.Equal("config@example.test", msg.FromAddress);
+				Assert.Single(msg.Attachments);
 				new EmailMessage(true, true);
 				Received r = host.Messages().Single();
 				Assert.Equal("From config", r.HeaderValue("Subject"));

@@ -43,6 +43,19 @@ namespace Email.Tests
 		}
 
 		[Fact]
+		public void ChunkedWritesSendTheLastByte()
+		{
+			// With two-byte chunks every odd-length command or message ends in a single byte.
+			EmailMessage msg = NewMessage();
+			msg.Body = "chunked";
+			msg.SocketBufferLength = 2;
+			msg.TimeOut = 3000;
+			msg.ThrowException = true;
+			Assert.True(msg.Send());
+			Assert.Equal("chunked", host.Messages().Single().Parts.Single().Text.TrimEnd());
+		}
+
+		[Fact]
 		public void SendsHtmlAndTextToAllRecipientsWithEncodedWords()
 		{
 			EmailMessage msg = new EmailMessage();
@@ -132,6 +145,13 @@ namespace Email.Tests
 				Assert.Contains("\r\n.dot line\r\n", saved);
 				Assert.Contains("\r\n..dot line\r\n", msg.ToString());
 				Assert.Contains("Subject: Hello\r\n", saved);
+
+				// A message without a sender fails validation and is not written.
+				File.Delete(path);
+				msg.FromAddress = null;
+				msg.ThrowException = false;
+				Assert.False(msg.SaveToFile(path, true));
+				Assert.False(File.Exists(path));
 			}
 			finally
 			{
