@@ -511,7 +511,7 @@ namespace aspNetEmail.Queuing
 
 					// Actually merge
 					MailMergeProcessor ctl = new MailMergeProcessor();
-					ctl.InitializeMerge(this.EmailMessage);
+					ctl.Snapshot(this.EmailMessage);
 					for(int i=0;i<rowCount;i++) 
 					{
 						DataRow sDR = dataTable.Rows[i];
@@ -521,13 +521,13 @@ namespace aspNetEmail.Queuing
 						{
 							// The message is reset from the template before each row, so fields
 							// from the previous row do not carry over.
-							this.EmailMessage = ctl.GetInitializedMessage(this.EmailMessage);
+							this.EmailMessage = ctl.Restore(this.EmailMessage);
 							if(this.beforeRowMergeHandler != null)
 							{
 								BeforeRowMergeEventArgs bma = new BeforeRowMergeEventArgs(sDR);
 								this.OnBeforeRowMerge(bma);
 							}
-							this.EmailMessage = ctl.ReplaceFieldsWithData(sDR,this.EmailMessage);
+							this.EmailMessage = ctl.ResolveRecipients(sDR,this.EmailMessage);
 
 							// See if we have enough addresses at this point. if not, report the error
 							int totAddrCount = MessageUtilities.ReportCollectionCounts(this.EmailMessage);
@@ -545,7 +545,7 @@ namespace aspNetEmail.Queuing
 							}
 							else 
 							{
-								this.EmailMessage = ctl.GetNewFilenameAndPath(msgReplacer,sDR,this.EmailMessage, out mergeSuccess);
+								this.EmailMessage = ctl.ReplaceTokens(msgReplacer,sDR,this.EmailMessage, out mergeSuccess);
 
 								if(mergeSuccess)
 								{
@@ -582,7 +582,7 @@ namespace aspNetEmail.Queuing
 					}
 
 					// Clear the temporary EmailMessage
-					this.EmailMessage = ctl.GetInitializedMessage(this.EmailMessage);
+					this.EmailMessage = ctl.Restore(this.EmailMessage);
 
 				}
 				catch(Exception exc) 

@@ -226,7 +226,7 @@ namespace aspNetEmail.Queuing
 					MailMergeProcessor mergeHelper = new MailMergeProcessor();
 					// Captures the To value once, before any row changes it. Each row and the
 					// final cleanup restore from this copy.
-					mergeHelper.SetCurrentToValue(this.EmailMessage);
+					mergeHelper.Snapshot(this.EmailMessage);
 					
 					// Loop through rows now and get mail merge values for each row
 					for (int i = 0; i < rowCount; i ++)
@@ -238,7 +238,7 @@ namespace aspNetEmail.Queuing
 						try
 						{
 							// set the to address back to the original if it was changed last time
-							EmailMessage = mergeHelper.SetOriginalToValue(EmailMessage);
+							EmailMessage = mergeHelper.Restore(EmailMessage);
 
 							// Handle BeforeRowMerge Event
 							if (beforeRowMergeHandler != null)
@@ -247,7 +247,7 @@ namespace aspNetEmail.Queuing
 								OnBeforeRowMerge(e);
 							}
 
-							EmailMessage = mergeHelper.MergeRow(row, EmailMessage);
+							EmailMessage = mergeHelper.ResolveRecipients(row, EmailMessage);
 
 							// If there are no recipients, report an error and don't send this row
 							int count = MessageUtilities.ReportCollectionCounts(EmailMessage);
@@ -269,7 +269,7 @@ namespace aspNetEmail.Queuing
 							{
 								// The replacement reports failure through ok, and the row is
 								// written only when ok is true.
-								EmailMessage = mergeHelper.ReplaceMergeFields(mergeFields, row, EmailMessage, out ok);
+								EmailMessage = mergeHelper.ReplaceTokens(mergeFields, row, EmailMessage, out ok);
 								if (ok)
 								{
 									ok = SaveToIMailQueue();
@@ -302,7 +302,7 @@ namespace aspNetEmail.Queuing
 					}
 				
 					// Always leave this email in its original state
-					EmailMessage = mergeHelper.SetOriginalToValue(EmailMessage);
+					EmailMessage = mergeHelper.Restore(EmailMessage);
 				}
 				catch(Exception ex)
 				{

@@ -561,7 +561,7 @@ namespace aspNetEmail.Queuing
 					// Go through and merge and write out the data
 					int rowCount = dataTable.Rows.Count;
 					MailMergeProcessor copier = new MailMergeProcessor();
-					copier.PopulateFromExisting(this.EmailMessage);
+					copier.Snapshot(this.EmailMessage);
 					for (int j = 0; j < rowCount; j++) 
 					{
 						DataRow dr = dataTable.Rows[j];
@@ -569,13 +569,13 @@ namespace aspNetEmail.Queuing
 						try 
 						{
 							// Reset all contents for write
-							this.EmailMessage = copier.ContentUpdate(this.EmailMessage);
+							this.EmailMessage = copier.Restore(this.EmailMessage);
 							if (beforeRowMergeHandler != null) 
 							{
 								BeforeRowMergeEventArgs bae = new BeforeRowMergeEventArgs(dr);
 								OnBeforeRowMerge(bae);
 							}
-							this.EmailMessage = copier.GetMailMergeMessage(dr, this.EmailMessage);
+							this.EmailMessage = copier.ResolveRecipients(dr, this.EmailMessage);
 							int ct = MessageUtilities.ReportCollectionCounts(this.EmailMessage);
 							// A row with no recipients left after the merge is reported and
 							// skipped. The loop goes on with the next row.
@@ -592,7 +592,7 @@ namespace aspNetEmail.Queuing
 							} 
 							else 
 							{
-								this.EmailMessage = copier.GetRecipientReplacements(repMerge, dr, this.EmailMessage, out blnWrite);
+								this.EmailMessage = copier.ReplaceTokens(repMerge, dr, this.EmailMessage, out blnWrite);
 								if (blnWrite) 
 								{
 									// Build up the new filename
@@ -622,7 +622,7 @@ namespace aspNetEmail.Queuing
 						}
 					}
 					// Reset all contents back to the original message state
-					this.EmailMessage = copier.ContentUpdate(this.EmailMessage);
+					this.EmailMessage = copier.Restore(this.EmailMessage);
 				} 
 				catch (Exception ex) 
 				{

@@ -326,8 +326,8 @@ namespace aspNetEmail.Queuing
 					}
 
 					int numRows = dataTable.Rows.Count;
-					MailMergeProcessor mergeHertEngine = new MailMergeProcessor();
-					mergeHertEngine.Process(this.EmailMessage);
+					MailMergeProcessor mergeProcessor = new MailMergeProcessor();
+					mergeProcessor.Snapshot(this.EmailMessage);
 
 					// Send a message for each row
 					for (int i=0;i<numRows;i++) 
@@ -341,7 +341,7 @@ namespace aspNetEmail.Queuing
 						{
 							// Destination headers are undone before each row so addresses merged
 							// for the previous row do not carry into the next.
-							this.EmailMessage = mergeHertEngine.UndoDestinationHeaders(this.EmailMessage);
+							this.EmailMessage = mergeProcessor.Restore(this.EmailMessage);
 							// Fire BeforeRowMerge - perform mail merge
 
 							if(this.beforeRowMergeHandler!=null)
@@ -350,7 +350,7 @@ namespace aspNetEmail.Queuing
 								this.OnBeforeRowMerge(beforeRowMerge);
 							}
 							
-							this.EmailMessage = mergeHertEngine.MergeRow(row, this.EmailMessage);
+							this.EmailMessage = mergeProcessor.ResolveRecipients(row, this.EmailMessage);
 
 							// Check for empty recipient field
 							int recipientCount = MessageUtilities.ReportCollectionCounts(this.EmailMessage);
@@ -369,7 +369,7 @@ namespace aspNetEmail.Queuing
 							else
 							{
 								// Mail merge destination string in Dictionary
-								this.EmailMessage = mergeHertEngine.MergeDestinationHeaders(dsc, row, this.EmailMessage, out messageSent);
+								this.EmailMessage = mergeProcessor.ReplaceTokens(dsc, row, this.EmailMessage, out messageSent);
 
 								// Put it in the queue
 								if(messageSent)
@@ -405,7 +405,7 @@ namespace aspNetEmail.Queuing
 					}
 
 					// Restore original headers
-					this.EmailMessage = mergeHertEngine.UndoDestinationHeaders(this.EmailMessage);
+					this.EmailMessage = mergeProcessor.Restore(this.EmailMessage);
 				}
 				catch(Exception anyEx)
 				{

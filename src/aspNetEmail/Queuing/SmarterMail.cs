@@ -469,19 +469,19 @@ namespace aspNetEmail.Queuing
 					aspNetEmailInternal.MailMergeProcessor st = new aspNetEmailInternal.MailMergeProcessor();
 					// The unmerged message is saved once. Each row restarts from that copy, so
 					// values from one row never leak into the next.
-					st.SaveTemplate(EmailMessage);
+					st.Snapshot(EmailMessage);
 					for (int indexR=0; indexR<nRows; indexR++)
 					{
 						DataRow row = dataTable.Rows[indexR];
 						bool sendThisVersion=true;
 						try 
 						{
-							EmailMessage = st.GetTemplate(EmailMessage);
+							EmailMessage = st.Restore(EmailMessage);
 							if (beforeRowMergeHandler != null)
 							{
 								OnBeforeRowMerge(new BeforeRowMergeEventArgs(row));
 							}			
-							EmailMessage = st.BeforeReading(row,EmailMessage);
+							EmailMessage = st.ResolveRecipients(row,EmailMessage);
 							// A row that yields fewer than one recipient after merging is reported
 							// and skipped. Its contents are logged only when debug logging is on.
 							int swapThem = MessageUtilities.ReportCollectionCounts(EmailMessage);	
@@ -497,7 +497,7 @@ namespace aspNetEmail.Queuing
 							}
 							else
 							{
-								EmailMessage = st.ReadAndReset(_row,row,EmailMessage,out sendThisVersion);
+								EmailMessage = st.ReplaceTokens(_row,row,EmailMessage,out sendThisVersion);
 								if (sendThisVersion)
 								{
 									// The per-row file name comes from formatting the base path
@@ -535,7 +535,7 @@ namespace aspNetEmail.Queuing
 					}
 					// The template is restored after the loop, so EmailMessage holds the unmerged
 					// original again for later use.
-					EmailMessage = st.GetTemplate(EmailMessage);
+					EmailMessage = st.Restore(EmailMessage);
 
 				} 
 				catch (Exception er) 
