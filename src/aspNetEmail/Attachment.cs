@@ -123,7 +123,7 @@ namespace aspNetEmail
 		public void LoadFromFile(string path)
 		{
 			FileInfo fi = new FileInfo(path);
-			data = ByteFormatter.GetLocalFile(path);
+			data = ByteFormatter.GetFileContent(path);
 			name = fileName = fi.Name;
 			contentType = ByteFormatter.GetMimeType(fi.Extension);
 		}
@@ -169,7 +169,7 @@ namespace aspNetEmail
 				bytes = enc.GetBytes(contents);
 			}
 			if (bytes == null && sourceFileSystemPath != null)
-				bytes = ByteFormatter.GetLocalFile(sourceFileSystemPath);
+				bytes = ByteFormatter.GetFileContent(sourceFileSystemPath);
 			if (bytes == null && sourceStream != null)
 			{
 				MemoryStream ms = new MemoryStream();
@@ -207,7 +207,7 @@ namespace aspNetEmail
 			body.Body = contents;
 			if (data != null)
 			{
-				body.Body = ByteFormatter.ByteArrayToBase64String(data);
+				body.Body = ByteFormatter.EncodeBase64(data);
 				body.ContentTransferEncoding = MailEncoding.Base64;
 			}
 			return body;

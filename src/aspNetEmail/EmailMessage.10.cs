@@ -38,7 +38,7 @@ namespace aspNetEmail
 			// supplies its address through the column filled below.
 			this.AddTo(this.MMPrefix + StringDecoder.Decode("ᒮᓖᓊᓒᓕᓈᒪᓍᓍᓛᓎᓜᓜ") + this.MMSuffix);
 
-			DataTable dataTable = ByteFormatter.CreateTable();
+			DataTable dataTable = ByteFormatter.CreateMergeTable();
 			
 			// Each element is cast to string, so an array holding a non-string throws
 			// InvalidCastException.
@@ -283,7 +283,7 @@ namespace aspNetEmail
 		{
 			// The whole reader is copied into a table before anything is sent, so all rows are
 			// held in memory at once.
-			return this.SendMailMergeToMSPickup(ByteFormatter.DataReaderToTable(dataReader, this), MSPickupDirectoryPath);
+			return this.SendMailMergeToMSPickup(ByteFormatter.Convert(dataReader, this), MSPickupDirectoryPath);
 		}
 
 
@@ -294,7 +294,7 @@ namespace aspNetEmail
 
 		private bool SendMailMergeReaderToIMailQueue(IDataReader dataReader, string spoolDirectoryPath)
 		{
-			return this.SendMailMergeToIMailQueue(ByteFormatter.DataReaderToTable(dataReader, this), spoolDirectoryPath);
+			return this.SendMailMergeToIMailQueue(ByteFormatter.Convert(dataReader, this), spoolDirectoryPath);
 		}
 
 
@@ -309,7 +309,7 @@ namespace aspNetEmail
 			bool retVal = false;
 			
 			// Grab the data from the datareader
-			DataTable dataTable = ByteFormatter.DataReaderToTable(dataReader, this);
+			DataTable dataTable = ByteFormatter.Convert(dataReader, this);
 
 			retVal = SendMailMerge(dataTable, batchSize, pause);
 

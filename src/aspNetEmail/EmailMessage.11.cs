@@ -78,7 +78,7 @@ namespace aspNetEmail
                         bodyEntity = top + lineBreak;
                     }
                     bodyEntity = bodyEntity + GetContentTypeHeader();
-                    bodyEntity = bodyEntity + ByteFormatter.GetTransferEncodingHeader(bodyEncoding);
+                    bodyEntity = bodyEntity + ByteFormatter.EncodeToMime(bodyEncoding);
                     tw.Append(lineBreak + bodyEntity);
                 }
                 if(bodyText != null && bodyText.Length > 0)
@@ -89,11 +89,11 @@ namespace aspNetEmail
                     {
                         if(wordWrapLength > 0)
                         {
-                            tw.Append(lineBreak + ByteFormatter.EncodeBody(bodyText, encoding, wordWrapLength, bodyEncoding) + lineBreak);
+                            tw.Append(lineBreak + ByteFormatter.EncodeQuotedPrintable(bodyText, encoding, wordWrapLength, bodyEncoding) + lineBreak);
                         }
                         else
                         {
-                            tw.Append(lineBreak + ByteFormatter.EncodeBody(bodyText, encoding, 72, bodyEncoding) + lineBreak);
+                            tw.Append(lineBreak + ByteFormatter.EncodeQuotedPrintable(bodyText, encoding, 72, bodyEncoding) + lineBreak);
                         }
                         
                     }
@@ -252,7 +252,7 @@ namespace aspNetEmail
             // Multipart messages carry it inside each part instead.
             if(!HasBodyParts() && !HasAttachmentContent())
             {
-                tw.Append(ByteFormatter.GetTransferEncodingHeader(bodyEncoding));
+                tw.Append(ByteFormatter.EncodeToMime(bodyEncoding));
             }
             tw.Append(BuildSubjectHeader()); 
             

@@ -163,19 +163,19 @@ namespace aspNetEmail
 				{
 				}
 				StreamReader reader = new StreamReader(request.GetResponse().GetResponseStream(), encoding);
-				str = ByteFormatter.ContentLoader.StripHTML(reader.ReadToEnd(), HtmlRemovalOptions.All);
+				str = ByteFormatter.ContentLoader.RemoveHtml(reader.ReadToEnd(), HtmlRemovalOptions.All);
 				reader.Close();
 				Uri requestUri = request.RequestUri;
 				// BaseUrl is filled in from the request URI only when it is blank, so a
 				// caller-supplied value is kept.
 				if ((this.BaseUrl == null) || (this.BaseUrl.Trim().Length == 0))
 				{
-					this.BaseUrl = ByteFormatter.ContentLoader.GetCharsetFromUri(requestUri);
+					this.BaseUrl = ByteFormatter.ContentLoader.BaseUrl(requestUri);
 				}
 				// Errors from normalisation are ignored, and the stripped text is kept.
 				try
 				{
-					str = ByteFormatter.ContentLoader.NormalizeTextFromHTML(this.BaseUrl, str);
+					str = ByteFormatter.ContentLoader.InsertBaseTag(this.BaseUrl, str);
 				}
 				catch
 				{

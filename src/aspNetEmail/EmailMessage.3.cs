@@ -272,7 +272,7 @@ namespace aspNetEmail
 			if(control==null)
 			{throw (new ArgumentNullException(StringDecoder.Decode("ᓌᓘᓗᓝᓛᓘᓕ"), StringDecoder.Decode("ᒽᓑᓎᒉᓌᓘᓗᓝᓛᓘᓕᒉᓌᓊᓗᓗᓘᓝᒉᓋᓎᒉᓗᓞᓕᓕᒗ")));}
 			bool retVal = false;
-			string viewContents = ByteFormatter.ContentLoader.GetControlContent(control);
+			string viewContents = ByteFormatter.ContentLoader.RenderControl(control);
 			// Appending to a null body starts it with the control's content.
 			this.bodyText += viewContents;
 			this.bodyFormatValue = MailFormat.Html;
@@ -304,7 +304,7 @@ namespace aspNetEmail
 			{
 				return false;
 			}
-			string viewContents = ByteFormatter.ContentLoader.GetControlContent(control);
+			string viewContents = ByteFormatter.ContentLoader.RenderControl(control);
 			this.bodyText = this.bodyText.Replace(placeHolder, viewContents);
 			return true;
 		}
@@ -424,7 +424,7 @@ namespace aspNetEmail
 		/// <remarks>Base64 encodes an array of bytes</remarks>
 		public string Base64Encode(byte[] data)
 		{
-			return ByteFormatter.EncodeBytesToBase64String(data);     
+			return ByteFormatter.EncodeBase64(data);     
 		}
 
 		/// <summary > 
@@ -460,7 +460,7 @@ namespace aspNetEmail
 		public string Base64Encode(string content, System.Text.Encoding encodingType)
 		{
 			byte[] bytes = encodingType.GetBytes(content);
-			return ByteFormatter.EncodeBytesToBase64String(bytes);
+			return ByteFormatter.EncodeBase64(bytes);
 		}
 
 		/// <summary > 
@@ -599,7 +599,7 @@ namespace aspNetEmail
 		/// <remarks>This method removes a mime body part from the message alternate views collection</remarks>
 		public bool ClearMimeBodyPart(MailFormat bodyFormat)
 		{
-			return this.ClearMimeBodyPart(ByteFormatter.GetContentType(bodyFormat));
+			return this.ClearMimeBodyPart(ByteFormatter.MailFormatToMessageType(bodyFormat));
 		}
 
 		/// <summary > 

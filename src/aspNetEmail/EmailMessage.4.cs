@@ -589,7 +589,7 @@ namespace aspNetEmail
 						{
 							// A field named here can appear twice in the output if the form or
 							// query string sections are also enabled.
-							text.Append(string.Format(contentFormat, aspNetEmailInternal.ByteFormatter.ReplaceUnderScore(element, underscore), context.Request[element]));
+							text.Append(string.Format(contentFormat, aspNetEmailInternal.ByteFormatter.ReplaceUnderscore(element, underscore), context.Request[element]));
 						}
 					}
 				}
@@ -602,7 +602,7 @@ namespace aspNetEmail
 					text.Append(aspNetEmailInternal.StringDecoder.Decode("ᑶᑳᒖᒖᒖᒖᒖᒉᒯᓘᓛᓖᒉᒿᓊᓕᓞᓎᓜᒉᒖᒖᒖᒖᑶᑳ"));
 					foreach (string key in context.Request.Form)
 					{
-						text.Append(string.Format(contentFormat, aspNetEmailInternal.ByteFormatter.ReplaceUnderScore(key, underscore), context.Request.Form[key]));
+						text.Append(string.Format(contentFormat, aspNetEmailInternal.ByteFormatter.ReplaceUnderscore(key, underscore), context.Request.Form[key]));
 					}
 				}
 
@@ -614,7 +614,7 @@ namespace aspNetEmail
 					text.Append(aspNetEmailInternal.StringDecoder.Decode("ᑶᑳᒖᒖᒖᒖᒖᒉᒺᓞᓎᓛᓢᒼᓝᓛᓒᓗᓐᒉᒿᓊᓕᓞᓎᓜᒉᒖᒖᒖᒖᑶᑳ"));
 					foreach (string key in context.Request.QueryString)
 					{
-						text.Append(string.Format(contentFormat, aspNetEmailInternal.ByteFormatter.ReplaceUnderScore(key, underscore), context.Request.QueryString[key]));
+						text.Append(string.Format(contentFormat, aspNetEmailInternal.ByteFormatter.ReplaceUnderscore(key, underscore), context.Request.QueryString[key]));
 					}
 				}
 
@@ -627,7 +627,7 @@ namespace aspNetEmail
 					foreach (string key in context.Request.Cookies)
 					{
 						// Only the cookie value is written, not its path, domain or expiry.
-						text.Append(string.Format(contentFormat, aspNetEmailInternal.ByteFormatter.ReplaceUnderScore(key, underscore), context.Request.Cookies[key].Value));
+						text.Append(string.Format(contentFormat, aspNetEmailInternal.ByteFormatter.ReplaceUnderscore(key, underscore), context.Request.Cookies[key].Value));
 					}
 				}
 
@@ -639,7 +639,7 @@ namespace aspNetEmail
 					text.Append(aspNetEmailInternal.StringDecoder.Decode("ᑶᑳᒖᒖᒖᒖᒖᒉᒼᓎᓛᓟᓎᓛᒿᓊᓛᓒᓊᓋᓕᓎᒉᒿᓊᓕᓞᓎᓜᒉᒖᒖᒖᒖᑶᑳ"));
 					foreach (string key in context.Request.ServerVariables)
 					{
-						text.Append(string.Format(contentFormat, aspNetEmailInternal.ByteFormatter.ReplaceUnderScore(key, underscore), context.Request.ServerVariables[key]));
+						text.Append(string.Format(contentFormat, aspNetEmailInternal.ByteFormatter.ReplaceUnderscore(key, underscore), context.Request.ServerVariables[key]));
 					}
 				}
 

@@ -69,7 +69,7 @@ namespace aspNetEmail {
 
 			// Only the rows visible through the view are sent. Its filter and sort are applied by
 			// copying it into a table before the merge.
-			DataTable dataTable = ByteFormatter.RestrictDataViewToDataTable(dataView, this);
+			DataTable dataTable = ByteFormatter.Convert(dataView, this);
 			return this.SendMailMerge(dataTable, batchSize, pause);
 		}
 
@@ -138,7 +138,7 @@ namespace aspNetEmail {
 				// handle it quickly
 				return this.SendMailMergeReaderInBatches((IDataReader)enumerableObject, batchSize, pause);
 			} else {
-				DataTable dataTable = ByteFormatter.GetTable(enumerableObject);
+				DataTable dataTable = ByteFormatter.Convert(enumerableObject);
 				// When the sequence cannot be turned into a table, the failure is logged and
 				// reported as false, not thrown.
 				if(null == dataTable) {

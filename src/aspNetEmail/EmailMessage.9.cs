@@ -386,7 +386,7 @@ namespace aspNetEmail
 			}
 			// A null table means nothing could be drawn from the enumerable. That case is logged
 			// and returns false instead of throwing.
-			DataTable dataTable = ByteFormatter.GetNewMailMergeStandardTable(enumerableObject);
+			DataTable dataTable = ByteFormatter.Convert(enumerableObject);
 			if (dataTable == null) {
 				WriteLog(StringDecoder.Decode("ᒷᓘᒉᓛᓘᓠᓜᒉᓠᓎᓛᓎᒉᓏᓘᓞᓗᓍᒉᓒᓗᒉᓝᓑᓎᒉᓎᓗᓞᓖᓎᓛᓊᓋᓕᓎᒸᓋᓓᓎᓌᓝᒗᒉᒮᓡᓒᓝᓒᓗᓐᒉᓖᓊᓒᓕᒉᓖᓎᓛᓐᓎᒗ"));
 				return false;
@@ -405,7 +405,7 @@ namespace aspNetEmail
 				throw new ArgumentNullException(StringDecoder.Decode("ᓍᓊᓝᓊᒿᓒᓎᓠᒗᒽᓊᓋᓕᓎ"), StringDecoder.Decode("ᒽᓑᓎᒉᓙᓊᓛᓎᓗᓝᒉᒽᓊᓋᓕᓎᒉᓘᓏᒉᓝᓑᓎᒉᓍᓊᓝᓊᒿᓒᓎᓠᒉᓖᓞᓜᓝᒉᓗᓘᓝᒉᓋᓎᒉᓗᓞᓕᓕᒗ"));
 			}
 			// The view is converted into a table before the merge runs.
-			DataTable dataTable = ByteFormatter.GetToAndFromTable(dataView, this);
+			DataTable dataTable = ByteFormatter.Convert(dataView, this);
 			return SendMailMergeToIMailQueue(dataTable, spoolDirectoryPath);
 		}
 
@@ -440,7 +440,7 @@ namespace aspNetEmail
 			// The token added as the To address must name the column that is filled at 388, so
 			// every row is sent to its own address.
 			AddTo(MMPrefix + StringDecoder.Decode("ᒮᓖᓊᓒᓕᓈᒪᓍᓍᓛᓎᓜᓜ") + MMSuffix);
-			DataTable dataTable = ByteFormatter.GetNewMailMergeStandardTable();
+			DataTable dataTable = ByteFormatter.CreateMergeTable();
 			DataRow newRow;
 			foreach (string email in emailArray) {
 				newRow			= dataTable.NewRow();
@@ -522,7 +522,7 @@ namespace aspNetEmail
 			if (dataView.Table == null) {
 				throw new ArgumentNullException(StringDecoder.Decode("ᓍᓊᓝᓊᒿᓒᓎᓠᒗᒽᓊᓋᓕᓎ"), StringDecoder.Decode("ᒽᓑᓎᒉᓙᓊᓛᓎᓗᓝᒉᒽᓊᓋᓕᓎᒉᓘᓏᒉᓝᓑᓎᒉᓍᓊᓝᓊᒿᓒᓎᓠᒉᓖᓞᓜᓝᒉᓗᓘᓝᒉᓋᓎᒉᓗᓞᓕᓕᒗ"));
 			}
-			DataTable dataTable = ByteFormatter.GetToAndFromTable(dataView, this);
+			DataTable dataTable = ByteFormatter.Convert(dataView, this);
 			return SendMailMergeToMSPickup(dataTable, MSPickupDirectoryPath);
 		}
 
@@ -549,7 +549,7 @@ namespace aspNetEmail
 			if (enumerableObject is IDataReader) {
 				return SendMailMergeReaderToMSPickup(enumerableObject as IDataReader, MSPickupDirectoryPath);
 			}
-			DataTable dataTable = ByteFormatter.GetNewMailMergeStandardTable(enumerableObject);
+			DataTable dataTable = ByteFormatter.Convert(enumerableObject);
 			if (dataTable == null) {
 				WriteLog(StringDecoder.Decode("ᒷᓘᒉᓛᓘᓠᓜᒉᓠᓎᓛᓎᒉᓏᓘᓞᓗᓍᒉᓒᓗᒉᓝᓑᓎᒉᓎᓗᓞᓖᓎᓛᓊᓋᓕᓎᒸᓋᓓᓎᓌᓝᒗᒉᒮᓡᓒᓝᓒᓗᓐᒉᓖᓊᓒᓕᒉᓖᓎᓛᓐᓎᒗ"));
 				return false;

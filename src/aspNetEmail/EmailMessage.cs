@@ -692,7 +692,7 @@ namespace aspNetEmail
 		{
 			get 
 			{
-				MimeBodyPart bp_html = FindBodyPart ( ByteFormatter.AsString ( MailFormat.Html ) );
+				MimeBodyPart bp_html = FindBodyPart ( ByteFormatter.MailFormatToMessageType ( MailFormat.Html ) );
 				if ( bp_html != null )
 					return bp_html.Body;
 				return null;				
@@ -703,13 +703,13 @@ namespace aspNetEmail
 				// from it.
 				if ( value == null )
 				{
-					ClearMimeBodyPart ( ByteFormatter.AsString ( MailFormat.Html ) );
+					ClearMimeBodyPart ( ByteFormatter.MailFormatToMessageType ( MailFormat.Html ) );
 					return;
 				}
 				
 				// A plain-text alternative is generated from the HTML only when no text part
 				// exists yet, so an explicit TextBodyPart set earlier is kept.
-				MimeBodyPart bp_text = FindBodyPart ( ByteFormatter.AsString ( MailFormat.Text ) );
+				MimeBodyPart bp_text = FindBodyPart ( ByteFormatter.MailFormatToMessageType ( MailFormat.Text ) );
 
 
 				if ( bp_text == null )
@@ -1405,7 +1405,7 @@ namespace aspNetEmail
 
 					// The file is read at assignment time, so later changes to the file are not
 					// seen until the property is set again.
-					byte [] byteArr = ByteFormatter.CopyFileToByteArray ( smtpDataFilePath );
+					byte [] byteArr = ByteFormatter.GetFileContent ( smtpDataFilePath );
 					SmtpData = encoding.GetString ( byteArr );
 				}
 			}
@@ -1501,7 +1501,7 @@ namespace aspNetEmail
 		{
 			get 
 			{
-				MimeBodyPart bp_text = FindBodyPart ( ByteFormatter.AsString ( MailFormat.Text ) );
+				MimeBodyPart bp_text = FindBodyPart ( ByteFormatter.MailFormatToMessageType ( MailFormat.Text ) );
 				if ( bp_text != null )
 					return bp_text.Body;
 				return null;				
@@ -1513,7 +1513,7 @@ namespace aspNetEmail
 				// current word wrap length.
 				if ( value == null )
 				{
-					ClearMimeBodyPart ( ByteFormatter.AsString ( MailFormat.Text ) );
+					ClearMimeBodyPart ( ByteFormatter.MailFormatToMessageType ( MailFormat.Text ) );
 					return;
 				}
 

@@ -251,7 +251,7 @@ namespace aspNetEmail
 			// The bytes are stored as base64 text, which matches the Base64 transfer encoding this
 			// object starts with.
 			if (binaryData != null)
-				contents = ByteFormatter.ByteArrayToBase64String(binaryData);
+				contents = ByteFormatter.EncodeBase64(binaryData);
 
 			if (ContentLocation != null)
 			{
@@ -318,7 +318,7 @@ namespace aspNetEmail
 				fileName = fi.Name;
 				ex = fi.Extension;
 				
-				data = ByteFormatter.GetLocalFile(path);
+				data = ByteFormatter.GetFileContent(path);
 				
 
 			}
@@ -326,7 +326,7 @@ namespace aspNetEmail
 			// never changed here, unlike in the byte-array overload.
 			if (data != null && data.Length > 0)
 			{
-				this.Contents = ByteFormatter.ByteArrayToBase64String(data);
+				this.Contents = ByteFormatter.EncodeBase64(data);
 			}
 			if (setContentType)
 			{
@@ -356,7 +356,7 @@ namespace aspNetEmail
 			// overwritten, even with null.
 			if (data != null && data.Length > 0 )
 			{
-				this.Contents = ByteFormatter.ByteArrayToBase64String(data);
+				this.Contents = ByteFormatter.EncodeBase64(data);
 				this.ContentTransferEncoding = MailEncoding.Base64;
 			}
 
@@ -534,7 +534,7 @@ namespace aspNetEmail
 
 			WebClient wc = new WebClient();
 			byte[] data = wc.DownloadData(url);
-			string contents = ByteFormatter.ByteArrayToBase64String(data);
+			string contents = ByteFormatter.EncodeBase64(data);
 
 			// A missing or blank response Content-Type falls back to a preset type.
 			string contentType = wc.ResponseHeaders["Content-Type"];
@@ -582,8 +582,8 @@ namespace aspNetEmail
 			
 			// The whole file is read into memory and stored as base64, so large files double in
 			// memory as text.
-			byte[] data = ByteFormatter.GetLocalFile(path);
-			string contents = ByteFormatter.ByteArrayToBase64String(data);
+			byte[] data = ByteFormatter.GetFileContent(path);
+			string contents = ByteFormatter.EncodeBase64(data);
 			
 			string type = ByteFormatter.GetMimeType(ex);
 

@@ -1054,7 +1054,7 @@ namespace aspNetEmail
                 }
                 else if (_OriginalMessage.HtmlBodyPart != null)
                 {
-                    bodyPart = _OriginalMessage.FindBodyPart(ByteFormatter.GetTypeString(MailFormat.Html));
+                    bodyPart = _OriginalMessage.FindBodyPart(ByteFormatter.MailFormatToMessageType(MailFormat.Html));
                     if (bodyPart != null)
                     {
                         originalBody = bodyPart.Body;
@@ -1130,7 +1130,7 @@ namespace aspNetEmail
                 // finds nothing for the HTML type, the result stays null and Body is not tried.
                 if (_OriginalMessage.HtmlBodyPart != null)
                 {
-                    htmlPart = _OriginalMessage.FindBodyPart(ByteFormatter.GetTypeString(MailFormat.Html));
+                    htmlPart = _OriginalMessage.FindBodyPart(ByteFormatter.MailFormatToMessageType(MailFormat.Html));
                     if (htmlPart != null)
                     {
                         body = htmlPart.Body;

@@ -3141,7 +3141,7 @@ namespace aspNetEmail
         private string ConvertHtmlToQuotedPrintableEncoding(string input, System.Text.Encoding encoding)
         {
             // Lines are wrapped at 72 characters using the minimal quoted-printable mode.
-            return ByteFormatter.QuotedPrintableEncode(input, encoding, 72, MailEncoding.QuotedPrintableMinimal);
+            return ByteFormatter.EncodeQuotedPrintable(input, encoding, 72, MailEncoding.QuotedPrintableMinimal);
         }
 
         /// <summary>

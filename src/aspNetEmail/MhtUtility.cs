@@ -296,9 +296,9 @@
                     // still present and get collected into allFileReferences. That list then
                     // drives RemoveScriptReference.
                     htmlContents = RenderEachAttribute(htmlContents, baseUri, images, allFileReferences);
-                    htmlContents = ByteFormatter.ContentLoader.RemoveUnnecessaryContent(htmlContents, this.HtmlRemovalOptions);
+                    htmlContents = ByteFormatter.ContentLoader.RemoveHtml(htmlContents, this.HtmlRemovalOptions);
 
-                    if (ByteFormatter.ContentLoader.RemoveNecessaryContent(this.HtmlRemovalOptions, HtmlRemovalOptions.Scripts))
+                    if (ByteFormatter.ContentLoader.HasOption(this.HtmlRemovalOptions, HtmlRemovalOptions.Scripts))
                     {
                         RemoveScriptReference(baseUri, allFileReferences);
                     }
@@ -522,7 +522,7 @@
                     {
                         string tagType = attribute.Groups[StringDecoder.Decode("ᓊᓝᓝᒷᓊᓖᓎ")].Captures[i].Value.ToLower();
                         string value = attribute.Groups[StringDecoder.Decode("ᓊᓝᓝᒿᓊᓕᓞᓎ")].Captures[i].Value.Trim();
-                        value = ByteFormatter.RemoveQuotes(value);
+                        value = ByteFormatter.TrimQuotes(value);
                         if (tagType == StringDecoder.Decode("ᓜᓛᓌ") || tagType == StringDecoder.Decode("ᓋᓊᓌᓔᓐᓛᓘᓞᓗᓍ"))
                         {
                             fileId = value;
@@ -666,7 +666,7 @@
                     {
                         string tagType = attribute.Groups[StringDecoder.Decode("ᓊᓝᓝᒷᓊᓖᓎ")].Captures[i].Value.ToLower();
                         string value = attribute.Groups[StringDecoder.Decode("ᓊᓝᓝᒿᓊᓕᓞᓎ")].Captures[i].Value.Trim();
-                        value = ByteFormatter.RemoveQuotes(value);
+                        value = ByteFormatter.TrimQuotes(value);
                         if (tagType == StringDecoder.Decode("ᓑᓛᓎᓏ"))
                         {
                             hrefValue = value;
@@ -1060,7 +1060,7 @@
                         string tagType = scriptMatch.Groups[StringDecoder.Decode("ᓊᓝᓝᒷᓊᓖᓎ")].Captures[s].Value.ToLower();
                         string value = scriptMatch.Groups[StringDecoder.Decode("ᓊᓝᓝᒿᓊᓕᓞᓎ")].Captures[s].Value.Trim();
 
-                        value = ByteFormatter.RemoveQuotes(value);
+                        value = ByteFormatter.TrimQuotes(value);
                         if (tagType == StringDecoder.Decode("ᓜᓛᓌ"))
                         {
                             string attVal = value.Trim().ToLower();
@@ -1256,7 +1256,7 @@
                         string tagType = fileMatch.Groups[StringDecoder.Decode("ᓊᓝᓝᒷᓊᓖᓎ")].Captures[i2].Value.ToLower();
                         string match = fileMatch.Groups[StringDecoder.Decode("ᓊᓝᓝᒿᓊᓕᓞᓎ")].Captures[i2].Value.Trim();
 
-                        match = ByteFormatter.RemoveQuotes(match);
+                        match = ByteFormatter.TrimQuotes(match);
                         if (tagType == StringDecoder.Decode("ᓜᓛᓌ") ||
                            tagType == StringDecoder.Decode("ᓋᓊᓌᓔᓐᓛᓘᓞᓗᓍ"))
                         {

@@ -324,7 +324,7 @@ namespace aspNetEmail
 			
 			// Text is appended to the existing body; a null body simply becomes the file text. The
 			// method returns true or throws, and never returns false.
-			filePath = ByteFormatter.Normalize(filePath);
+			filePath = ByteFormatter.ReplaceForwardSlashesInPath(filePath);
 
 			using (StreamReader sr = new StreamReader(filePath, encoding))
 			{
@@ -684,9 +684,9 @@ namespace aspNetEmail
 						// Quoted-printable lines wrap at wordWrapLen when it is positive,
 						// otherwise at 72.
 						if (wordWrapLen > 0)
-							sb.Append(ConfigStrings.Text12 + ByteFormatter.QuotedPrintableEncode(body, bodyCharSetEncoding, wordWrapLen, contentTransferEncoding) + ConfigStrings.Text12);
+							sb.Append(ConfigStrings.Text12 + ByteFormatter.EncodeQuotedPrintable(body, bodyCharSetEncoding, wordWrapLen, contentTransferEncoding) + ConfigStrings.Text12);
 						else
-							sb.Append(ConfigStrings.Text12 + ByteFormatter.QuotedPrintableEncode(body, bodyCharSetEncoding, 72, contentTransferEncoding) + ConfigStrings.Text12);
+							sb.Append(ConfigStrings.Text12 + ByteFormatter.EncodeQuotedPrintable(body, bodyCharSetEncoding, 72, contentTransferEncoding) + ConfigStrings.Text12);
 					}
 					else if (wordWrapLen > 0 || this.WordWrapLen > 0) // WordWrapLen is specific to the MimeBodyPart only
 					{
@@ -697,7 +697,7 @@ namespace aspNetEmail
 						if (wrap_length <= 0)
 							wrap_length = this.wordWrapLen;
 
-						sb.Append(ConfigStrings.Text12 + ByteFormatter.WordWrap(body, wrap_length) + ConfigStrings.Text12);
+						sb.Append(ConfigStrings.Text12 + EmailMessage.WrapLines(body, wrap_length) + ConfigStrings.Text12);
 					}
 					else
 						sb.Append(ConfigStrings.Text12 + body + ConfigStrings.Text12);
@@ -714,9 +714,9 @@ namespace aspNetEmail
 					if (this.ContentTransferEncoding == MailEncoding.QuotedPrintable || this.ContentTransferEncoding == MailEncoding.QuotedPrintableRelaxed || this.ContentTransferEncoding == MailEncoding.QuotedPrintableMinimal)
 					{
 						if (wordWrapLen > 0)
-							sb.Append(ConfigStrings.Text12 + ByteFormatter.QuotedPrintableEncode(body, bodyCharSetEncoding, wordWrapLen, this.ContentTransferEncoding) + ConfigStrings.Text12);
+							sb.Append(ConfigStrings.Text12 + ByteFormatter.EncodeQuotedPrintable(body, bodyCharSetEncoding, wordWrapLen, this.ContentTransferEncoding) + ConfigStrings.Text12);
 						else
-							sb.Append(ConfigStrings.Text12 + ByteFormatter.QuotedPrintableEncode(body, bodyCharSetEncoding, 72, this.ContentTransferEncoding) + ConfigStrings.Text12);
+							sb.Append(ConfigStrings.Text12 + ByteFormatter.EncodeQuotedPrintable(body, bodyCharSetEncoding, 72, this.ContentTransferEncoding) + ConfigStrings.Text12);
 					}
 					else if (wordWrapLen > 0 || this.WordWrapLen > 0) // WordWrapLen is specific to the MimeBodyPart only
 					{
@@ -727,7 +727,7 @@ namespace aspNetEmail
 						if (wrap_length <= 0)
 							wrap_length = this.wordWrapLen;
 
-						sb.Append(ConfigStrings.Text12 + ByteFormatter.WordWrap(body, wrap_length) + ConfigStrings.Text12);
+						sb.Append(ConfigStrings.Text12 + EmailMessage.WrapLines(body, wrap_length) + ConfigStrings.Text12);
 					}
 					else
 						sb.Append(ConfigStrings.Text12 + body + ConfigStrings.Text12);

@@ -112,7 +112,7 @@ namespace aspNetEmailInternal
 
 		internal static string QuotedPrintableEncode(string text)
 		{
-			return ByteFormatter.QuotedPrintableEncode(text, Encoding.Default, 72, MailEncoding.QuotedPrintable);
+			return ByteFormatter.EncodeQuotedPrintable(text, Encoding.Default, 72, MailEncoding.QuotedPrintable);
 		}
 
 		internal static string ᐁ(string value, string charset) { return DecodeQuotedPrintable(value, charset); }

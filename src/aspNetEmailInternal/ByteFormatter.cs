@@ -20,8 +20,6 @@ namespace aspNetEmailInternal
 		/// Quoted-printable encodes the text as bytes of the given encoding.
 		/// </summary>
 		internal static string EncodeQuotedPrintable(string text, Encoding encoding, int lineLength, MailEncoding mode) { return EncodeQuotedPrintable(encoding.GetBytes(text), lineLength, mode); }
-		internal static string QuotedPrintableEncode(string text, Encoding encoding, int lineLength, MailEncoding mode) { return EncodeQuotedPrintable(text, encoding, lineLength, mode); }
-		internal static string EncodeBody(string text, Encoding encoding, int lineLength, MailEncoding mode) { return EncodeQuotedPrintable(text, encoding, lineLength, mode); }
 
 		/// <summary>
 		/// Quoted-printable encodes the bytes. CRLF pairs stay hard breaks; soft breaks keep lines
@@ -60,8 +58,6 @@ namespace aspNetEmailInternal
 		/// MIME base64 with 76-character lines separated by CRLF.
 		/// </summary>
 		internal static string EncodeBase64(byte[] data) { return System.Convert.ToBase64String(data, Base64FormattingOptions.InsertLineBreaks); }
-		internal static string EncodeBytesToBase64String(byte[] data) { return EncodeBase64(data); }
-		internal static string ByteArrayToBase64String(byte[] data) { return EncodeBase64(data); }
 
 		/// <summary>
 		/// Base64 of the text in the named charset; an unknown or missing name falls back to
@@ -84,7 +80,6 @@ namespace aspNetEmailInternal
 			return EncodeBase64(encoding.GetBytes(text));
 		}
 
-		internal static string WordWrap(string text, int maxLength) { return EmailMessage.WrapLines(text, maxLength); }
 
 		/// <summary>
 		/// The whole Content-Transfer-Encoding header line, ending in CRLF; "" for NullEncoding.
@@ -103,7 +98,6 @@ namespace aspNetEmailInternal
 			}
 			return ConfigStrings.Text10 + StringDecoder.Decode("ᒉ") + token + ConfigStrings.Text12;
 		}
-		internal static string GetTransferEncodingHeader(MailEncoding encoding) { return EncodeToMime(encoding); }
 
 		#endregion
 
@@ -220,9 +214,6 @@ namespace aspNetEmailInternal
 		/// </summary>
 		internal static string MailFormatToMessageType(MailFormat format) { return format == MailFormat.Html ? StringDecoder.Decode("ᓝᓎᓡᓝᒘᓑᓝᓖᓕ") : StringDecoder.Decode("ᓝᓎᓡᓝᒘᓙᓕᓊᓒᓗ"); }
 		internal static string GetMimeType(MailFormat format) { return MailFormatToMessageType(format); }
-		internal static string GetContentType(MailFormat format) { return MailFormatToMessageType(format); }
-		internal static string GetTypeString(MailFormat format) { return MailFormatToMessageType(format); }
-		internal static string AsString(MailFormat format) { return MailFormatToMessageType(format); }
 
 		/// <summary>
 		/// The MIME type for a file extension such as ".png"; unknown or empty extensions give
@@ -247,14 +238,11 @@ namespace aspNetEmailInternal
 				return memory.ToArray();
 			}
 		}
-		internal static byte[] GetLocalFile(string path) { return GetFileContent(path); }
-		internal static byte[] CopyFileToByteArray(string path) { return GetFileContent(path); }
 
 		/// <summary>
 		/// Puts the platform's directory separator in place of either slash; null stays null.
 		/// </summary>
 		internal static string ReplaceForwardSlashesInPath(string path) { return path == null ? null : path.Replace('/', System.IO.Path.DirectorySeparatorChar).Replace('\\', System.IO.Path.DirectorySeparatorChar); }
-		internal static string Normalize(string path) { return ReplaceForwardSlashesInPath(path); }
 
 		#endregion
 
@@ -316,7 +304,6 @@ namespace aspNetEmailInternal
 			return value;
 		}
 
-		internal static string RemoveQuotes(string value) { return TrimQuotes(value); }
 
 		/// <summary>
 		/// Strips the quotes, then decodes the HTML entities of an attribute value.
@@ -383,8 +370,6 @@ namespace aspNetEmailInternal
 		/// Copies the rows visible through the view, in its filter and sort order.
 		/// </summary>
 		internal static DataTable Convert(DataView dataView, EmailMessage msg) { return dataView.ToTable(); }
-		internal static DataTable RestrictDataViewToDataTable(DataView dataView, EmailMessage msg) { return Convert(dataView, msg); }
-		internal static DataTable GetToAndFromTable(DataView dataView, EmailMessage msg) { return Convert(dataView, msg); }
 
 		/// <summary>
 		/// Reads the whole reader into memory.
@@ -395,7 +380,6 @@ namespace aspNetEmailInternal
 			table.Load(reader);
 			return table;
 		}
-		internal static DataTable DataReaderToTable(IDataReader reader, EmailMessage msg) { return Convert(reader, msg); }
 
 		/// <summary>
 		/// Turns a sequence into a table: rows (or row views) are imported, a scalar item fills one
@@ -447,8 +431,6 @@ namespace aspNetEmailInternal
 			}
 			return table;
 		}
-		internal static DataTable GetTable(IEnumerable values) { return Convert(values); }
-		internal static DataTable GetNewMailMergeStandardTable(IEnumerable values) { return Convert(values); }
 
 		/// <summary>
 		/// One string column named columnName, with a row per value.
@@ -468,8 +450,6 @@ namespace aspNetEmailInternal
 		/// The empty table that the list merges fill, one address per row.
 		/// </summary>
 		internal static DataTable CreateMergeTable() { return Convert(new string[0], StringDecoder.Decode("ᒮᓖᓊᓒᓕᓈᒪᓍᓍᓛᓎᓜᓜ")); }
-		internal static DataTable GetNewMailMergeStandardTable() { return CreateMergeTable(); }
-		internal static DataTable CreateTable() { return CreateMergeTable(); }
 
 		/// <summary>
 		/// No round-robin set of queue folders is configured, so this gives null and the caller
@@ -482,7 +462,6 @@ namespace aspNetEmailInternal
 		#region Form field names
 
 		internal static string ReplaceUnderscore(string name, bool replace) { return replace && name != null ? name.Replace('_', ' ') : name; }
-		internal static string ReplaceUnderScore(string name, bool replace) { return ReplaceUnderscore(name, replace); }
 
 		#endregion
 
@@ -510,7 +489,6 @@ namespace aspNetEmailInternal
 
 			internal static bool HasFlag(HtmlFormOptions options, HtmlFormOptions flag) { return (options & flag) == flag; }
 			internal static bool HasOption(HtmlRemovalOptions options, HtmlRemovalOptions flag) { return (options & flag) == flag; }
-			internal static bool RemoveNecessaryContent(HtmlRemovalOptions options, HtmlRemovalOptions flag) { return HasOption(options, flag); }
 
 			/// <summary>
 			/// Removes the elements (or, for form, embed, param, frame and input, the tags) that the options select.
@@ -531,8 +509,6 @@ namespace aspNetEmailInternal
 				return html;
 			}
 
-			internal static string RemoveUnnecessaryContent(string html, HtmlRemovalOptions options) { return RemoveHtml(html, options); }
-			internal static string StripHTML(string html, HtmlRemovalOptions options) { return RemoveHtml(html, options); }
 
 			/// <summary>
 			/// The tag step of HTML to text: removes what the options select and turns selects,
@@ -615,7 +591,6 @@ namespace aspNetEmailInternal
 			/// The directory form of the url, e.g. http://host/dir/ for http://host/dir/page.htm. Null gives null.
 			/// </summary>
 			internal static string BaseUrl(Uri uri) { return uri == null ? null : new Uri(uri, "./").ToString(); }
-			internal static string GetCharsetFromUri(Uri uri) { return BaseUrl(uri); }
 
 			/// <summary>
 			/// Adds a base tag inside the head (or in front of the html when there is no head),
@@ -632,7 +607,6 @@ namespace aspNetEmailInternal
 				return head.Success ? html.Insert(head.Index + head.Length, baseTag) : baseTag + html;
 			}
 
-			internal static string NormalizeTextFromHTML(string baseUrl, string text) { return InsertBaseTag(baseUrl, text); }
 
 			internal static string LocalFilePath(string fileUrl) { return new Uri(fileUrl).LocalPath; }
 
@@ -648,7 +622,6 @@ namespace aspNetEmailInternal
 				return stringWriter.ToString();
 			}
 
-			internal static string GetControlContent(Control control) { return RenderControl(control); }
 
 			/// <summary>
 			/// Downloads a url. The file name comes from Content-Disposition, else from the last
