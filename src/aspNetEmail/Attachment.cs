@@ -91,7 +91,7 @@ namespace aspNetEmail
 		/// <summary>
 		/// Adds the path of every file in the folder and its sub-folders.
 		/// </summary>
-		internal static void ᐌ(string directoryPath, StringCollection sc)
+		internal static void AddFilesRecursive(string directoryPath, StringCollection sc)
 		{
 			sc.AddRange(Directory.GetFiles(directoryPath, "*", SearchOption.AllDirectories));
 		}
@@ -115,7 +115,6 @@ namespace aspNetEmail
 			return data == null ? null : new MemoryStream(data, false);
 		}
 
-		internal Stream ᐁ() { return GetContentStream(); }
 
 		/// <summary>
 		/// Reads the file into Data; Name, FileName and ContentType follow the file.

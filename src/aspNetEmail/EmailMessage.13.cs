@@ -275,7 +275,7 @@ namespace aspNetEmail
 									// written.
 									if (LogDebugStatements && IsLoggingActive())
 									{
-										string negotiateDump = StringDecoder.Decode("ᒷᒽᒵᒶᒉᒷᓎᓐᓘᓝᓒᓝᓊᓝᓎᒉᒹᓊᓌᓔᓎᓝᑶᑳ") + ByteFormatter.ᐂ(negotiateBytes) + StringDecoder.Decode("ᑶᑳ");
+										string negotiateDump = StringDecoder.Decode("ᒷᒽᒵᒶᒉᒷᓎᓐᓘᓝᓒᓝᓊᓝᓎᒉᒹᓊᓌᓔᓎᓝᑶᑳ") + ByteFormatter.HexDump(negotiateBytes) + StringDecoder.Decode("ᑶᑳ");
 										WriteLog(negotiateDump);
 									}
 
@@ -290,20 +290,20 @@ namespace aspNetEmail
 										NtlmChallenge challengeMessage = new NtlmChallenge(reply);
 										if (LogDebugStatements && IsLoggingActive())
 										{
-											string challengeDump = StringDecoder.Decode("ᒷᒽᒵᒶᒉᒬᓑᓊᓕᓕᓎᓗᓐᓎᒉᒹᓊᓌᓔᓎᓝᑶᑳ") + ByteFormatter.ᐂ(challengeMessage.Message) + StringDecoder.Decode("ᑶᑳ");
+											string challengeDump = StringDecoder.Decode("ᒷᒽᒵᒶᒉᒬᓑᓊᓕᓕᓎᓗᓐᓎᒉᒹᓊᓌᓔᓎᓝᑶᑳ") + ByteFormatter.HexDump(challengeMessage.Message) + StringDecoder.Decode("ᑶᑳ");
 											WriteLog(challengeDump);
 										}
 
 										NtlmMessageBuilder2 builder = new NtlmMessageBuilder2();
-										builder.ᐄ(Ntlm.Username);
-										builder.ᐃ(Ntlm.Password);
-										builder.ᐁ(Ntlm.Domain);
-										builder.ᐂ(Ntlm.Hostname);
-										builder.ᐁ(challengeMessage.Challenge);
-										byte[] responseBytes = builder.afi();
+										builder.SetUser(Ntlm.Username);
+										builder.SetPassword(Ntlm.Password);
+										builder.SetDomain(Ntlm.Domain);
+										builder.SetHost(Ntlm.Hostname);
+										builder.SetChallenge(challengeMessage.Challenge);
+										byte[] responseBytes = builder.GetBytes();
 										if (LogDebugStatements && IsLoggingActive())
 										{
-											string responseDump = StringDecoder.Decode("ᒷᒽᒵᒶᒉᒻᓎᓜᓙᓘᓗᓜᓎᒉᒹᓊᓌᓔᓎᓝᑶᑳ") + ByteFormatter.ᐂ(responseBytes) + StringDecoder.Decode("ᑶᑳ");
+											string responseDump = StringDecoder.Decode("ᒷᒽᒵᒶᒉᒻᓎᓜᓙᓘᓗᓜᓎᒉᒹᓊᓌᓔᓎᓝᑶᑳ") + ByteFormatter.HexDump(responseBytes) + StringDecoder.Decode("ᑶᑳ");
 											WriteLog(responseDump);
 										}
 

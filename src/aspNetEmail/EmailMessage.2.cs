@@ -209,7 +209,7 @@ namespace aspNetEmail
 			{
 				// Without a path or stream, a name plus some form of content is required.
 				if (attachment.Name != null &&
-					(attachment.Contents != null || attachment.ᐁ() != null || attachment.Data != null)) 
+					(attachment.Contents != null || attachment.GetContentStream() != null || attachment.Data != null)) 
 				{
 					attachmentList.Add(attachment); 
 					success = true;
@@ -300,7 +300,7 @@ namespace aspNetEmail
 			else 
 			{
 				StringCollection sc = new StringCollection();
-				Attachment.ᐌ(directoryPath, sc);
+				Attachment.AddFilesRecursive(directoryPath, sc);
 				files = new string[sc.Count];
 				sc.CopyTo(files, 0);
 			}

@@ -335,7 +335,7 @@ namespace aspNetEmail {
         else {
           string att = myMatch.Groups[StringDecoder.Decode("ᓊᓝᓝᒷᓊᓖᓎ")].Captures[i].Value.ToLower();
           string val = myMatch.Groups[StringDecoder.Decode("ᓊᓝᓝᒿᓊᓕᓞᓎ")].Captures[i].Value.Trim();
-          val = ByteFormatter.ᐇ( val );
+          val = ByteFormatter.Decode( val );
 
           if(att == StringDecoder.Decode("ᓝᓢᓙᓎ")) {
             myFormValues.Type = val;
@@ -399,7 +399,7 @@ namespace aspNetEmail {
         for(int i = 0; i < myMatch.Groups[StringDecoder.Decode("ᓊᓝᓝᒷᓊᓖᓎ")].Captures.Count; i++) {
           string attribute = myMatch.Groups[StringDecoder.Decode("ᓊᓝᓝᒷᓊᓖᓎ")].Captures[i].Value.ToLower();
           string val = myMatch.Groups[StringDecoder.Decode("ᓊᓝᓝᒿᓊᓕᓞᓎ")].Captures[i].Value.Trim();
-          val = ByteFormatter.ᐇ( val );
+          val = ByteFormatter.Decode( val );
           if(attribute == StringDecoder.Decode("ᓖᓎᓝᓑᓘᓍ")) {
             // The first method attribute wins. It is stored in upper case.
             if(__Method == null) {

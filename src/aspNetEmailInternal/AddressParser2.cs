@@ -115,13 +115,11 @@ namespace aspNetEmailInternal
 			return ByteFormatter.EncodeQuotedPrintable(text, Encoding.Default, 72, MailEncoding.QuotedPrintable);
 		}
 
-		internal static string ᐁ(string value, string charset) { return DecodeQuotedPrintable(value, charset); }
-		internal static string ᐂ(string value, string charset) { return DecodeBase64(value, charset); }
 
 		/// <summary>
 		/// Splits at CRLF, LF or CR. Null gives an empty array.
 		/// </summary>
-		internal static string[] ᐁ(string text)
+		internal static string[] SplitLines(string text)
 		{
 			if (text == null)
 			{

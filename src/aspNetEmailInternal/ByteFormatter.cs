@@ -251,7 +251,7 @@ namespace aspNetEmailInternal
 		/// <summary>
 		/// Hex and ASCII dump of a packet for the debug log, 16 bytes a line; null gives "".
 		/// </summary>
-		internal static string ᐂ(byte[] data)
+		internal static string HexDump(byte[] data)
 		{
 			StringBuilder sb = new StringBuilder();
 			for (int i = 0; data != null && i < data.Length; i += 16)
@@ -309,7 +309,6 @@ namespace aspNetEmailInternal
 		/// Strips the quotes, then decodes the HTML entities of an attribute value.
 		/// </summary>
 		internal static string Decode(string value) { return System.Web.HttpUtility.HtmlDecode(TrimQuotes(value)); }
-		internal static string ᐇ(string value) { return Decode(value); }
 
 		/// <summary>
 		/// Turns the characters above ASCII into entities: named ones where Latin-1 has a name and

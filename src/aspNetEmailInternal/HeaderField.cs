@@ -259,7 +259,7 @@ namespace aspNetEmailInternal
 
 			value = value.Replace( StringDecoder.Decode("ᓈ"), StringDecoder.Decode("ᒉ"));
 
-			return AddressParser2.ᐁ(value, charSet); 
+			return AddressParser2.DecodeQuotedPrintable(value, charSet); 
 		}
 
 		/// <summary>
@@ -297,7 +297,7 @@ namespace aspNetEmailInternal
                         string encodedValue = m.Groups[StringDecoder.Decode("ᓎᓝᓎᓡᓝ")].Value;
                         if (encodedValue.Length > 0) {
                             if (encoding == StringDecoder.Decode("ᓚ")) { decoded = DecodeQuotedPrintable(encodedValue, qm); }
-                            else if (encoding == StringDecoder.Decode("ᓋ")) { decoded = AddressParser2.ᐂ(encodedValue, qm); }
+                            else if (encoding == StringDecoder.Decode("ᓋ")) { decoded = AddressParser2.DecodeBase64(encodedValue, qm); }
                             else { continue; }
                             string mV = m.Value;
                             // Replace swaps every copy of the same encoded word at once; later
@@ -314,7 +314,7 @@ namespace aspNetEmailInternal
         // Join continued lines
         private static string JoinContinuedLines(string b) {
             if (b == null) { return string.Empty; }
-            string[] sa = AddressParser2.ᐁ(b);
+            string[] sa = AddressParser2.SplitLines(b);
             StringBuilder sb = new System.Text.StringBuilder();
             for (int i = 0; i < sa.Length; i++) {
                 string c = sa[i];

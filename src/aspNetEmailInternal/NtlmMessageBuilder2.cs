@@ -21,17 +21,17 @@ namespace aspNetEmailInternal
 		private string host;
 		private byte[] challenge;
 
-		internal void ᐄ(string user) { this.user = user; }
-		internal void ᐃ(string password) { this.password = password; }
-		internal void ᐁ(string domain) { this.domain = domain; }
-		internal void ᐂ(string host) { this.host = host; }
-		internal void ᐁ(byte[] challenge) { this.challenge = challenge; }
+		internal void SetUser(string user) { this.user = user; }
+		internal void SetPassword(string password) { this.password = password; }
+		internal void SetDomain(string domain) { this.domain = domain; }
+		internal void SetHost(string host) { this.host = host; }
+		internal void SetChallenge(byte[] challenge) { this.challenge = challenge; }
 
 		/// <summary>
 		/// The NTLMv1 LM and NT responses, then domain, user and workstation in Unicode and an
 		/// empty session key; flags Unicode, NTLM and always sign.
 		/// </summary>
-		internal byte[] afi()
+		internal byte[] GetBytes()
 		{
 			byte[] oemPassword = new byte[14];
 			Encoding.ASCII.GetBytes(password.ToUpperInvariant(), 0, Math.Min(password.Length, 14), oemPassword, 0);
