@@ -683,9 +683,9 @@ namespace aspNetEmail
 			return encodedString;
 		}
 
-		private string ComputeDigest(string userName, string password, string challenge)
+		private string ComputeDigest(string challengeReply, string userName, string password)
 		{
-			DigestCalculator digestCalculator = new DigestCalculator(password, userName, challenge);
+			DigestCalculator digestCalculator = new DigestCalculator(userName, challengeReply, password);
 			return digestCalculator.Calculate();
 		}
 

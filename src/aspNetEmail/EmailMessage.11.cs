@@ -28,7 +28,7 @@ namespace aspNetEmail
             bool hasAttachments = HasAttachmentContent();
             bool hasEmbeddedObjects = HasInlines();
             bool hasAlternateText = HasBodyParts();
-            bool isMixedContent = HasReplyTo();
+            bool isMixedContent = HasAltText();
             
             if(isMixedContent)
             {
@@ -245,7 +245,7 @@ namespace aspNetEmail
         /// <summary>
         /// This method serializes the header object based on current settings.
         /// </summary>
-        private void WriteHeaders2(MessageBodyWriter tw) 
+        private void WriteMimeHeaders(MessageBodyWriter tw) 
         {
             tw.Append(BuildMessageHeader());
             // The transfer-encoding header goes at message level only for a single-part body.
@@ -254,7 +254,7 @@ namespace aspNetEmail
             {
                 tw.Append(ByteFormatter.EncodeToMime(bodyEncoding));
             }
-            tw.Append(BuildSubjectHeader()); 
+            tw.Append(BuildXMailerHeader()); 
             
             if(customHeader2 != null && customHeader2.Length > 0)
             {

@@ -22,35 +22,35 @@ namespace aspNetEmail
 		/// <summary>
 		/// The first test that matches decides the top-level content type. Attachment content wins
 		/// over inline objects, inline objects together with body parts come next, then inline
-		/// objects alone, and then a reply-to address or body parts. Only when none of these apply
+		/// objects alone, and then alternative text or body parts. Only when none of these apply
 		/// is the plain content-type header used. Every branch except the last adds a boundary from
 		/// GetBoundary, so the body writer has to use that same boundary.
 		/// </summary>
 		private string BuildMessageHeader()
 		{
 			string str = aspNetEmailInternal.StringDecoder.Decode("ᒶᒲᒶᒮᒖᒿᓎᓛᓜᓒᓘᓗᒣᒉᒚᒗᒙ") + this.lineBreak;
-			bool flag = this.HasInlines();
-			bool flag2 = this.HasBodyParts();
-			bool flag3 = this.HasAttachmentContent();
-			bool flag4 = this.HasReplyTo();
-			if (flag3)
+			bool hasInlines = this.HasInlines();
+			bool hasBodyParts = this.HasBodyParts();
+			bool hasAttachments = this.HasAttachmentContent();
+			bool hasAltText = this.HasAltText();
+			if (hasAttachments)
 			{
 				str = str + aspNetEmailInternal.StringDecoder.Decode("ᒬᓘᓗᓝᓎᓗᓝᒖᒽᓢᓙᓎᒣᒉᓖᓞᓕᓝᓒᓙᓊᓛᓝᒘᓖᓒᓡᓎᓍᒤᒉ") + this.lineBreak + aspNetEmailInternal.StringDecoder.Decode("ᑲᒉᓋᓘᓞᓗᓍᓊᓛᓢᒦᒋ") + this.GetBoundary() + aspNetEmailInternal.StringDecoder.Decode("ᒋ") + this.lineBreak;
 				return str;
 			}
-			if (flag && flag2)
+			if (hasInlines && hasBodyParts)
 			{
 				str = str + aspNetEmailInternal.StringDecoder.Decode("ᒬᓘᓗᓝᓎᓗᓝᒖᒽᓢᓙᓎᒣᒉ") + aspNetEmailInternal.ConfigStrings.Text18 + aspNetEmailInternal.StringDecoder.Decode("ᒤ") + this.lineBreak;
 				str = str + aspNetEmailInternal.StringDecoder.Decode("ᑲᓝᓢᓙᓎᒦᒋ") + aspNetEmailInternal.ConfigStrings.Text17 + aspNetEmailInternal.StringDecoder.Decode("ᒋᒤ") + this.lineBreak;
 				str = str + aspNetEmailInternal.StringDecoder.Decode("ᑲᓋᓘᓞᓗᓍᓊᓛᓢᒦᒋ") + this.GetBoundary() + aspNetEmailInternal.StringDecoder.Decode("ᒋ") + this.lineBreak;
 				return str;
 			}
-			if (flag)
+			if (hasInlines)
 			{
 				str = str + aspNetEmailInternal.StringDecoder.Decode("ᒬᓘᓗᓝᓎᓗᓝᒖᒽᓢᓙᓎᒣᒉᓖᓞᓕᓝᓒᓙᓊᓛᓝᒘᓛᓎᓕᓊᓝᓎᓍᒤᒉ") + this.lineBreak + aspNetEmailInternal.StringDecoder.Decode("ᑲᒉᓋᓘᓞᓗᓍᓊᓛᓢᒦᒋ") + this.GetBoundary() + aspNetEmailInternal.StringDecoder.Decode("ᒋ") + this.lineBreak;
 				return str;
 			}
-			if (flag4 || flag2)
+			if (hasAltText || hasBodyParts)
 			{
 				str = str + aspNetEmailInternal.StringDecoder.Decode("ᒬᓘᓗᓝᓎᓗᓝᒖᒽᓢᓙᓎᒣᒉᓖᓞᓕᓝᓒᓙᓊᓛᓝᒘᓊᓕᓝᓎᓛᓗᓊᓝᓒᓟᓎᒤ") + this.lineBreak + aspNetEmailInternal.StringDecoder.Decode("ᑲᓋᓘᓞᓗᓍᓊᓛᓢᒦᒋ") + this.GetBoundary() + aspNetEmailInternal.StringDecoder.Decode("ᒋ") + this.lineBreak;
 				return str;
@@ -188,9 +188,9 @@ namespace aspNetEmail
 			return str;
 		}
 
-		private string BuildSubjectHeader()
+		private string BuildXMailerHeader()
 		{
-			// An empty or null subject produces no header line at all.
+			// An empty or null XMailer value produces no header line at all.
 			if ((this.Subject2 != null) && (this.Subject2.Length > 0))
 			{
 				return aspNetEmailInternal.StringDecoder.Decode("ᓁᒖᒶᓊᓒᓕᓎᓛᒣᒉ") + this.EncodeHeader(this.Subject2, 10, this.MaximumHeaderLength) + this.lineBreak;
@@ -226,7 +226,7 @@ namespace aspNetEmail
 			return builder.ToString();
 		}
 
-		private bool HasReplyTo()
+		private bool HasAltText()
 		{
 			bool flag = false;
 			if ((this.ReplyTo2 != null) && (this.ReplyTo2.Length > 0))

@@ -28,7 +28,7 @@ namespace aspNetEmail
 		/// is set to execute automatically, it is run before the connection is attempted.
 		/// </summary>
 		/// <exception cref="SmtpConnectionException">No mail server could be connected to.</exception>
-		private void Send2()
+		private void ConnectToServer()
 		{
 			WriteLog(StringDecoder.Decode("ᒸᓙᓎᓗᓒᓗᓐᒉᓖᓊᓒᓕᒉᓜᓎᓛᓟᓎᓛᒉᓌᓘᓗᓗᓎᓌᓝᓒᓘᓗᒗᑶᑳ"));
 			try
@@ -157,7 +157,7 @@ namespace aspNetEmail
 
 		/// <summary>
 		/// Returns true only when the socket opened, the greeting was accepted and the handshake
-		/// finished without a cancel. A cancel returns false so that Send2 moves on to the next
+		/// finished without a cancel. A cancel returns false so that ConnectToServer moves on to the next
 		/// server. Connect failures are rethrown with the host and port in the message.
 		/// </summary>
 		private bool TryConnectHost(string pRemoteHost)
@@ -365,7 +365,7 @@ namespace aspNetEmail
 		/// Generates a unique identifier from a new GUID, or from the base value followed by the
 		/// current date and time when a base value has been set.
 		/// </summary>
-		private string CreateMessageId()
+		private string CreateQueueFileBase()
 		{
 			// A GUID with its dashes removed, plus a fixed suffix. When a base value is set, the
 			// base value and a timestamp replace the GUID.
@@ -385,7 +385,7 @@ namespace aspNetEmail
 		/// <summary>
 		/// Terminates connection with the server.
 		/// </summary>
-		private void Disconnect2()
+		private void SendQuit()
 		{
 			// With authentication on a secure connection, this returns at once and no QUIT is
 			// sent.

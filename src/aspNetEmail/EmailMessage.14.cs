@@ -36,7 +36,7 @@ namespace aspNetEmail
 				}
 				if (connect && (connection == null || !connected))
 				{
-					Send2();
+					ConnectToServer();
 					opened = true;
 				}
 				SendCommand("MAIL FROM:<" + (ReversePath != null && ReversePath.Length > 0 ? ReversePath : defaultFrom) + ">" + GetDeliveryNotificationText(), true, true, SmtpState.MailFrom);

@@ -747,8 +747,8 @@ namespace aspNetEmail
 		/// <remarks>This method uses the connection settings made in the web config to setup the connection to the server</remarks>
 		public void Connect() 
 		{
-			// Connecting is delegated to Send2.
-			this.Send2();
+			// Connecting is delegated to ConnectToServer.
+			this.ConnectToServer();
 		}
 
 		/// <summary > 

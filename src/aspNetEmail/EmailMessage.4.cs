@@ -880,7 +880,7 @@ namespace aspNetEmail
 				// still goes ahead.
 				try
 				{
-					this.Disconnect2();
+					this.SendQuit();
 				}
 				catch (System.Exception ex)
 				{
@@ -899,9 +899,9 @@ namespace aspNetEmail
         
 			try
 			{
-				// If Send2 fails, that is reported as an SmtpConnectionException carrying the
+				// If ConnectToServer fails, that is reported as an SmtpConnectionException carrying the
 				// original message. So this method returns only when the reconnect has succeeded.
-				this.Send2();
+				this.ConnectToServer();
 			}
 			catch (System.Exception ex)
 			{

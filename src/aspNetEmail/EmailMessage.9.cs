@@ -43,7 +43,7 @@ namespace aspNetEmail
 				try {
 					
 					// Filename setup
-					string messageId = CreateMessageId();
+					string messageId = CreateQueueFileBase();
 					string baseMsgFileFormat = String.Format(ConfigStrings.Text33, messageId);
 
 					int columnCount	= dataTable.Columns.Count;					
@@ -179,7 +179,7 @@ namespace aspNetEmail
 							if (attachmentsLoaded) {
 								MessageBodyWriter bodyWriter = new MessageBodyWriter();
 								WriteHeaders(bodyWriter);
-								WriteHeaders2(bodyWriter);
+								WriteMimeHeaders(bodyWriter);
 								WriteBody(bodyWriter);
 
 								// Filename generation

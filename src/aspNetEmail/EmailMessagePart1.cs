@@ -90,7 +90,7 @@ namespace aspNetEmail
 			}
 
 			WriteHeaders( b );
-			WriteHeaders2( b );
+			WriteMimeHeaders( b );
 			WriteBody( b );
 		}
 
@@ -339,14 +339,14 @@ namespace aspNetEmail
 				{
 					try
 					{
-						Disconnect2();
+						SendQuit();
 					}
 
 					catch
 					{
 					}
 
-					// Disconnect2 failures are ignored so the socket is always closed and the
+					// SendQuit failures are ignored so the socket is always closed and the
 					// field cleared.
 					connection.Close();
 					connection = null;
@@ -802,35 +802,35 @@ namespace aspNetEmail
 		}
 
 		/// <summary>
-		/// These accessors pass through to the address collections under other names; getting and
-		/// setting go to the same field.
+		/// These accessors get and set the To, Cc and Bcc address collections as they are, without
+		/// creating an empty one.
 		/// </summary>
-		internal NameValueCollection GetHeaders()
+		internal NameValueCollection GetToList()
 		{
 			return CcAddresses;
 		}
 
-		internal void SetHeaders( NameValueCollection value )
+		internal void SetToList( NameValueCollection value )
 		{
 			CcAddresses = value;
 		}
 
-		internal NameValueCollection GetExtraHeaders()
+		internal NameValueCollection GetCcList()
 		{
 			return this.CarbonCopyAddresses;
 		}
 
-		internal void SetExtraHeaders( NameValueCollection value )
+		internal void SetCcList( NameValueCollection value )
 		{
 			this.CarbonCopyAddresses = value;
 		}
 
-		internal NameValueCollection GetCustomHeaders()
+		internal NameValueCollection GetBccList()
 		{
 			return this.BccAddresses;
 		}
 
-		internal void SetCustomHeaders( NameValueCollection value )
+		internal void SetBccList( NameValueCollection value )
 		{
 			this.BccAddresses = value;
 		}

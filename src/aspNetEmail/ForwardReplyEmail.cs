@@ -851,7 +851,7 @@ namespace aspNetEmail
             header.Append("\r\n");
 
             // Render the to addresses
-            NameValueCollection recipient = _OriginalMessage.GetHeaders();
+            NameValueCollection recipient = _OriginalMessage.GetToList();
             if (recipient != null && recipient.Count > 0)
             {
                 header.Append("To: ");
@@ -860,7 +860,7 @@ namespace aspNetEmail
             }
 
             // Render the CC addresses
-            recipient = _OriginalMessage.GetExtraHeaders();
+            recipient = _OriginalMessage.GetCcList();
             if (recipient != null && recipient.Count > 0)
             {
                 header.Append("Cc: ");
@@ -930,7 +930,7 @@ namespace aspNetEmail
             htmlHeader.Append(StringDecoder.Decode("ᒥᒘᒭᒲᒿᒧᑶᑳ"));
 
             // Process all intended recipients of the original email message
-            NameValueCollection recipient = _OriginalMessage.GetHeaders();
+            NameValueCollection recipient = _OriginalMessage.GetToList();
             string address;
             string name;
             if (recipient != null && recipient.Count > 0)
@@ -953,7 +953,7 @@ namespace aspNetEmail
             htmlHeader.Append("</td></tr>");
 
             // Process any carbon copy recipients of the original message
-            recipient = _OriginalMessage.GetExtraHeaders();
+            recipient = _OriginalMessage.GetCcList();
             if (recipient != null && recipient.Count > 0)
             {
                 htmlHeader.Append("<tr><td nowrap><b>Cc:</b></td><td>");

@@ -24,9 +24,9 @@ namespace aspNetEmailInternal
 		/// </summary>
 		internal void Snapshot(EmailMessage msg)
 		{
-			to = msg.GetHeaders();
-			cc = msg.GetExtraHeaders();
-			bcc = msg.GetCustomHeaders();
+			to = msg.GetToList();
+			cc = msg.GetCcList();
+			bcc = msg.GetBccList();
 			xHeaders = msg.XHeaders;
 			fromAddress = msg.FromAddress;
 			fromName = msg.FromName;
@@ -53,9 +53,9 @@ namespace aspNetEmailInternal
 		/// </summary>
 		internal EmailMessage Restore(EmailMessage msg)
 		{
-			msg.SetHeaders(Copy(to));
-			msg.SetExtraHeaders(Copy(cc));
-			msg.SetCustomHeaders(Copy(bcc));
+			msg.SetToList(Copy(to));
+			msg.SetCcList(Copy(cc));
+			msg.SetBccList(Copy(bcc));
 			msg.XHeaders = Copy(xHeaders);
 			msg.FromAddress = fromAddress;
 			msg.FromName = fromName;
@@ -82,9 +82,9 @@ namespace aspNetEmailInternal
 		/// </summary>
 		internal EmailMessage ResolveRecipients(DataRow row, EmailMessage msg)
 		{
-			msg.SetHeaders(MessageUtilities.ResolveFieldValues(msg.GetHeaders(), row, msg));
-			msg.SetExtraHeaders(MessageUtilities.ResolveFieldValues(msg.GetExtraHeaders(), row, msg));
-			msg.SetCustomHeaders(MessageUtilities.ResolveFieldValues(msg.GetCustomHeaders(), row, msg));
+			msg.SetToList(MessageUtilities.ResolveFieldValues(msg.GetToList(), row, msg));
+			msg.SetCcList(MessageUtilities.ResolveFieldValues(msg.GetCcList(), row, msg));
+			msg.SetBccList(MessageUtilities.ResolveFieldValues(msg.GetBccList(), row, msg));
 			if (msg.XHeaders != null && msg.XHeaders.Count > 0)
 			{
 				msg.XHeaders = MessageUtilities.SubstituteMergeFields(msg.XHeaders, row, msg);

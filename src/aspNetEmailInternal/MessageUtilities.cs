@@ -104,30 +104,30 @@ namespace aspNetEmailInternal {
 
 			int recipientCount = 0;
 
-			if (message.GetHeaders() != null && message.GetHeaders().Count >0) 
+			if (message.GetToList() != null && message.GetToList().Count >0) 
 			{
-				recipientCount += message.GetHeaders().Count;
-				message.TraceLine(message.GetHeaders().Count.ToString() + StringDecoder.Decode("ᒉᓊᓍᓍᓛᓎᓜᓜᓎᓜᒉᓠᓎᓛᓎᒉᓏᓘᓞᓗᓍᒉᓒᓗᒉᓝᓑᓎᒉᒽᒸᒉᓌᓘᓕᓕᓎᓌᓝᓒᓘᓗᒗ"));
+				recipientCount += message.GetToList().Count;
+				message.TraceLine(message.GetToList().Count.ToString() + StringDecoder.Decode("ᒉᓊᓍᓍᓛᓎᓜᓜᓎᓜᒉᓠᓎᓛᓎᒉᓏᓘᓞᓗᓍᒉᓒᓗᒉᓝᓑᓎᒉᒽᒸᒉᓌᓘᓕᓕᓎᓌᓝᓒᓘᓗᒗ"));
 			}
 			else 
 			{
 				message.TraceLine(StringDecoder.Decode("ᒷᓘᒉᓊᓍᓍᓛᓎᓜᓜᓎᓜᒉᓠᓎᓛᓎᒉᓏᓘᓞᓗᓍᒉᓒᓗᒉᓝᓑᓎᒉᒽᒸᒉᓌᓘᓕᓕᓎᓌᓝᓒᓘᓗᒗ"));
 			}
 
-			if (message.GetExtraHeaders() != null && message.GetExtraHeaders().Count >0) 
+			if (message.GetCcList() != null && message.GetCcList().Count >0) 
 			{
-				recipientCount += message.GetExtraHeaders().Count;
-				message.TraceLine(message.GetExtraHeaders().Count.ToString() + StringDecoder.Decode("ᒉᓊᓍᓍᓛᓎᓜᓜᓎᓜᒉᓠᓎᓛᓎᒉᓏᓘᓞᓗᓍᒉᓒᓗᒉᓝᓑᓎᒉᒬᒬᒉᓌᓘᓕᓕᓎᓌᓝᓒᓘᓗᒗ"));
+				recipientCount += message.GetCcList().Count;
+				message.TraceLine(message.GetCcList().Count.ToString() + StringDecoder.Decode("ᒉᓊᓍᓍᓛᓎᓜᓜᓎᓜᒉᓠᓎᓛᓎᒉᓏᓘᓞᓗᓍᒉᓒᓗᒉᓝᓑᓎᒉᒬᒬᒉᓌᓘᓕᓕᓎᓌᓝᓒᓘᓗᒗ"));
 			}
 			else 
 			{
 				message.TraceLine(StringDecoder.Decode("ᒷᓘᒉᓊᓍᓍᓛᓎᓜᓜᓎᓜᒉᓠᓎᓛᓎᒉᓏᓘᓞᓗᓍᒉᓒᓗᒉᓝᓑᓎᒉᒬᒬᒉᓌᓘᓕᓕᓎᓌᓝᓒᓘᓗᒗ"));
 			}
 
-			if (message.GetCustomHeaders() != null && message.GetCustomHeaders().Count >0) 
+			if (message.GetBccList() != null && message.GetBccList().Count >0) 
 			{
-				recipientCount += message.GetCustomHeaders().Count;
-				message.TraceLine(message.GetCustomHeaders().Count.ToString() + StringDecoder.Decode("ᒉᓊᓍᓍᓛᓎᓜᓜᓎᓜᒉᓠᓎᓛᓎᒉᓏᓘᓞᓗᓍᒉᓒᓗᒉᓝᓑᓎᒉᒫᒬᒬᒉᓌᓘᓕᓕᓎᓌᓝᓒᓘᓗᒗ"));
+				recipientCount += message.GetBccList().Count;
+				message.TraceLine(message.GetBccList().Count.ToString() + StringDecoder.Decode("ᒉᓊᓍᓍᓛᓎᓜᓜᓎᓜᒉᓠᓎᓛᓎᒉᓏᓘᓞᓗᓍᒉᓒᓗᒉᓝᓑᓎᒉᒫᒬᒬᒉᓌᓘᓕᓕᓎᓌᓝᓒᓘᓗᒗ"));
 			}
 			else 
 			{

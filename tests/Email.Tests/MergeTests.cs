@@ -316,7 +316,7 @@ namespace Email.Tests
 		{
 			string dFiles = string.Format(ConfigStrings.Text33, "*"), qFiles = string.Format(ConfigStrings.Text34, "*");
 			EmailMessage one = Template();
-			one.SetHeaders(null);
+			one.SetToList(null);
 			one.AddTo("solo@example.com");
 			string single = NewDir();
 			Assert.True(one.SendToIMailQueue(single));
@@ -347,7 +347,7 @@ namespace Email.Tests
 			Assert.Equal("Cy", Names(async, dFiles));
 
 			EmailMessage l = Template();
-			l.SetHeaders(null);
+			l.SetToList(null);
 			l.MMPrefix = "[[";
 			l.MMSuffix = "]]";
 			Assert.True(l.SendMailMergeListToIMailQueue("ann@example.com,bob@example.com", ",", list));
@@ -379,17 +379,17 @@ namespace Email.Tests
 			IISSmtp events = new IISSmtp();
 			events.PickupWrite += (s, e) => { if (e.Contents.Contains("solo")) e.Path = Path.Combine(single, "moved.eml"); else e.Cancel = true; };
 			EmailMessage solo = Template();
-			solo.SetHeaders(null);
+			solo.SetToList(null);
 			solo.AddTo("solo@example.com");
 			Assert.True(events.Send(solo, single));
 			Assert.True(File.Exists(Path.Combine(single, "moved.eml")));
-			solo.SetHeaders(null);
+			solo.SetToList(null);
 			solo.AddTo("other@example.com");
 			Assert.False(events.Send());
 			Assert.Single(Directory.GetFiles(single));
 
 			EmailMessage l = Template();
-			l.SetHeaders(null);
+			l.SetToList(null);
 			l.MMPrefix = "[[";
 			l.MMSuffix = "]]";
 			IISSmtp lists = new IISSmtp(l) { PickupDirectory = arrays };
@@ -419,7 +419,7 @@ namespace Email.Tests
 			Assert.Contains(string.Format(ConfigStrings.Text35, "ann@example.com"), q);
 
 			EmailMessage solo = Template();
-			solo.SetHeaders(null);
+			solo.SetToList(null);
 			solo.AddTo("solo@example.com");
 			Assert.True(new IMail().Send(solo, dir));
 			Assert.Single(Directory.GetFiles(dir, dFiles));
@@ -448,7 +448,7 @@ namespace Email.Tests
 			Assert.All(commands, t => Assert.Contains("sender@example.com", t));
 
 			EmailMessage solo = Template();
-			solo.SetHeaders(null);
+			solo.SetToList(null);
 			solo.AddTo("solo@example.com");
 			me.EmailMessage = solo;
 			Assert.True(me.Send());
@@ -471,7 +471,7 @@ namespace Email.Tests
 
 			// An empty reverse path leaves the sender line to the From address.
 			EmailMessage solo = Template();
-			solo.SetHeaders(null);
+			solo.SetToList(null);
 			solo.AddTo("solo@example.com");
 			solo.ValidateAddress = false;
 			solo.ReversePath = "";
@@ -500,7 +500,7 @@ namespace Email.Tests
 			Assert.All(Directory.GetFiles(merged), f => Assert.EndsWith(".txt", f));
 
 			EmailMessage solo = Template();
-			solo.SetHeaders(null);
+			solo.SetToList(null);
 			solo.AddTo("solo@example.com");
 			Assert.True(new Rfc2822Queue().Send(solo, dir));
 			Assert.EndsWith(".eml", Directory.GetFiles(dir).Single());

@@ -261,7 +261,7 @@ namespace aspNetEmail.Queuing
 		{
 			StringBuilder recips = new StringBuilder();   
 			recips.Append(String.Empty);
-			NameValueCollection toRecips = m.GetHeaders();
+			NameValueCollection toRecips = m.GetToList();
 			if(toRecips != null && toRecips.Count > 0)
 			{
 				foreach(string key in toRecips)
@@ -269,7 +269,7 @@ namespace aspNetEmail.Queuing
 					recips.Append(String.Format(this.XReceiver, key));
 				}
 			}
-			NameValueCollection ccRecips = m.GetExtraHeaders();
+			NameValueCollection ccRecips = m.GetCcList();
 			if(ccRecips != null && ccRecips.Count > 0)
 			{
 				foreach(string key in ccRecips)
@@ -277,7 +277,7 @@ namespace aspNetEmail.Queuing
 					recips.Append(String.Format(this.XReceiver, key));
 				}
 			}
-			NameValueCollection bccRecips = m.GetCustomHeaders();
+			NameValueCollection bccRecips = m.GetBccList();
 			if(bccRecips != null && bccRecips.Count > 0)
 			{
 				foreach(string key in bccRecips)

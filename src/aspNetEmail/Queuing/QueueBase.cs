@@ -351,7 +351,7 @@ namespace aspNetEmail.Queuing
                 throw new EmailException(StringDecoder.Decode("ᒶᓊᓒᓕᒉᒶᓎᓜᓜᓊᓐᓎᒉᓖᓞᓜᓝᒉᓌᓘᓗᓝᓊᓒᓗᒉᓊᒉᒯᒻᒸᒶᒉᓎᓖᓊᓒᓕᒉᓊᓍᓍᓛᓎᓜᓜ"));
             }
 
-            MessageUtilities.ValidateRecipients(this.EmailMessage.GetHeaders(), this.EmailMessage.GetExtraHeaders(), this.EmailMessage.GetCustomHeaders(), this.EmailMessage);
+            MessageUtilities.ValidateRecipients(this.EmailMessage.GetToList(), this.EmailMessage.GetCcList(), this.EmailMessage.GetBccList(), this.EmailMessage);
         }
 
         internal void HandleException(Exception ex)
@@ -445,7 +445,7 @@ namespace aspNetEmail.Queuing
                 return emailArray;
             }
 
-            NameValueCollection toColl = this.EmailMessage.GetHeaders();
+            NameValueCollection toColl = this.EmailMessage.GetToList();
             if (toColl != null && toColl.Count > 0)
             {
                 IEnumerator toEnum = toColl.Keys.GetEnumerator();
@@ -455,7 +455,7 @@ namespace aspNetEmail.Queuing
                 }
             }
 			
-            NameValueCollection ccColl = this.EmailMessage.GetExtraHeaders();
+            NameValueCollection ccColl = this.EmailMessage.GetCcList();
             if (ccColl != null && ccColl.Count > 0)
             {	
                 IEnumerator ccEnum = ccColl.Keys.GetEnumerator();
@@ -465,7 +465,7 @@ namespace aspNetEmail.Queuing
                 }
             }
 
-            NameValueCollection bccColl = this.EmailMessage.GetCustomHeaders();
+            NameValueCollection bccColl = this.EmailMessage.GetBccList();
             if (bccColl != null && bccColl.Count > 0)
             {	
                 IEnumerator bccEnum = bccColl.Keys.GetEnumerator();

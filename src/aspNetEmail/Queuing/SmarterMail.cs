@@ -172,27 +172,27 @@ namespace aspNetEmail.Queuing
 			bool comma = false;
 			tempString = string.Empty;
 			StringBuilder sbr = new StringBuilder();
-			if (EmailMessage.GetHeaders() != null && EmailMessage.GetHeaders().Count > 0)
+			if (EmailMessage.GetToList() != null && EmailMessage.GetToList().Count > 0)
 			{
-				foreach(string add in EmailMessage.GetHeaders())
+				foreach(string add in EmailMessage.GetToList())
 				{
 					if (comma) sbr.Append(StringDecoder.Decode("ᒕᒉ"));
 					sbr.Append(add);
 					comma=true;
 				}
 			}
-			if (EmailMessage.GetExtraHeaders() != null && EmailMessage.GetExtraHeaders().Count > 0)
+			if (EmailMessage.GetCcList() != null && EmailMessage.GetCcList().Count > 0)
 			{
-				foreach(string add in EmailMessage.GetExtraHeaders())
+				foreach(string add in EmailMessage.GetCcList())
 				{
 					if (comma) sbr.Append(StringDecoder.Decode("ᒕᒉ"));
 					sbr.Append(add);
 					comma=true;
 				}
 			}
-			if (EmailMessage.GetCustomHeaders() != null && EmailMessage.GetCustomHeaders().Count> 0)
+			if (EmailMessage.GetBccList() != null && EmailMessage.GetBccList().Count> 0)
 			{
-				foreach(string add in EmailMessage.GetCustomHeaders())
+				foreach(string add in EmailMessage.GetBccList())
 				{
 					if (comma) sbr.Append(StringDecoder.Decode("ᒕᒉ"));
 					sbr.Append(add);
