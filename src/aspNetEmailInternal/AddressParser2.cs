@@ -173,7 +173,7 @@ namespace aspNetEmailInternal
 
 			MimeBodyPart body = new MimeBodyPart(part.GetBodyText(), HasSubtype(part, StringDecoder.Decode("ᒘᓑᓝᓖᓕ")) ? MailFormat.Html : MailFormat.Text);
 			body.CharSet = part.GetCharsetName();
-			body.ContentLocation = part.Location2;
+			body.ContentLocation = part.Location;
 			return body;
 		}
 
@@ -184,11 +184,11 @@ namespace aspNetEmailInternal
 				return null;
 			}
 
-			EmbeddedObject obj = new EmbeddedObject(NameOf(part), part.GetBodyBytes(), part.Location2, part.Charset2);
-			obj.ContentID = part.ContentId2;
-			obj.FileName = part.Description2;
-			obj.ContentDisposition = part.MediaType2;
-			obj.ContentDescription = part.Disposition2;
+			EmbeddedObject obj = new EmbeddedObject(NameOf(part), part.GetBodyBytes(), part.Location, part.ContentType);
+			obj.ContentID = part.ContentId;
+			obj.FileName = part.FileName;
+			obj.ContentDisposition = part.Disposition;
+			obj.ContentDescription = part.Description;
 			return obj;
 		}
 
@@ -205,36 +205,36 @@ namespace aspNetEmailInternal
 
 			Attachment att = new Attachment();
 			att.Name = NameOf(part);
-			att.FileName = part.Description2;
-			att.ContentType = part.Charset2;
-			att.ContentDisposition = part.MediaType2;
+			att.FileName = part.FileName;
+			att.ContentType = part.ContentType;
+			att.ContentDisposition = part.Disposition;
 			att.Data = part.GetBodyBytes();
 
-			if (part.Location2.Length > 0)
+			if (part.Location.Length > 0)
 			{
-				att.AddHeader(ConfigStrings.Text09.TrimEnd(':'), part.Location2);
+				att.AddHeader(ConfigStrings.Text09.TrimEnd(':'), part.Location);
 			}
-			if (part.ContentId2.Length > 0)
+			if (part.ContentId.Length > 0)
 			{
-				att.AddHeader("Content-ID", "<" + part.ContentId2 + ">");
+				att.AddHeader("Content-ID", "<" + part.ContentId + ">");
 			}
 			return att;
 		}
 
 		private static bool HasSubtype(MimePart part, string subtype)
 		{
-			return part.Charset2.ToLower(System.Globalization.CultureInfo.CurrentCulture).EndsWith(subtype);
+			return part.ContentType.ToLower(System.Globalization.CultureInfo.CurrentCulture).EndsWith(subtype);
 		}
 
 		private static string NameOf(MimePart part)
 		{
-			if (part.FileName2 != null && part.FileName2.Length > 0)
+			if (part.ContentName != null && part.ContentName.Length > 0)
 			{
-				return part.FileName2;
+				return part.ContentName;
 			}
-			if (part.Description2 != null && part.Description2.Length > 0)
+			if (part.FileName != null && part.FileName.Length > 0)
 			{
-				return part.Description2;
+				return part.FileName;
 			}
 			return null;
 		}

@@ -26,32 +26,32 @@ namespace aspNetEmailInternal
 			get { return charset; }
 		}
 
-		internal string MediaType2
+		internal string Disposition
 		{
 			get { return disposition; }
 		}
 
-		internal string Disposition2
+		internal string Description
 		{
 			get { return description; }
 		}
 
-		internal string ContentId2
+		internal string ContentId
 		{
 			get { return contentId; }
 		}
 
-		internal string Location2
+		internal string Location
 		{
 			get { return location; }
 		}
 
-		internal string Charset2
+		internal string ContentType
 		{
 			get { return contentType; }
 		}
 
-		internal string TransferEncodingHeader2
+		internal string TransferEncoding
 		{
 			get { return transferEncoding; }
 		}
@@ -68,12 +68,12 @@ namespace aspNetEmailInternal
 			}
 		}
 
-		internal string Description2
+		internal string FileName
 		{
 			get { return fileName; }
 		}
 
-		internal string FileName2
+		internal string ContentName
 		{
 			get { return contentName; }
 		}
@@ -83,12 +83,12 @@ namespace aspNetEmailInternal
 			get { return parent; }
 		}
 
-		internal string Preamble2
+		internal string Preamble
 		{
 			get { return preamble; }
 		}
 
-		internal string Content2
+		internal string Content
 		{
 			get { return content; }
 		}
@@ -245,16 +245,16 @@ namespace aspNetEmailInternal
 		}
 
 		/// <summary>
-		/// Checks only whether MediaType2 contains the decoded token. The content type is never
+		/// Checks only whether Disposition contains the decoded token. The content type is never
 		/// looked at.
 		/// </summary>
 		internal bool IsImage()
 		{
             bool result = false;
 
-			if (MediaType2 != null && MediaType2.Length > 0)
+			if (Disposition != null && Disposition.Length > 0)
 			{
-				string text = MediaType2.ToLower(System.Globalization.CultureInfo.CurrentCulture);
+				string text = Disposition.ToLower(System.Globalization.CultureInfo.CurrentCulture);
 
 				if (text.IndexOf(StringDecoder.Decode("ᓒᓗᓕᓒᓗᓎ")) > -1)
 				{
@@ -266,29 +266,29 @@ namespace aspNetEmailInternal
 		}
 
 		/// <summary>
-		/// When MediaType2 is set, only MediaType2 decides the result. Charset2 is checked only
-		/// when MediaType2 is empty.
+		/// When Disposition is set, only Disposition decides the result. ContentType is checked only
+		/// when Disposition is empty.
 		/// </summary>
 		internal bool IsAttachment()
 		{
 			bool result = false;
 
-			if (MediaType2 != null && MediaType2.Length > 0)
+			if (Disposition != null && Disposition.Length > 0)
 			{
-				string text = MediaType2.ToLower(System.Globalization.CultureInfo.CurrentCulture);
+				string text = Disposition.ToLower(System.Globalization.CultureInfo.CurrentCulture);
 
 				if (text.IndexOf(StringDecoder.Decode("ᓊᓝᓝᓊᓌᓑᓖᓎᓗᓝ")) > -1 || text.IndexOf(StringDecoder.Decode("ᓒᓗᓕᓒᓗᓎ")) > -1)
 				{
 					result = true;
 				}
 			}
-			else if (Charset2 != null && Charset2.Length > 0)
+			else if (ContentType != null && ContentType.Length > 0)
 			{
-				if (Charset2.ToLower(System.Globalization.CultureInfo.CurrentCulture).IndexOf(StringDecoder.Decode("ᓖᓎᓜᓜᓊᓐᓎ")) > -1)
+				if (ContentType.ToLower(System.Globalization.CultureInfo.CurrentCulture).IndexOf(StringDecoder.Decode("ᓖᓎᓜᓜᓊᓐᓎ")) > -1)
 				{
 					result = true;
 				}
-				else if (MediaType2.Length == 0 && Location2.Length == 0 && ContentId2.Length == 0 && Charset2.ToLower(System.Globalization.CultureInfo.CurrentCulture).IndexOf(StringDecoder.Decode("ᓊᓙᓙᓕᓒᓌᓊᓝᓒᓘᓗ")) > -1)
+				else if (Disposition.Length == 0 && Location.Length == 0 && ContentId.Length == 0 && ContentType.ToLower(System.Globalization.CultureInfo.CurrentCulture).IndexOf(StringDecoder.Decode("ᓊᓙᓙᓕᓒᓌᓊᓝᓒᓘᓗ")) > -1)
 				{
 					result = true;
 				}
@@ -298,16 +298,16 @@ namespace aspNetEmailInternal
 		}
 
 		/// <summary>
-		/// A MediaType2 match wins over everything else. After that, a non-empty content id or
+		/// A Disposition match wins over everything else. After that, a non-empty content id or
 		/// location is enough to make the part inline.
 		/// </summary>
 		internal bool IsInline()
 		{
 			bool result = false;
 
-			if (MediaType2 != null && MediaType2.Length > 0)
+			if (Disposition != null && Disposition.Length > 0)
 			{
-				string text = MediaType2.ToLower(System.Globalization.CultureInfo.CurrentCulture);
+				string text = Disposition.ToLower(System.Globalization.CultureInfo.CurrentCulture);
 
 				if (text.IndexOf(StringDecoder.Decode("ᓊᓝᓝᓊᓌᓑᓖᓎᓗᓝ")) > -1)
 				{
@@ -315,12 +315,12 @@ namespace aspNetEmailInternal
 				}
 			}
 
-			if (ContentId2 != null && ContentId2.Length > 0)
+			if (ContentId != null && ContentId.Length > 0)
 			{
 				return true;
 			}
 
-			if (Location2 != null && Location2.Length > 0)
+			if (Location != null && Location.Length > 0)
 			{
 				return true;
 			}
@@ -824,7 +824,7 @@ namespace aspNetEmailInternal
 
 			try
 			{
-				component = messageComponent.Charset2.ToLower(System.Globalization.CultureInfo.CurrentCulture);
+				component = messageComponent.ContentType.ToLower(System.Globalization.CultureInfo.CurrentCulture);
 
 				if (component.Length > 0)
 				{
@@ -1121,7 +1121,7 @@ namespace aspNetEmailInternal
 					// text, which is why the transfer encoding was copied onto the message above.
 					if (mainContentPartEncoding == aspNetEmail.MailEncoding.Base64)
 					{
-						emailMessage.Body = messageComponent.Content2;
+						emailMessage.Body = messageComponent.Content;
 					}
 					else
 					{
@@ -1154,7 +1154,7 @@ namespace aspNetEmailInternal
 					{
 						if (mainContentPartEncoding == aspNetEmail.MailEncoding.Base64)
 						{
-							emailMessage.Body = messageComponent.Content2;
+							emailMessage.Body = messageComponent.Content;
 						}
 						else
 						{
@@ -1217,14 +1217,14 @@ namespace aspNetEmailInternal
 				}
 
 				// When no HTML body was found, the first remaining part is used as the HTML body
-				// if its Charset2 matches the HTML type and its MediaType2 is empty.
+				// if its ContentType matches the HTML type and its Disposition is empty.
 				if (htmlBody == null && mimeParts.Count > 0)
 				{
 					MimePart m4 = mimeParts[0] as MimePart;
 
-					if (m4.Charset2 != null && m4.Charset2.Trim().ToLower() == StringDecoder.Decode("ᓝᓎᓡᓝᒘᓑᓝᓖᓕ"))
+					if (m4.ContentType != null && m4.ContentType.Trim().ToLower() == StringDecoder.Decode("ᓝᓎᓡᓝᒘᓑᓝᓖᓕ"))
 					{
-						if (m4.MediaType2 == null || m4.MediaType2.Trim().Length == 0)
+						if (m4.Disposition == null || m4.Disposition.Trim().Length == 0)
 						{
 							aspNetEmail.MimeBodyPart inlineText = AddressParser2.CreateMimeBodyPart(m4);
 
