@@ -49,19 +49,17 @@ namespace aspNetEmailInternal
 		/// <param name="cbSize"></param>
 		protected override void HashCore(byte[] array, int ibStart, int cbSize)
 		{
-			uint[] numArray4;
 			// num is the number of bytes already buffered, taken as the bit count divided by 8,
 			// modulo 64.
 			uint num = (count[0] >> 3) & 0x3f;
-			uint[] numArray = count;
-			(numArray = numArray)[0] = numArray[0] + ((uint) (cbSize << 3));
+			count[0] += (uint) (cbSize << 3);
 			// If the low word is smaller than the bits just added, it wrapped around, so one is
 			// carried into the high word.
 			if (count[0] < (cbSize << 3))
 			{
-				(numArray4 = count)[1] = numArray4[1] + 1;
+				count[1]++;
 			}
-			(numArray4 = count)[1] = numArray4[1] + (uint) (cbSize >> 0x1d);
+			count[1] += (uint) (cbSize >> 0x1d);
 			uint num2 = 0x40 - num;
 			int sourceIndex = 0;
 			// Once the buffer can be filled, the first block is processed from the buffer and the
@@ -70,11 +68,11 @@ namespace aspNetEmailInternal
 			if (cbSize >= num2)
 			{
 				Buffer.BlockCopy(array, ibStart, buffer, (int) num, (int) num2);
-				this.MD5Transform(state, buffer, 0);
+				this.Transform(state, buffer, 0);
 				sourceIndex = (int) num2;
 				while ((sourceIndex + 0x3f) < cbSize)
 				{
-					this.MD5Transform(state, array, ibStart + sourceIndex);
+					this.Transform(state, array, ibStart + sourceIndex);
 					sourceIndex += 0x40;
 				}
 				num = 0;
@@ -192,7 +190,7 @@ namespace aspNetEmailInternal
 		/// These are three rounds of 16 steps each, using MD4 word order and shift amounts. Despite
 		/// the method name, this is MD4, not MD5.
 		/// </summary>
-		private void MD5Transform(uint[] state, byte[] block, int i)
+		private void Transform(uint[] state, byte[] block, int i)
 		{
 			uint num = state[0];
 			uint num2 = state[1];
@@ -248,18 +246,10 @@ namespace aspNetEmailInternal
 			this.HH(ref num3, num4, num, num2, x[7], 11);
 			this.HH(ref num2, num3, num4, num, x[15], 15);
 			// The block result is added word by word to the running state, wrapping modulo 2^32.
-			uint[] numArray2 = state;
-			uint[] numArray3 = numArray2;
-			numArray2[0] = numArray3[0] + num;
-			uint[] numArray = state;
-			numArray3 = numArray;
-			numArray[1] = numArray3[1] + num2;
-			uint[] numArray4 = state;
-			numArray3 = numArray4;
-			numArray4[2] = numArray3[2] + num3;
-			uint[] numArray5 = state;
-			numArray3 = numArray5;
-			numArray5[3] = numArray3[3] + num4;
+			state[0] += num;
+			state[1] += num2;
+			state[2] += num3;
+			state[3] += num4;
 		}
 	} 
 }
