@@ -294,7 +294,7 @@ namespace aspNetEmail
 											WriteLog(challengeDump);
 										}
 
-										NtlmMessageBuilder2 builder = new NtlmMessageBuilder2();
+										NtlmAuthenticateMessageBuilder builder = new NtlmAuthenticateMessageBuilder();
 										builder.SetUser(Ntlm.Username);
 										builder.SetPassword(Ntlm.Password);
 										builder.SetDomain(Ntlm.Domain);

@@ -7,7 +7,7 @@ namespace aspNetEmailInternal
 	/// <summary>
 	/// Builds the NTLM Type-3 (authenticate) message from the server's challenge.
 	/// </summary>
-	internal class NtlmMessageBuilder2
+	internal class NtlmAuthenticateMessageBuilder
 	{
 		/// <summary>
 		/// DES of the LM magic text under the key of an empty password half, which DES itself
