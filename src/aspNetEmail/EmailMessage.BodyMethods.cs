@@ -389,7 +389,7 @@ namespace aspNetEmail
 					// If the pattern matches, the new text is inserted at the match position
 					// instead of appended, so it goes in front of the matched content. With no
 					// match, the text is appended to the end.
-					Match m = MailPatterns.MessageIdMatcher.Match(htmlBodyText);
+					Match m = MailPatterns.AppendPointMatcher.Match(htmlBodyText);
 					if(m.Success && m.Index > -1)
 					{
 						htmlBodyText = htmlBodyText.Insert(m.Index, text);

@@ -774,7 +774,7 @@ namespace aspNetEmail
 			{
 				// When the pattern matches, the prefix goes right after the matched text. When it
 				// does not match, the prefix goes at the very start.
-				Match match = aspNetEmailInternal.MailPatterns.ReceivedMatcher.Match(currentHtmlBodyPart);
+				Match match = aspNetEmailInternal.MailPatterns.PrependPointMatcher.Match(currentHtmlBodyPart);
 
 				if (match.Success && match.Index > -1)
 				{

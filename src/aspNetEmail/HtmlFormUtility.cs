@@ -174,7 +174,7 @@ namespace aspNetEmail {
     /// </summary>
     /// <param name="html">Html to be searched for forms</param>
     private void _analyzeForms(string html) {
-      MatchCollection myMatchCollection = MailPatterns.DefaultMatcher.Matches(html);
+      MatchCollection myMatchCollection = MailPatterns.FormMatcher.Matches(html);
       int matchCount = myMatchCollection.Count;
       // If the page has no form matches, nothing is parsed and no exception is raised. The earlier
       // form data and values stay as they were.

@@ -682,7 +682,7 @@ namespace aspNetEmail
 				return string.Empty;
 			}
 
-			Match textMatch = MailPatterns.DotStuffingMatcher.Match(html);
+			Match textMatch = MailPatterns.TitleMatcher.Match(html);
 
 			if (textMatch.Success)
 			{
@@ -734,7 +734,7 @@ namespace aspNetEmail
 
 			// Meta tags are scanned in document order and the first tag whose name or http-equiv
 			// matches case-insensitively wins. Its content is returned with quotes trimmed.
-			foreach (Match metaMatch in MailPatterns.AddressMatcher.Matches(html))
+			foreach (Match metaMatch in MailPatterns.MetaTagMatcher.Matches(html))
 			{
 				matchName = string.Empty;
 				matchValue = string.Empty;
@@ -849,7 +849,7 @@ namespace aspNetEmail
 
 			// The style block is placed just before the matched head text. Without a match it is
 			// prepended to the whole html. Replace inserts before every identical occurrence.
-			Match headMatch = MailPatterns.ReturnPathMatcher.Match(email_raw_html);
+			Match headMatch = MailPatterns.HeadTagMatcher.Match(email_raw_html);
 
 			if ((headMatch == null) || (headMatch.Value == null) || (headMatch.Value.Trim().Length == 0))
 			{
@@ -2185,7 +2185,7 @@ namespace aspNetEmail
 
                 // This second pattern finds sheets pulled in from style content rather than
                 // through link tags. Its one capturing group is the only part used.
-                controlMatches = MailPatterns.EncodedWordMatcher.Matches(rawHtmlString);
+                controlMatches = MailPatterns.StyleImportMatcher.Matches(rawHtmlString);
                 foreach (Match m in controlMatches)
                 {
                     if (m.Groups[1].Value.Length > 0)
@@ -2690,7 +2690,7 @@ namespace aspNetEmail
 
             NameValueCollection scriptUrls = new NameValueCollection();
 
-            foreach (Match m in MailPatterns.QuotedTextMatcher.Matches(rawHtmlString))
+            foreach (Match m in MailPatterns.ScriptTagMatcher.Matches(rawHtmlString))
             {
                 string fullTag = m.Value;
                 string src = null;
@@ -2726,7 +2726,7 @@ namespace aspNetEmail
             }
 
             NameValueCollection sheetUrls = new NameValueCollection();
-            MatchCollection matches = MailPatterns.HeaderLineMatcher.Matches(rawHtmlString);
+            MatchCollection matches = MailPatterns.StyleSheetLinkMatcher.Matches(rawHtmlString);
 
             for (int i = 0; i < matches.Count; i++)
             {
@@ -2765,7 +2765,7 @@ namespace aspNetEmail
                 }
             }
 
-            matches = MailPatterns.EncodedWordMatcher.Matches(rawHtmlString);
+            matches = MailPatterns.StyleImportMatcher.Matches(rawHtmlString);
             foreach (Match m in matches)
             {
                 if (m.Groups[1].Value.Length > 0)
@@ -2886,7 +2886,7 @@ namespace aspNetEmail
             }
 
             NameValueCollection frameUrls = new NameValueCollection();
-            MatchCollection matches = MailPatterns.ContentTypeMatcher.Matches(rawHtmlString);
+            MatchCollection matches = MailPatterns.FrameUrlMatcher.Matches(rawHtmlString);
             foreach (Match m in matches)
             {
                 string value = m.Groups[StringDecoder.Decode("ᓟᓊᓕᓞᓎ")].Value.ToString().Trim();
@@ -2943,11 +2943,11 @@ namespace aspNetEmail
                 return;
             }
 
-            Match frameSetMatch = MailPatterns.BoundaryMatcher.Match(rawHtmlString);
+            Match frameSetMatch = MailPatterns.FrameSetMatcher.Match(rawHtmlString);
             if (frameSetMatch.Groups[StringDecoder.Decode("ᓏᓛᓊᓖᓎᓜ")].Value.Trim().Length > 0)
             {
                 string frameSet = frameSetMatch.Groups[StringDecoder.Decode("ᓏᓛᓊᓖᓎᓜ")].Value.Trim();
-                for (Match frameMatch = MailPatterns.AttachmentMatcher.Match(frameSet); frameMatch.Success; frameMatch = frameMatch.NextMatch())
+                for (Match frameMatch = MailPatterns.FrameMatcher.Match(frameSet); frameMatch.Success; frameMatch = frameMatch.NextMatch())
                 {
                     MhtPart frame = new MhtPart();
                     frame.Source = frameMatch.Groups[StringDecoder.Decode("ᓜᓛᓌ")].Value.Trim();
@@ -3163,7 +3163,7 @@ namespace aspNetEmail
             if (full_body_content.Trim().Length > 0)
             {
                 full_body_content = full_body_content.Trim();
-                base_html_url = MailPatterns.CrLfMatcher.Match(full_body_content).Groups["url"].Value.Trim();
+                base_html_url = MailPatterns.RefreshUrlMatcher.Match(full_body_content).Groups["url"].Value.Trim();
                 if (base_html_url.Length > 0)
                 {
                     System.Uri final_uri = new System.Uri(baseRefUrl, base_html_url);

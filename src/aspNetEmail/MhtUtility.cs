@@ -475,7 +475,7 @@
                     ArrayList localCssReferences = new ArrayList();
                     // Group matches from this second pattern are also treated as possible
                     // stylesheet references. They are resolved together with the link tags.
-                    matchCollection = MailPatterns.EncodedWordMatcher.Matches(s);
+                    matchCollection = MailPatterns.StyleImportMatcher.Matches(s);
 
                     foreach (Match match in matchCollection)
                     {

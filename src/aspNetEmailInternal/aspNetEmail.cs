@@ -27,22 +27,18 @@ namespace aspNetEmailInternal
         /// class unusable. With IgnorePatternWhitespace, literal whitespace in these patterns is
         /// ignored and must be escaped to match.
         /// </summary>
-        internal static Regex HeaderLineMatcher = new Regex(StringDecoder.Decode("ᒥᓕᓒᓗᓔᓅᓜᒔᒉᑶᑳᒑᒨᒣᑶᑳᒑᒨᒥᓊᓝᓝᒷᓊᓖᓎᒧᓄᓅᓠᒖᓆᒔᒒᒉᓅᓜᒓᒉᒦᒉᓅᓜᒓᒉᒉᑶᑳᒑᒨᒥᓊᓝᓝᒿᓊᓕᓞᓎᒧᓄᓇᓅᓜᒋᒐᒧᓆᒔᒉᓥᒉᒋᓄᓇᒋᓆᒓᒋᒉᓥᒉᒐᓄᓇᒐᓆᒓᒐᒒᑶᑳᓅᓜᒓᒉᒉᒒᒓᒉᑶᑳᒘᒨᒧ"), RegexOptions.IgnoreCase | RegexOptions.Compiled | RegexOptions.Singleline | RegexOptions.IgnorePatternWhitespace);
+        internal static Regex StyleSheetLinkMatcher = new Regex(StringDecoder.Decode("ᒥᓕᓒᓗᓔᓅᓜᒔᒉᑶᑳᒑᒨᒣᑶᑳᒑᒨᒥᓊᓝᓝᒷᓊᓖᓎᒧᓄᓅᓠᒖᓆᒔᒒᒉᓅᓜᒓᒉᒦᒉᓅᓜᒓᒉᒉᑶᑳᒑᒨᒥᓊᓝᓝᒿᓊᓕᓞᓎᒧᓄᓇᓅᓜᒋᒐᒧᓆᒔᒉᓥᒉᒋᓄᓇᒋᓆᒓᒋᒉᓥᒉᒐᓄᓇᒐᓆᒓᒐᒒᑶᑳᓅᓜᒓᒉᒉᒒᒓᒉᑶᑳᒘᒨᒧ"), RegexOptions.IgnoreCase | RegexOptions.Compiled | RegexOptions.Singleline | RegexOptions.IgnorePatternWhitespace);
         /// <summary>
         /// ExplicitCapture means only named groups capture here.
         /// </summary>
-        internal static Regex QuotedTextMatcher = new Regex(StringDecoder.Decode("ᒥᓜᓌᓛᓒᓙᓝᒉᓅᓜᒔᒉᒑᒉᒉᒑᒨᒐᒪᓝᓝᓛᒐᓅᓠᒔᒒᒉᓅᓜᒓᒉᒦᒉᓅᓜᒓᒉᒉᓄᒋᒐᓆᒨᑶᑳᒑᒨᒐᒿᓊᓕᓞᓎᒐᓄᓇᓅᓜᒋᒐᒧᓆᒔᒉᓥᒉᒋᓄᓇᒋᓆᒓᒉᓥᒉᒐᓄᓇᒐᓆᒓᒒᑶᑳᓄᒋᒐᓆᒨᒉᓅᓜᒓᒉᒉᒒᒓᒉᒘᒨᒧᓅᓜᒓᒑᒥᒘᓜᓌᓛᓒᓙᓝᓄᓇᒧᓆᒓᒧᒒᒨ"), RegexOptions.IgnoreCase | RegexOptions.ExplicitCapture | RegexOptions.Compiled | RegexOptions.IgnorePatternWhitespace);
-        /// <summary>
-        /// Built from the same encoded pattern and options as HeaderLineMatcher, so both match
-        /// identically.
-        /// </summary>
-        internal static Regex AddressMatcher = new Regex(StringDecoder.Decode("ᒥᓖᓎᓝᓊᓅᓜᒔᒉᑶᑳᒑᒨᒣᑶᑳᒑᒨᒥᓊᓝᓝᒷᓊᓖᓎᒧᓄᓅᓠᒖᓆᒔᒒᒉᓅᓜᒓᒉᒦᒉᓅᓜᒓᒉᒉᑶᑳᒑᒨᒥᓊᓝᓝᒿᓊᓕᓞᓎᒧᓄᓇᓅᓜᒋᒐᒧᓆᒔᒉᓥᒉᒋᓄᓇᒋᓆᒓᒋᒉᓥᒉᒐᓄᓇᒐᓆᒓᒐᒒᑶᑳᓅᓜᒓᒉᒉᒒᒓᒉᑶᑳᒘᒨᒧ"), RegexOptions.IgnoreCase | RegexOptions.Compiled | RegexOptions.Singleline | RegexOptions.IgnorePatternWhitespace);
-        internal static Regex BoundaryMatcher = new Regex(StringDecoder.Decode("ᒥᓏᓛᓊᓖᓎᓜᓎᓝᓄᓇᒧᓆᒓᒧᑶᑳᒑᒨᒥᓏᓛᓊᓖᓎᓜᒧᒗᒔᒒᑶᑳᒥᒘᓏᓛᓊᓖᓎᓜᓎᓝᓄᓇᒧᓆᒓᒧ"), RegexOptions.IgnoreCase | RegexOptions.Compiled | RegexOptions.Singleline | RegexOptions.IgnorePatternWhitespace);
-        internal static Regex AttachmentMatcher = new Regex(StringDecoder.Decode("ᓜᓛᓌᓅᓜᒓᒦᓅᓜᒓᑶᑳᒑᒨᒣᑶᑳᓅᒋᒑᒨᒥᓜᓛᓌᒧᓄᓇᓅᒋᓆᒓᒒᓅᒋᓥᑶᑳᒐᒑᒨᒥᓜᓛᓌᒧᓄᓇᒐᓆᒓᒒᒐᓥᑶᑳᒑᒨᒥᓜᓛᓌᒧᓅᒼᒔᒒᑶᑳᒒ"), RegexOptions.IgnoreCase | RegexOptions.Compiled | RegexOptions.Singleline | RegexOptions.IgnorePatternWhitespace);
-        internal static Regex ContentTypeMatcher = new Regex(StringDecoder.Decode("ᒥᓒᓏᓛᓊᓖᓎᓄᓇᒧᓆᒓᓜᓛᓌᓄᓅᓜᓆᒓᒦᓄᓅᓜᓆᒓᒉᒑᒨᒣᒉᒋᒑᒨᒥᓟᓊᓕᓞᓎᒧᓄᓇᒋᓆᒓᒒᒋᒉᓥᒉᒐᒑᒨᒥᓟᓊᓕᓞᓎᒧᓄᓇᒐᓆᒓᒒᒐᒉᓥᒉᒑᒨᒥᓟᓊᓕᓞᓎᒧᓅᒼᒔᒒᒒᓄᓇᒧᓆᒓᒧ"), RegexOptions.IgnoreCase | RegexOptions.Multiline | RegexOptions.Compiled | RegexOptions.IgnorePatternWhitespace);
-        internal static Regex DotStuffingMatcher = new Regex(StringDecoder.Decode("ᒥᓝᓒᓝᓕᓎᓄᓇᒧᓆᒓᒧᒑᒨᒥᓝᓒᓝᓕᓎᒧᒗᒓᒨᒒᒥᒘᓝᓒᓝᓕᓎᓄᓇᒧᓆᒓᒧᒗᒓᒥᓋᓘᓍᓢ"), RegexOptions.IgnoreCase | RegexOptions.Multiline | RegexOptions.Compiled | RegexOptions.Singleline | RegexOptions.IgnorePatternWhitespace);
-        internal static Regex CrLfMatcher = new Regex(StringDecoder.Decode("ᓞᓛᓕᓅᓜᒓᒦᓅᓜᒓᒑᒨᒥᓞᓛᓕᒧᒗᒔᒒᑶᑳ"), RegexOptions.IgnoreCase | RegexOptions.Compiled | RegexOptions.IgnorePatternWhitespace);
-        internal static Regex EncodedWordMatcher = new Regex(StringDecoder.Decode("ᒥᓜᓝᓢᓕᓎᓄᓇᒧᓆᒓᒧᓅᓜᒓᒉᒩᓒᓖᓙᓘᓛᓝᒉᒉᓅᓜᒓᒑᒨᒣᒐᓥᒋᒒᒨᒑᒨᒥᓒᓖᓙᓘᓛᓝᓜᒧᓄᓇᓅᓜᓆᒓᒨᒒᒑᒨᒣᒐᓥᒋᒒᒨᒤᒨᓅᓜᒓᒥᒘᓜᓝᓢᓕᓎᓄᓇᒧᓆᒓᒧ"), RegexOptions.IgnoreCase | RegexOptions.Multiline | RegexOptions.Compiled | RegexOptions.IgnorePatternWhitespace);
+        internal static Regex ScriptTagMatcher = new Regex(StringDecoder.Decode("ᒥᓜᓌᓛᓒᓙᓝᒉᓅᓜᒔᒉᒑᒉᒉᒑᒨᒐᒪᓝᓝᓛᒐᓅᓠᒔᒒᒉᓅᓜᒓᒉᒦᒉᓅᓜᒓᒉᒉᓄᒋᒐᓆᒨᑶᑳᒑᒨᒐᒿᓊᓕᓞᓎᒐᓄᓇᓅᓜᒋᒐᒧᓆᒔᒉᓥᒉᒋᓄᓇᒋᓆᒓᒉᓥᒉᒐᓄᓇᒐᓆᒓᒒᑶᑳᓄᒋᒐᓆᒨᒉᓅᓜᒓᒉᒉᒒᒓᒉᒘᒨᒧᓅᓜᒓᒑᒥᒘᓜᓌᓛᓒᓙᓝᓄᓇᒧᓆᒓᒧᒒᒨ"), RegexOptions.IgnoreCase | RegexOptions.ExplicitCapture | RegexOptions.Compiled | RegexOptions.IgnorePatternWhitespace);
+        internal static Regex MetaTagMatcher = new Regex(StringDecoder.Decode("ᒥᓖᓎᓝᓊᓅᓜᒔᒉᑶᑳᒑᒨᒣᑶᑳᒑᒨᒥᓊᓝᓝᒷᓊᓖᓎᒧᓄᓅᓠᒖᓆᒔᒒᒉᓅᓜᒓᒉᒦᒉᓅᓜᒓᒉᒉᑶᑳᒑᒨᒥᓊᓝᓝᒿᓊᓕᓞᓎᒧᓄᓇᓅᓜᒋᒐᒧᓆᒔᒉᓥᒉᒋᓄᓇᒋᓆᒓᒋᒉᓥᒉᒐᓄᓇᒐᓆᒓᒐᒒᑶᑳᓅᓜᒓᒉᒉᒒᒓᒉᑶᑳᒘᒨᒧ"), RegexOptions.IgnoreCase | RegexOptions.Compiled | RegexOptions.Singleline | RegexOptions.IgnorePatternWhitespace);
+        internal static Regex FrameSetMatcher = new Regex(StringDecoder.Decode("ᒥᓏᓛᓊᓖᓎᓜᓎᓝᓄᓇᒧᓆᒓᒧᑶᑳᒑᒨᒥᓏᓛᓊᓖᓎᓜᒧᒗᒔᒒᑶᑳᒥᒘᓏᓛᓊᓖᓎᓜᓎᓝᓄᓇᒧᓆᒓᒧ"), RegexOptions.IgnoreCase | RegexOptions.Compiled | RegexOptions.Singleline | RegexOptions.IgnorePatternWhitespace);
+        internal static Regex FrameMatcher = new Regex(StringDecoder.Decode("ᓜᓛᓌᓅᓜᒓᒦᓅᓜᒓᑶᑳᒑᒨᒣᑶᑳᓅᒋᒑᒨᒥᓜᓛᓌᒧᓄᓇᓅᒋᓆᒓᒒᓅᒋᓥᑶᑳᒐᒑᒨᒥᓜᓛᓌᒧᓄᓇᒐᓆᒓᒒᒐᓥᑶᑳᒑᒨᒥᓜᓛᓌᒧᓅᒼᒔᒒᑶᑳᒒ"), RegexOptions.IgnoreCase | RegexOptions.Compiled | RegexOptions.Singleline | RegexOptions.IgnorePatternWhitespace);
+        internal static Regex FrameUrlMatcher = new Regex(StringDecoder.Decode("ᒥᓒᓏᓛᓊᓖᓎᓄᓇᒧᓆᒓᓜᓛᓌᓄᓅᓜᓆᒓᒦᓄᓅᓜᓆᒓᒉᒑᒨᒣᒉᒋᒑᒨᒥᓟᓊᓕᓞᓎᒧᓄᓇᒋᓆᒓᒒᒋᒉᓥᒉᒐᒑᒨᒥᓟᓊᓕᓞᓎᒧᓄᓇᒐᓆᒓᒒᒐᒉᓥᒉᒑᒨᒥᓟᓊᓕᓞᓎᒧᓅᒼᒔᒒᒒᓄᓇᒧᓆᒓᒧ"), RegexOptions.IgnoreCase | RegexOptions.Multiline | RegexOptions.Compiled | RegexOptions.IgnorePatternWhitespace);
+        internal static Regex TitleMatcher = new Regex(StringDecoder.Decode("ᒥᓝᓒᓝᓕᓎᓄᓇᒧᓆᒓᒧᒑᒨᒥᓝᓒᓝᓕᓎᒧᒗᒓᒨᒒᒥᒘᓝᓒᓝᓕᓎᓄᓇᒧᓆᒓᒧᒗᒓᒥᓋᓘᓍᓢ"), RegexOptions.IgnoreCase | RegexOptions.Multiline | RegexOptions.Compiled | RegexOptions.Singleline | RegexOptions.IgnorePatternWhitespace);
+        internal static Regex RefreshUrlMatcher = new Regex(StringDecoder.Decode("ᓞᓛᓕᓅᓜᒓᒦᓅᓜᒓᒑᒨᒥᓞᓛᓕᒧᒗᒔᒒᑶᑳ"), RegexOptions.IgnoreCase | RegexOptions.Compiled | RegexOptions.IgnorePatternWhitespace);
+        internal static Regex StyleImportMatcher = new Regex(StringDecoder.Decode("ᒥᓜᓝᓢᓕᓎᓄᓇᒧᓆᒓᒧᓅᓜᒓᒉᒩᓒᓖᓙᓘᓛᓝᒉᒉᓅᓜᒓᒑᒨᒣᒐᓥᒋᒒᒨᒑᒨᒥᓒᓖᓙᓘᓛᓝᓜᒧᓄᓇᓅᓜᓆᒓᒨᒒᒑᒨᒣᒐᓥᒋᒒᒨᒤᒨᓅᓜᒓᒥᒘᓜᓝᓢᓕᓎᓄᓇᒧᓆᒓᒧ"), RegexOptions.IgnoreCase | RegexOptions.Multiline | RegexOptions.Compiled | RegexOptions.IgnorePatternWhitespace);
         internal static Regex HtmlTagMatcher = new Regex(StringDecoder.Decode("ᒥᒑᒨᒥᓝᓊᓐᓗᓊᓖᓎᒧᓄᒊᓊᒖᓣᓆᒓᒒᓅᓜᒔᒉᑶᑳᑲᑲᑲᑲᑲᑲᒑᒨᒣᑶᑳᑲᑲᑲᑲᑲᑲᑲᒑᒨᒥᓏᓞᓕᓕᒪᓝᓝᓛᓒᓋᓞᓝᓎᒧᒉᒉᒑᒨᒥᓊᓝᓝᒷᓊᓖᓎᒧᓄᓇᓅᓜᒦᒧᓆᒔᒒᒉᓅᓜᒓᒉᒉᒦᒉᓅᓜᒓᒉᒉᑶᑳᑲᑲᑲᑲᑲᑲᑲᑲᒑᒨᒣᑶᑳᑲᑲᑲᑲᑲᑲᑲᑲᑲᒑᒨᒥᓊᓝᓝᒿᓊᓕᓞᓎᒧᓄᓅᓠᒘᓆᒔᒒᒉᒉᓥᑶᑳᑲᑲᑲᑲᑲᑲᑲᑲᑲᒑᒨᒥᓊᓝᓝᒿᓊᓕᓞᓎᒧᒋᓄᓇᒋᓆᒓᒋᒉᒒᒉᒉᒉᒉᓥᒉᑶᑳᑲᑲᑲᑲᑲᑲᑲᑲᑲᒑᒨᒥᓊᓝᓝᒿᓊᓕᓞᓎᒧᒐᓄᓇᒐᓆᒓᒉᒐᒒᒉᒉᒉᒉᒉᓥᑶᑳᑲᑲᑲᑲᑲᑲᑲᑲᑲᒑᒨᒥᓊᓝᓝᒿᓊᓕᓞᓎᒧᓤᓄᓇᓦᓆᒓᒉᓦᒒᒉᒉᒉᒉᒉᓥᑶᑳᑲᑲᑲᑲᑲᑲᑲᑲᑲᒑᒨᒥᓊᓝᓝᒿᓊᓕᓞᓎᒧᓄᓇᓅᓜᒋᒐᒧᓆᒔᒐᒉᒒᒉᓥᑶᑳᑲᑲᑲᑲᑲᑲᑲᑲᑲᒑᒨᒥᓊᓝᓝᒿᓊᓕᓞᓎᒧᓄᓇᓅᓜᒋᒐᒧᓆᒔᒋᒉᒒᒉᓥᑶᑳᑲᑲᑲᑲᑲᑲᑲᑲᑲᒑᒨᒥᓊᓝᓝᒿᓊᓕᓞᓎᒧᓄᓇᓅᓜᒋᒐᒧᓆᒓᒨᒉᒒᒉᑶᑳᑲᑲᑲᑲᑲᑲᑲᑲᒒᓅᓜᒓᑶᑳᑲᑲᑲᑲᑲᑲᑲᒒᒓᒨᑶᑳᑲᑲᑲᑲᑲᑲᑲᓥᑶᑳᑲᑲᑲᑲᑲᑲᑲᒑᒨᒥᓏᓞᓕᓕᒪᓝᓝᓛᓒᓋᓞᓝᓎᒧᑶᑳᑲᑲᑲᑲᑲᑲᑲᑲᒑᒨᒥᓊᓝᓝᒷᓊᓖᓎᒧᑶᑳᑲᑲᑲᑲᑲᑲᑲᑲᑲᒑᒨᒥᓊᓝᓝᒿᓊᓕᓞᓎᒧᓄᓇᒦᒧᓆᒔᒉᒒᑶᑳᑲᑲᑲᑲᑲᑲᑲᑲᒒᒉᑶᑳᑲᑲᑲᑲᑲᑲᑲᒒᓅᓜᒓᑶᑳᑲᑲᑲᑲᑲᑲᒒᒓᑶᑳᑲᑲᑲᒉᒘᒨᒧ"), RegexOptions.IgnoreCase | RegexOptions.Compiled | RegexOptions.Singleline | RegexOptions.IgnorePatternWhitespace);
         internal static Regex SubjectMatcher = new Regex(StringDecoder.Decode("ᒥᓜᓌᓛᓒᓙᓝᓄᓇᒧᓆᒓᒨᒧᒗᒓᒨᒥᒘᓜᓌᓛᓒᓙᓝᒧ"), RegexOptions.IgnoreCase | RegexOptions.Compiled | RegexOptions.Singleline | RegexOptions.IgnorePatternWhitespace);
         internal static Regex WhitespaceMatcher = new Regex(StringDecoder.Decode("ᒥᓜᓝᓢᓕᓎᓄᓇᒧᓆᒓᒨᒧᒗᒓᒨᒥᒘᓜᓝᓢᓕᓎᒧ"), RegexOptions.IgnoreCase | RegexOptions.Compiled | RegexOptions.Singleline | RegexOptions.IgnorePatternWhitespace);
@@ -50,9 +46,9 @@ namespace aspNetEmailInternal
         internal static Regex DateMatcher = new Regex(StringDecoder.Decode("ᒥᓋᓛᓄᓇᒧᓆᒓᒧ"), RegexOptions.IgnoreCase | RegexOptions.Compiled | RegexOptions.IgnorePatternWhitespace);
         internal static Regex ReplyToMatcher = new Regex(StringDecoder.Decode("ᒥᓙᒑᒉᒑᓅᓜᒓᒘᒨᒒᒉᓥᒉᒑᓅᓜᒔᓄᓇᒧᓆᒓᒒᒉᒒᒧ"), RegexOptions.IgnoreCase | RegexOptions.Compiled | RegexOptions.IgnorePatternWhitespace);
         internal static Regex ForwardMatcher = new Regex(StringDecoder.Decode("ᒥᒘᓙᒑᒉᒑᓅᓜᒓᒘᒨᒒᒉᓥᒉᒑᓅᓜᒔᓄᓇᒧᓆᒓᒒᒉᒒᒧ"), RegexOptions.IgnoreCase | RegexOptions.Compiled | RegexOptions.IgnorePatternWhitespace);
-        internal static Regex ReceivedMatcher = new Regex(StringDecoder.Decode("ᒥᓋᓘᓍᓢᓄᓇᒧᓆᒓᒧ"), RegexOptions.IgnoreCase | RegexOptions.Compiled | RegexOptions.IgnorePatternWhitespace);
-        internal static Regex MessageIdMatcher = new Regex(StringDecoder.Decode("ᒥᒘᓋᓘᓍᓢᓄᓇᒧᓆᒓᒧ"), RegexOptions.IgnoreCase | RegexOptions.Compiled | RegexOptions.IgnorePatternWhitespace);
-        internal static Regex ReturnPathMatcher = new Regex(StringDecoder.Decode("ᒥᒘᓑᓎᓊᓍᓄᓇᒧᓆᒓᒧ"), RegexOptions.IgnoreCase | RegexOptions.Compiled | RegexOptions.IgnorePatternWhitespace);
+        internal static Regex PrependPointMatcher = new Regex(StringDecoder.Decode("ᒥᓋᓘᓍᓢᓄᓇᒧᓆᒓᒧ"), RegexOptions.IgnoreCase | RegexOptions.Compiled | RegexOptions.IgnorePatternWhitespace);
+        internal static Regex AppendPointMatcher = new Regex(StringDecoder.Decode("ᒥᒘᓋᓘᓍᓢᓄᓇᒧᓆᒓᒧ"), RegexOptions.IgnoreCase | RegexOptions.Compiled | RegexOptions.IgnorePatternWhitespace);
+        internal static Regex HeadTagMatcher = new Regex(StringDecoder.Decode("ᒥᒘᓑᓎᓊᓍᓄᓇᒧᓆᒓᒧ"), RegexOptions.IgnoreCase | RegexOptions.Compiled | RegexOptions.IgnorePatternWhitespace);
         internal static Regex CharsetMatcher = new Regex(StringDecoder.Decode("ᒥᓑᓅᓍᓄᓇᒧᓆᒓᒧ"), RegexOptions.IgnoreCase | RegexOptions.Compiled | RegexOptions.IgnorePatternWhitespace);
         internal static Regex EncodingMatcher = new Regex(StringDecoder.Decode("ᒥᒘᓑᓅᓍᓄᓇᒧᓆᒓᒧ"), RegexOptions.IgnoreCase | RegexOptions.Compiled | RegexOptions.IgnorePatternWhitespace);
         internal static Regex FileNameMatcher = new Regex(StringDecoder.Decode("ᒥᒑᓘᓕᓥᓞᓕᒒᓄᓇᒧᓆᒓᒧ"), RegexOptions.IgnoreCase | RegexOptions.Compiled | RegexOptions.IgnorePatternWhitespace);
@@ -74,7 +70,7 @@ namespace aspNetEmailInternal
         /// Compiled only, so this one is case-sensitive.
         /// </summary>
         internal static Regex ControlCharMatcher = new Regex(StringDecoder.Decode("ᓅᓜᒔ"), RegexOptions.Compiled);
-        internal static Regex DefaultMatcher = new Regex(StringDecoder.Decode("ᒥᓏᓘᓛᓖᓄᓇᒧᓆᒓᒧᒑᒨᒥᓏᓘᓛᓖᒧᒗᒓᒨᒒᒥᒘᓏᓘᓛᓖᓄᓇᒧᓆᒓᒧ"), RegexOptions.IgnoreCase | RegexOptions.Multiline | RegexOptions.Compiled | RegexOptions.Singleline | RegexOptions.IgnorePatternWhitespace);
+        internal static Regex FormMatcher = new Regex(StringDecoder.Decode("ᒥᓏᓘᓛᓖᓄᓇᒧᓆᒓᒧᒑᒨᒥᓏᓘᓛᓖᒧᒗᒓᒨᒒᒥᒘᓏᓘᓛᓖᓄᓇᒧᓆᒓᒧ"), RegexOptions.IgnoreCase | RegexOptions.Multiline | RegexOptions.Compiled | RegexOptions.Singleline | RegexOptions.IgnorePatternWhitespace);
     }
 
     internal class MessageBodyWriter
