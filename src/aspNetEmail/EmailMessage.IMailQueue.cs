@@ -308,50 +308,50 @@ namespace aspNetEmail {
 				Guid guid = Guid.NewGuid();
 				// The GUID without dashes is 32 hex digits. It makes each queued message's file
 				// names unique without checking the folder.
-				string recNameSuggestion = guid.ToString().Replace("-", string.Empty);
-				string recextractmailDir = ResolveQueueFolder(spoolDirectoryPath);
+				string fileSuffix = guid.ToString().Replace("-", string.Empty);
+				string queueDirectory = ResolveQueueFolder(spoolDirectoryPath);
 				// The line naming the body file is put in front once the handler has run, so it
 				// names the folder and file that are actually written.
-				StringBuilder recData = new StringBuilder();
+				StringBuilder controlData = new StringBuilder();
 				// A non-empty fileNameColumn takes precedence over defaultFrom for both lines. The
 				// domain line is derived from the same address as the address line.
 				if(fileNameColumn != null && fileNameColumn.Length > 0) {
-					recData.AppendFormat(ConfigStrings.Text37, ResolveDomain(fileNameColumn));
-					recData.AppendFormat(ConfigStrings.Text36, fileNameColumn);
+					controlData.AppendFormat(ConfigStrings.Text37, ResolveDomain(fileNameColumn));
+					controlData.AppendFormat(ConfigStrings.Text36, fileNameColumn);
 				} else {
-					recData.AppendFormat(ConfigStrings.Text37, ResolveDomain(this.defaultFrom));
-					recData.AppendFormat(ConfigStrings.Text36,  this.defaultFrom);
+					controlData.AppendFormat(ConfigStrings.Text37, ResolveDomain(this.defaultFrom));
+					controlData.AppendFormat(ConfigStrings.Text36,  this.defaultFrom);
 				}
 				// Cc, carbon copy and Bcc addresses are all written with the same format. The
 				// queue file does not distinguish them, and every queued message gets the same
 				// list.
 				if(CcAddresses != null && CcAddresses.Count > 0)  {
 					foreach(string one in CcAddresses) {
-						recData.AppendFormat(ConfigStrings.Text35, one);
+						controlData.AppendFormat(ConfigStrings.Text35, one);
 					}
 				}
 				if(CarbonCopyAddresses != null && CarbonCopyAddresses.Count > 0)  {
 					foreach(string one in CarbonCopyAddresses) {
-						recData.AppendFormat(ConfigStrings.Text35, one);
+						controlData.AppendFormat(ConfigStrings.Text35, one);
 					}
 				}
 				if(BccAddresses != null && BccAddresses.Count > 0)  {
 					foreach(string one in BccAddresses) {
-						recData.AppendFormat(ConfigStrings.Text35, one);
+						controlData.AppendFormat(ConfigStrings.Text35, one);
 					}
 				}
 				
 				// These defaults are used when no handler is attached. Both names come from the
 				// same GUID, so the body and recipient files of one message share one suffix.
 				bool doWrite = true;
-				string destinationDirectory = recextractmailDir;
-				string messageFileName = string.Format(ConfigStrings.Text34, recNameSuggestion);
-				string filename = string.Format(ConfigStrings.Text33, recNameSuggestion);
+				string destinationDirectory = queueDirectory;
+				string controlFileName = string.Format(ConfigStrings.Text34, fileSuffix);
+				string dataFileName = string.Format(ConfigStrings.Text33, fileSuffix);
 
 				// let the handler change the file names, the directory or skip the write
 				if(this.beforeQueueWriteHandler != null) {
 					BeforeQueueWriteEventArgs args = new BeforeQueueWriteEventArgs();
-					args.Filenames = new string[]{messageFileName, filename};
+					args.Filenames = new string[]{controlFileName, dataFileName};
 					args.Directory = destinationDirectory;
 					args.DoWrite = true;
 					this.OnBeforeQueueWrite(args);
@@ -361,19 +361,19 @@ namespace aspNetEmail {
 					if(args.Filenames[1] == null || args.Filenames[1].Trim().Length == 0) {
 						throw new ArgumentNullException(StringDecoder.Decode("ᒽᓑᓎᒉᒭᒉᓏᓒᓕᓎᓗᓊᓖᓎᒉᒑᒉᓎᒗᒯᓒᓕᓎᓗᓊᓖᓎᓜᓄᒚᓆᒉᒒᒉᓌᓊᓗᓗᓘᓝᒉᓋᓎᒉᓗᓞᓕᓕᒉᓘᓛᒉᓊᒉᓣᓎᓛᓘᒉᓕᓎᓗᓐᓝᓑᒉᓜᓝᓛᓒᓗᓐᒗ"));
 					}
-					messageFileName = args.Filenames[0];
-					filename = args.Filenames[1];
+					controlFileName = args.Filenames[0];
+					dataFileName = args.Filenames[1];
 					destinationDirectory = args.Directory;
 					doWrite = args.DoWrite;
 				}
-				recData.Insert(0, string.Format(ConfigStrings.Text38, destinationDirectory + filename));
+				controlData.Insert(0, string.Format(ConfigStrings.Text38, destinationDirectory + dataFileName));
 
 				// do the actual writes!
 				if(doWrite) {
 					bool allWritesSuccessful = false;
 					StreamWriter writer = null;
 					try {
-						writer = new StreamWriter(Path.Combine(destinationDirectory, filename));
+						writer = new StreamWriter(Path.Combine(destinationDirectory, dataFileName));
 						writer.AutoFlush = true;
 					
 						if(bodyText != null) {
@@ -385,7 +385,7 @@ namespace aspNetEmail {
 					} catch {
 						allWritesSuccessful = false;
 						success = false;
-						this.HandleError(string.Empty, new EmailException(StringDecoder.Decode("ᒾᓗᓊᓋᓕᓎᒉᓝᓘᒉᓌᓛᓎᓊᓝᓎᒉᓊᓗᓍᒉᓠᓛᓒᓝᓎᒉᓝᓑᓎᒉᒐᒭᒐᒉᓎᓖᓊᓒᓕᒉᓖᓎᓜᓜᓊᓐᓎᒉᓝᓘᒉᓝᓑᓎᒉᒲᒶᓊᓒᓕᒉᒼᓙᓘᓘᓕᒉᒭᓒᓛᓎᓌᓝᓘᓛᓢᒉᒑᒉ") + destinationDirectory + filename + StringDecoder.Decode("ᒉᒒ")));
+						this.HandleError(string.Empty, new EmailException(StringDecoder.Decode("ᒾᓗᓊᓋᓕᓎᒉᓝᓘᒉᓌᓛᓎᓊᓝᓎᒉᓊᓗᓍᒉᓠᓛᓒᓝᓎᒉᓝᓑᓎᒉᒐᒭᒐᒉᓎᓖᓊᓒᓕᒉᓖᓎᓜᓜᓊᓐᓎᒉᓝᓘᒉᓝᓑᓎᒉᒲᒶᓊᓒᓕᒉᒼᓙᓘᓘᓕᒉᒭᓒᓛᓎᓌᓝᓘᓛᓢᒉᒑᒉ") + destinationDirectory + dataFileName + StringDecoder.Decode("ᒉᒒ")));
 					} finally {
 						// Close failures are swallowed so that they cannot replace the error
 						// already reported, or fail a write that succeeded.
@@ -402,10 +402,10 @@ namespace aspNetEmail {
 					if(allWritesSuccessful) {
 						try {
 							// write the actual recipient text
-							writer = new StreamWriter(Path.Combine(destinationDirectory, messageFileName));
+							writer = new StreamWriter(Path.Combine(destinationDirectory, controlFileName));
 							writer.AutoFlush = true;
 
-							writer.Write(recData.ToString());
+							writer.Write(controlData.ToString());
 							writer.Flush();
 						} catch {
 							success = false;

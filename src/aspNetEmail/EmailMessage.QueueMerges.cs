@@ -43,8 +43,8 @@ namespace aspNetEmail
 				try {
 					
 					// Filename setup
-					string messageId = CreateQueueFileBase();
-					string baseMsgFileFormat = String.Format(ConfigStrings.Text33, messageId);
+					string fileBase = CreateQueueFileBase();
+					string dataFileFormat = String.Format(ConfigStrings.Text33, fileBase);
 
 					int columnCount	= dataTable.Columns.Count;					
 
@@ -61,7 +61,7 @@ namespace aspNetEmail
 					string strBodyText = bodyText;
 					string strReplyTo = ReplyTo2;
 					string strCcColumn = ccColumn;
-					string strTo = defaultFrom;
+					string strFrom = defaultFrom;
 					string strFromDisplayName = fromDisplayName;
 					string strFileNameColumn = fileNameColumn;
 					string strMessageId = MessageId2;
@@ -101,7 +101,7 @@ namespace aspNetEmail
 							organization = strOrganization;
 							bodyText = strBodyText;
 							ReplyTo2 = strReplyTo;
-							defaultFrom = strTo;
+							defaultFrom = strFrom;
 							fromDisplayName = strFromDisplayName;
 							ccColumn = strCcColumn;
 							fileNameColumn = strFileNameColumn;
@@ -140,13 +140,13 @@ namespace aspNetEmail
 							// Evaluate column tokens for this message row
 							columnReplacer.ReplaceTokens(dataTable.Rows[i], this);
 							
-							// A merge token in the recipient is swapped for that row's column
+							// A merge token in the sender is swapped for that row's column
 							// value. If the named column is absent, the indexer throws, the row
 							// catch reports the row as failed, and the loop carries on with the
 							// next row.
 							if (defaultFrom != null && defaultFrom.Length > 0 && MessageUtilities.IsMergeField(defaultFrom, this)) {								
-								string toColumn = ExtractBetweenDelimiters(defaultFrom);
-								defaultFrom = dataTable.Rows[i][toColumn].ToString();	
+								string fromColumn = ExtractBetweenDelimiters(defaultFrom);
+								defaultFrom = dataTable.Rows[i][fromColumn].ToString();	
 							}
 
 							if (fromDisplayName != null && fromDisplayName.Length > 0 && MessageUtilities.IsMergeField(fromDisplayName, this)) {
@@ -183,35 +183,35 @@ namespace aspNetEmail
 								WriteBody(bodyWriter);
 
 								// Filename generation
-								string baseMsg = String.Format(baseMsgFileFormat, i);
-								string baseMsgAndGuid = String.Format(ConfigStrings.Text34, String.Format(messageId, i));
+								string dataFileName = String.Format(dataFileFormat, i);
+								string controlFileName = String.Format(ConfigStrings.Text34, String.Format(fileBase, i));
 							
-								StringBuilder pickupBuilder = new StringBuilder();
+								StringBuilder controlData = new StringBuilder();
 
 								// The header file names one primary recipient, plus a domain
 								// derived from it, then one entry per Cc, carbon-copy and Bcc
 								// address.
 								if (fileNameColumn != null && fileNameColumn.Length > 0) {
-									pickupBuilder.AppendFormat(ConfigStrings.Text37, ResolveDomain(fileNameColumn));
-									pickupBuilder.AppendFormat(ConfigStrings.Text36, fileNameColumn);
+									controlData.AppendFormat(ConfigStrings.Text37, ResolveDomain(fileNameColumn));
+									controlData.AppendFormat(ConfigStrings.Text36, fileNameColumn);
 								} else {
-									pickupBuilder.AppendFormat(ConfigStrings.Text37, ResolveDomain(defaultFrom));
-									pickupBuilder.AppendFormat(ConfigStrings.Text36, defaultFrom);
+									controlData.AppendFormat(ConfigStrings.Text37, ResolveDomain(defaultFrom));
+									controlData.AppendFormat(ConfigStrings.Text36, defaultFrom);
 								}
 
 								if (CcAddresses != null && CcAddresses.Count > 0) {
 									foreach(string ccAddr in CcAddresses)	{
-										pickupBuilder.AppendFormat(ConfigStrings.Text35, ccAddr);
+										controlData.AppendFormat(ConfigStrings.Text35, ccAddr);
 									}
 								}
 								if (CarbonCopyAddresses != null && CarbonCopyAddresses.Count > 0) {
 									foreach(string carbonCopyAddr in CarbonCopyAddresses)	{
-										pickupBuilder.AppendFormat(ConfigStrings.Text35, carbonCopyAddr);
+										controlData.AppendFormat(ConfigStrings.Text35, carbonCopyAddr);
 									}
 								}
 								if (BccAddresses != null && BccAddresses.Count > 0) {
 									foreach(string bccAddr in BccAddresses)	{
-										pickupBuilder.AppendFormat(ConfigStrings.Text35, bccAddr);
+										controlData.AppendFormat(ConfigStrings.Text35, bccAddr);
 									}
 								}
 
@@ -220,7 +220,7 @@ namespace aspNetEmail
 								bool doWrite = true;
 
 								// Set up default,  call handlers,  then process again
-								string roundDirectory =	realSpoolDirectory;
+								string queueDirectory =	realSpoolDirectory;
 							
 								// The handler may rename either file, redirect the directory or
 								// veto the write. Its changes are read back below and used in
@@ -228,9 +228,9 @@ namespace aspNetEmail
 								if (beforeQueueWriteHandler != null) {
 									BeforeQueueWriteEventArgs beforeQueueWriteEventArgs = new BeforeQueueWriteEventArgs();
 									beforeQueueWriteEventArgs.Filenames    = new string[2];
-									beforeQueueWriteEventArgs.Filenames[0] = baseMsgAndGuid;
-									beforeQueueWriteEventArgs.Filenames[1] = baseMsg;
-									beforeQueueWriteEventArgs.Directory = roundDirectory;
+									beforeQueueWriteEventArgs.Filenames[0] = controlFileName;
+									beforeQueueWriteEventArgs.Filenames[1] = dataFileName;
+									beforeQueueWriteEventArgs.Directory = queueDirectory;
 									beforeQueueWriteEventArgs.DoWrite = true;
 									beforeQueueWriteEventArgs.Row = dataTable.Rows[i];
 
@@ -247,15 +247,15 @@ namespace aspNetEmail
 									}
 
 									// Pull back locals
-									baseMsgAndGuid = beforeQueueWriteEventArgs.Filenames[0];
-									baseMsg = beforeQueueWriteEventArgs.Filenames[1];
-									roundDirectory = beforeQueueWriteEventArgs.Directory;
+									controlFileName = beforeQueueWriteEventArgs.Filenames[0];
+									dataFileName = beforeQueueWriteEventArgs.Filenames[1];
+									queueDirectory = beforeQueueWriteEventArgs.Directory;
 									// Setting DoWrite to false skips both files. The row is still
 									// reported with whatever exceptionRaised holds at that point.
 									doWrite = beforeQueueWriteEventArgs.DoWrite;
 								}
 
-								pickupBuilder.Insert(0, String.Format(ConfigStrings.Text38, (roundDirectory + baseMsg)));
+								controlData.Insert(0, String.Format(ConfigStrings.Text38, (queueDirectory + dataFileName)));
 
 								if (doWrite) {
 									StreamWriter writeStreamReferences = null;
@@ -263,7 +263,7 @@ namespace aspNetEmail
 									try {
 										// A StreamWriter on a path overwrites any existing file of
 										// the same name.
-										writeStreamReferences = new StreamWriter(Path.Combine(roundDirectory, baseMsg));																
+										writeStreamReferences = new StreamWriter(Path.Combine(queueDirectory, dataFileName));																
 										writeStreamReferences.AutoFlush = true;
 
 										// Write base message
@@ -279,7 +279,7 @@ namespace aspNetEmail
 									} catch {
 										// A write failure is reported but not rethrown, and only
 										// this row is marked failed.
-										HandleError(String.Empty, new EmailException(StringDecoder.Decode("ᒾᓗᓊᓋᓕᓎᒉᓝᓘᒉᓌᓛᓎᓊᓝᓎᒉᓊᓗᓍᒉᓠᓛᓒᓝᓎᒉᓎᓖᓊᓒᓕᒉᒐᒭᒐᒉᓏᓒᓕᓎᒉᓝᓘᒉᓝᓑᓎᒉᒲᒶᓊᓒᓕᒉᒺᓞᓎᓞᓎᒉᒭᓒᓛᓎᓌᓝᓘᓛᓢᒉᒑᒉ") + roundDirectory + baseMsg + StringDecoder.Decode("ᒉᒒ")));
+										HandleError(String.Empty, new EmailException(StringDecoder.Decode("ᒾᓗᓊᓋᓕᓎᒉᓝᓘᒉᓌᓛᓎᓊᓝᓎᒉᓊᓗᓍᒉᓠᓛᓒᓝᓎᒉᓎᓖᓊᓒᓕᒉᒐᒭᒐᒉᓏᓒᓕᓎᒉᓝᓘᒉᓝᓑᓎᒉᒲᒶᓊᓒᓕᒉᒺᓞᓎᓞᓎᒉᒭᓒᓛᓎᓌᓝᓘᓛᓢᒉᒑᒉ") + queueDirectory + dataFileName + StringDecoder.Decode("ᒉᒒ")));
 										exceptionRaised = false;								
 									} finally {
 										// Close errors are swallowed so cleanup cannot hide the
@@ -295,10 +295,10 @@ namespace aspNetEmail
 									// "Headers" file
 									if (didWrite) {
 										try {
-											writeStreamReferences = new StreamWriter(Path.Combine(roundDirectory, baseMsgAndGuid));
+											writeStreamReferences = new StreamWriter(Path.Combine(queueDirectory, controlFileName));
 											writeStreamReferences.AutoFlush = true;
 
-											writeStreamReferences.Write(pickupBuilder.ToString());
+											writeStreamReferences.Write(controlData.ToString());
 											writeStreamReferences.Flush();
 										
 											// Both files are in place at this point, so the row
@@ -307,7 +307,7 @@ namespace aspNetEmail
 										} catch {
 											// If this fails, the message file is left behind
 											// without its header file.
-											HandleError(String.Empty, new EmailException(StringDecoder.Decode("ᒾᓗᓊᓋᓕᓎᒉᓝᓘᒉᓌᓛᓎᓊᓝᓎᒉᓊᓗᓍᒉᓠᓛᓒᓝᓎᒉᓎᓖᓊᓒᓕᒉᒐᒺᒐᒉᓏᓒᓕᓎᒉᓝᓘᒉᓝᓑᓎᒉᒲᒶᓊᓒᓕᒉᒺᓞᓎᓞᓎᒉᒭᓒᓛᓎᓌᓝᓘᓛᓢᒉᒑᒉ") + roundDirectory + baseMsgAndGuid + StringDecoder.Decode("ᒉᒒ")));
+											HandleError(String.Empty, new EmailException(StringDecoder.Decode("ᒾᓗᓊᓋᓕᓎᒉᓝᓘᒉᓌᓛᓎᓊᓝᓎᒉᓊᓗᓍᒉᓠᓛᓒᓝᓎᒉᓎᓖᓊᓒᓕᒉᒐᒺᒐᒉᓏᓒᓕᓎᒉᓝᓘᒉᓝᓑᓎᒉᒲᒶᓊᓒᓕᒉᒺᓞᓎᓞᓎᒉᒭᓒᓛᓎᓌᓝᓘᓛᓢᒉᒑᒉ") + queueDirectory + controlFileName + StringDecoder.Decode("ᒉᒒ")));
 											exceptionRaised = false;
 										} finally {
 											try {
@@ -351,7 +351,7 @@ namespace aspNetEmail
 					bodyText = strBodyText;
 					ReplyTo2 = strReplyTo;
 					ccColumn = strCcColumn;
-					defaultFrom = strTo;
+					defaultFrom = strFrom;
 					fromDisplayName = strFromDisplayName;
 					fileNameColumn = strFileNameColumn;
 					MessageId2 = strMessageId;

@@ -762,10 +762,7 @@ namespace aspNetEmail
 					// Move Send Pointer the bytes length
 					index = index + chunkSize;
 
-					// Reads until a reply line carries the expected code followed by a space and
-					// the data ends in a line feed, or the server closes (Receive returns 0). A
-					// final line with a different three-digit code and a space stops early so the
-					// caller can report the mismatch instead of blocking on Receive.
+					// The rest goes one chunk at a time; the last chunk may be shorter.
 					while ( index < blength )
 					{
 						if ( ( blength - index ) < pos )

@@ -53,7 +53,7 @@ namespace aspNetEmailInternal
             socket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.SendTimeout, timeout);
             socket.Connect(new IPEndPoint(IPAddress.Parse(server), 53));
             socket.Send(buffer, length, SocketFlags.None);
-            int received = socket.Receive(buffer, 8192, SocketFlags.None);
+            int received = socket.Receive(buffer, buffer.Length, SocketFlags.None);
             Log(received.ToString() + StringDecoder.Decode("ᒉᓋᓢᓝᓎᒑᓜᒒᒉᓛᓎᓌᓎᓒᓟᓎᓍᒉᓏᓛᓘᓖᒉᓝᓑᓎᒉᓜᓎᓛᓟᓎᓛᒗ"));
             if(received > 0)
             {
