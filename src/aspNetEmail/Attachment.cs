@@ -139,24 +139,24 @@ namespace aspNetEmail
 
 			StringBuilder sb = new StringBuilder(StringDecoder.Decode("ᒬᓘᓗᓝᓎᓗᓝᒖᒽᓢᓙᓎᒣᒉ") + type + ";");
 			if (n != null)
-				sb.Append(ConfigStrings.Text12 + ConfigStrings.Text19 + "name=\"" + n + "\"");
+				sb.Append(ConfigStrings.LineBreak + ConfigStrings.Text19 + "name=\"" + n + "\"");
 			// Text contents are written in the message charset, so that charset is named.
 			if (data == null && contents != null && msg.CharSet != null)
-				sb.Append((n != null ? ";" : string.Empty) + ConfigStrings.Text12 + ConfigStrings.Text19 + "charset=" + msg.CharSet.Trim());
-			sb.Append(ConfigStrings.Text12 + ByteFormatter.EncodeToMime(contentTransferEncoding));
+				sb.Append((n != null ? ";" : string.Empty) + ConfigStrings.LineBreak + ConfigStrings.Text19 + "charset=" + msg.CharSet.Trim());
+			sb.Append(ConfigStrings.LineBreak + ByteFormatter.EncodeToMime(contentTransferEncoding));
 			if (contentDisposition != null && contentDisposition.Length > 0)
 			{
 				sb.Append(ConfigStrings.Text08 + " " + contentDisposition);
 				if (fn != null && fn.Length > 0)
 					sb.Append("; filename=\"" + fn + "\"");
-				sb.Append(ConfigStrings.Text12);
+				sb.Append(ConfigStrings.LineBreak);
 			}
 			if (headers != null)
 			{
 				foreach (string key in headers)
-					sb.Append(key + ": " + headers[key] + ConfigStrings.Text12);
+					sb.Append(key + ": " + headers[key] + ConfigStrings.LineBreak);
 			}
-			sb.Append(ConfigStrings.Text12);
+			sb.Append(ConfigStrings.LineBreak);
 			tw.Append(sb.ToString());
 
 			// Body source: Data, then Contents, then the source file, then the source stream.

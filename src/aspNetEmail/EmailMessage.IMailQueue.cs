@@ -316,28 +316,28 @@ namespace aspNetEmail {
 				// A non-empty fileNameColumn takes precedence over defaultFrom for both lines. The
 				// domain line is derived from the same address as the address line.
 				if(fileNameColumn != null && fileNameColumn.Length > 0) {
-					controlData.AppendFormat(ConfigStrings.Text37, ResolveDomain(fileNameColumn));
-					controlData.AppendFormat(ConfigStrings.Text36, fileNameColumn);
+					controlData.AppendFormat(ConfigStrings.DomainLineFormat, ResolveDomain(fileNameColumn));
+					controlData.AppendFormat(ConfigStrings.SenderLineFormat, fileNameColumn);
 				} else {
-					controlData.AppendFormat(ConfigStrings.Text37, ResolveDomain(this.defaultFrom));
-					controlData.AppendFormat(ConfigStrings.Text36,  this.defaultFrom);
+					controlData.AppendFormat(ConfigStrings.DomainLineFormat, ResolveDomain(this.defaultFrom));
+					controlData.AppendFormat(ConfigStrings.SenderLineFormat,  this.defaultFrom);
 				}
 				// Cc, carbon copy and Bcc addresses are all written with the same format. The
 				// queue file does not distinguish them, and every queued message gets the same
 				// list.
 				if(CcAddresses != null && CcAddresses.Count > 0)  {
 					foreach(string one in CcAddresses) {
-						controlData.AppendFormat(ConfigStrings.Text35, one);
+						controlData.AppendFormat(ConfigStrings.RecipientLineFormat, one);
 					}
 				}
 				if(CarbonCopyAddresses != null && CarbonCopyAddresses.Count > 0)  {
 					foreach(string one in CarbonCopyAddresses) {
-						controlData.AppendFormat(ConfigStrings.Text35, one);
+						controlData.AppendFormat(ConfigStrings.RecipientLineFormat, one);
 					}
 				}
 				if(BccAddresses != null && BccAddresses.Count > 0)  {
 					foreach(string one in BccAddresses) {
-						controlData.AppendFormat(ConfigStrings.Text35, one);
+						controlData.AppendFormat(ConfigStrings.RecipientLineFormat, one);
 					}
 				}
 				
@@ -345,8 +345,8 @@ namespace aspNetEmail {
 				// same GUID, so the body and recipient files of one message share one suffix.
 				bool doWrite = true;
 				string destinationDirectory = queueDirectory;
-				string controlFileName = string.Format(ConfigStrings.Text34, fileSuffix);
-				string dataFileName = string.Format(ConfigStrings.Text33, fileSuffix);
+				string controlFileName = string.Format(ConfigStrings.ControlFileFormat, fileSuffix);
+				string dataFileName = string.Format(ConfigStrings.DataFileFormat, fileSuffix);
 
 				// let the handler change the file names, the directory or skip the write
 				if(this.beforeQueueWriteHandler != null) {
@@ -366,7 +366,7 @@ namespace aspNetEmail {
 					destinationDirectory = args.Directory;
 					doWrite = args.DoWrite;
 				}
-				controlData.Insert(0, string.Format(ConfigStrings.Text38, destinationDirectory + dataFileName));
+				controlData.Insert(0, string.Format(ConfigStrings.DataFileLineFormat, destinationDirectory + dataFileName));
 
 				// do the actual writes!
 				if(doWrite) {

@@ -64,10 +64,10 @@ namespace aspNetEmail
                         
                         bodyEntity = bodyEntity + top + lineBreak;
                         bodyEntity = bodyEntity + ConfigStrings.Text11 + StringDecoder.Decode("ᒉ") + ConfigStrings.Text18 + StringDecoder.Decode("ᒤ") + lineBreak;
-                        bodyEntity = bodyEntity + contentCharset + StringDecoder.Decode("ᓝᓢᓙᓎᒦᒋ") + ConfigStrings.Text17 + StringDecoder.Decode("ᒋᒤ") + ConfigStrings.Text12;
+                        bodyEntity = bodyEntity + contentCharset + StringDecoder.Decode("ᓝᓢᓙᓎᒦᒋ") + ConfigStrings.Text17 + StringDecoder.Decode("ᒋᒤ") + ConfigStrings.LineBreak;
                         bodyEntity = bodyEntity + contentCharset + StringDecoder.Decode("ᓋᓘᓞᓗᓍᓊᓛᓢᒦᒋ") + altBoundary + StringDecoder.Decode("ᒋ") + lineBreak;
-                        bodyEntity = bodyEntity + ConfigStrings.Text12;
-                        bodyEntity = bodyEntity + ConfigStrings.Text05 + altBoundary + lineBreak;
+                        bodyEntity = bodyEntity + ConfigStrings.LineBreak;
+                        bodyEntity = bodyEntity + ConfigStrings.BoundaryDelimiter + altBoundary + lineBreak;
                         bodyEntity = bodyEntity + ConfigStrings.Text11 + StringDecoder.Decode("ᒉ") + ConfigStrings.Text17 + StringDecoder.Decode("ᒤ") + lineBreak;
                         bodyEntity = bodyEntity + contentCharset + StringDecoder.Decode("ᓋᓘᓞᓗᓍᓊᓛᓢᒦᒋ") + relatedBoundary + StringDecoder.Decode("ᒋ") + lineBreak;
                         bodyEntity = bodyEntity + lineBreak;
@@ -111,7 +111,7 @@ namespace aspNetEmail
                     if(hasEmbeddedObjects)
                     {
                         //embedded/related
-                        tw.Append(ConfigStrings.Text12 + ConfigStrings.Text05 + relatedBoundary + ConfigStrings.Text06 + ConfigStrings.Text12);
+                        tw.Append(ConfigStrings.LineBreak + ConfigStrings.BoundaryDelimiter + relatedBoundary + ConfigStrings.BoundaryCloser + ConfigStrings.LineBreak);
                         for(int i = 0; i < embeddedObjectList.Count; i++) 
                         {
                             EmbeddedObject eo = embeddedObjectList[i] as EmbeddedObject;
@@ -122,7 +122,7 @@ namespace aspNetEmail
                                 tw.Append(lineBreak);
                             }
                         }
-                        tw.Append(ConfigStrings.Text12 + ConfigStrings.Text05 + altBoundary + ConfigStrings.Text06 + ConfigStrings.Text12);
+                        tw.Append(ConfigStrings.LineBreak + ConfigStrings.BoundaryDelimiter + altBoundary + ConfigStrings.BoundaryCloser + ConfigStrings.LineBreak);
                     }
                     if(hasAttachments)
                     {
@@ -140,7 +140,7 @@ namespace aspNetEmail
                     tw.Append(lineBreak);
                     // The closing delimiter of the outer part is written only on this branch. The
                     // plain single-part body below returns without any boundary.
-                    tw.Append(ConfigStrings.Text05 + GetBoundary() + ConfigStrings.Text06);
+                    tw.Append(ConfigStrings.BoundaryDelimiter + GetBoundary() + ConfigStrings.BoundaryCloser);
                     tw.Append(lineBreak);
                     // Returning here skips nothing, because the alternate-text branch is the else
                     // of the enclosing if. The early return only makes plain that the multipart
@@ -172,10 +172,10 @@ namespace aspNetEmail
                     mixedEntity = lineBreak;
                     mixedEntity = mixedEntity + top + lineBreak;
                     mixedEntity = mixedEntity + ConfigStrings.Text11 + StringDecoder.Decode("ᒉ") + ConfigStrings.Text18 + StringDecoder.Decode("ᒤ") + lineBreak;
-                    mixedEntity = mixedEntity + contentCharset + StringDecoder.Decode("ᓝᓢᓙᓎᒦᒋ") + ConfigStrings.Text17 + StringDecoder.Decode("ᒋᒤ") + ConfigStrings.Text12;
+                    mixedEntity = mixedEntity + contentCharset + StringDecoder.Decode("ᓝᓢᓙᓎᒦᒋ") + ConfigStrings.Text17 + StringDecoder.Decode("ᒋᒤ") + ConfigStrings.LineBreak;
                     mixedEntity = mixedEntity + contentCharset + StringDecoder.Decode("ᓋᓘᓞᓗᓍᓊᓛᓢᒦᒋ") + altBoundary + StringDecoder.Decode("ᒋ") + lineBreak;
-                    mixedEntity = mixedEntity + ConfigStrings.Text12 + ConfigStrings.Text12;
-                    mixedEntity = mixedEntity + ConfigStrings.Text05 + altBoundary + lineBreak;
+                    mixedEntity = mixedEntity + ConfigStrings.LineBreak + ConfigStrings.LineBreak;
+                    mixedEntity = mixedEntity + ConfigStrings.BoundaryDelimiter + altBoundary + lineBreak;
                     mixedEntity = mixedEntity + ConfigStrings.Text11 + StringDecoder.Decode("ᒉ") + ConfigStrings.Text17 + StringDecoder.Decode("ᒤ") + lineBreak;
                     mixedEntity = mixedEntity + contentCharset + StringDecoder.Decode("ᓋᓘᓞᓗᓍᓊᓛᓢᒦᒋ") + relatedBoundary + StringDecoder.Decode("ᒋ") + lineBreak;
                     mixedEntity = mixedEntity + lineBreak;
@@ -207,7 +207,7 @@ namespace aspNetEmail
                 // This closes the level that holds the body parts, even when no mixed entity was
                 // written above. In that case the part delimiters and this closing line both use
                 // the plain outer boundary.
-                tw.Append(ConfigStrings.Text12 + ConfigStrings.Text05 + relatedBoundary + ConfigStrings.Text06 + ConfigStrings.Text12);
+                tw.Append(ConfigStrings.LineBreak + ConfigStrings.BoundaryDelimiter + relatedBoundary + ConfigStrings.BoundaryCloser + ConfigStrings.LineBreak);
 
                 if(hasEmbeddedObjects)
                 {
@@ -222,7 +222,7 @@ namespace aspNetEmail
                             tw.Append(lineBreak);
                         }
                     }
-                    tw.Append(ConfigStrings.Text12 + ConfigStrings.Text05 + altBoundary + ConfigStrings.Text06 + ConfigStrings.Text12);
+                    tw.Append(ConfigStrings.LineBreak + ConfigStrings.BoundaryDelimiter + altBoundary + ConfigStrings.BoundaryCloser + ConfigStrings.LineBreak);
                 }
 
                 if(hasAttachments)
@@ -439,8 +439,8 @@ namespace aspNetEmail
 
         private void WriteAttachment(Attachment att, MessageBodyWriter tw) 
         {
-            tw.Append(ConfigStrings.Text05 + GetBoundary());
-            tw.Append(ConfigStrings.Text12);
+            tw.Append(ConfigStrings.BoundaryDelimiter + GetBoundary());
+            tw.Append(ConfigStrings.LineBreak);
             att.WriteTo(this,tw);
         }
 
@@ -448,7 +448,7 @@ namespace aspNetEmail
         {
             StringBuilder sb = new StringBuilder();
 
-            sb.Append(ConfigStrings.Text05 + outerBoundary + ConfigStrings.Text12);
+            sb.Append(ConfigStrings.BoundaryDelimiter + outerBoundary + ConfigStrings.LineBreak);
             if(alt != null) 
             {
                 // When the part has no encoding of its own, it takes the message's encoding if
@@ -478,8 +478,8 @@ namespace aspNetEmail
         {
             StringBuilder sb = new StringBuilder();
 
-            sb.Append(ConfigStrings.Text05 + relatedBoundary);
-            sb.Append(ConfigStrings.Text12);
+            sb.Append(ConfigStrings.BoundaryDelimiter + relatedBoundary);
+            sb.Append(ConfigStrings.LineBreak);
             sb.Append(eo.ToString());
 
             return sb.ToString();
@@ -562,15 +562,15 @@ namespace aspNetEmail
             {
                 if(sensitivity == MailSensitivity.Personal)
                 {
-                    header = StringDecoder.Decode("ᒼᓎᓗᓜᓒᓝᓒᓟᓒᓝᓢᒣᒉᒹᓎᓛᓜᓘᓗᓊᓕ") + ConfigStrings.Text12;
+                    header = StringDecoder.Decode("ᒼᓎᓗᓜᓒᓝᓒᓟᓒᓝᓢᒣᒉᒹᓎᓛᓜᓘᓗᓊᓕ") + ConfigStrings.LineBreak;
                 }
                 else if(sensitivity == MailSensitivity.Private)
                 {
-                    header = StringDecoder.Decode("ᒼᓎᓗᓜᓒᓝᓒᓟᓒᓝᓢᒣᒉᒹᓛᓒᓟᓊᓝᓎ") + ConfigStrings.Text12;
+                    header = StringDecoder.Decode("ᒼᓎᓗᓜᓒᓝᓒᓟᓒᓝᓢᒣᒉᒹᓛᓒᓟᓊᓝᓎ") + ConfigStrings.LineBreak;
                 }
                 else if(sensitivity == MailSensitivity.CompanyConfidential)
                 {
-                    header = StringDecoder.Decode("ᒼᓎᓗᓜᓒᓝᓒᓟᓒᓝᓢᒣᒉᒬᓘᓖᓙᓊᓗᓢᒖᒬᓘᓗᓏᓒᓍᓎᓗᓝᓒᓊᓕ") + ConfigStrings.Text12;
+                    header = StringDecoder.Decode("ᒼᓎᓗᓜᓒᓝᓒᓟᓒᓝᓢᒣᒉᒬᓘᓖᓙᓊᓗᓢᒖᒬᓘᓗᓏᓒᓍᓎᓗᓝᓒᓊᓕ") + ConfigStrings.LineBreak;
                 }
             }
             return header;
@@ -686,7 +686,7 @@ namespace aspNetEmail
                 header = StringDecoder.Decode("ᒬᓘᓗᓝᓎᓗᓝᒖᒽᓢᓙᓎᒣᒉ") + ByteFormatter.GetMimeType(bodyFormatValue) + StringDecoder.Decode("ᒤᒉᓌᓑᓊᓛᓜᓎᓝᒦ") + charsetName;
             }
 
-            return header + ConfigStrings.Text12;
+            return header + ConfigStrings.LineBreak;
         }
 
         #endregion

@@ -897,7 +897,7 @@ namespace aspNetEmail
 
 			if (this.customHeader != null && this.customHeader.Length > 0)
 			{
-				headerBuilder.Append(StringDecoder.Decode("ᒭᓊᓝᓎᒣᒉ") + ByteFormatter.EncodeHeaderValue(this.customHeader) + ConfigStrings.Text12);
+				headerBuilder.Append(StringDecoder.Decode("ᒭᓊᓝᓎᒣᒉ") + ByteFormatter.EncodeHeaderValue(this.customHeader) + ConfigStrings.LineBreak);
 			}
 
 			if (this.organizationValue != null && this.organizationValue.Length > 0)

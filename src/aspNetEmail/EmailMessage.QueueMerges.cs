@@ -44,7 +44,7 @@ namespace aspNetEmail
 					
 					// Filename setup
 					string fileBase = CreateQueueFileBase();
-					string dataFileFormat = String.Format(ConfigStrings.Text33, fileBase);
+					string dataFileFormat = String.Format(ConfigStrings.DataFileFormat, fileBase);
 
 					int columnCount	= dataTable.Columns.Count;					
 
@@ -184,7 +184,7 @@ namespace aspNetEmail
 
 								// Filename generation
 								string dataFileName = String.Format(dataFileFormat, i);
-								string controlFileName = String.Format(ConfigStrings.Text34, String.Format(fileBase, i));
+								string controlFileName = String.Format(ConfigStrings.ControlFileFormat, String.Format(fileBase, i));
 							
 								StringBuilder controlData = new StringBuilder();
 
@@ -192,26 +192,26 @@ namespace aspNetEmail
 								// derived from it, then one entry per Cc, carbon-copy and Bcc
 								// address.
 								if (fileNameColumn != null && fileNameColumn.Length > 0) {
-									controlData.AppendFormat(ConfigStrings.Text37, ResolveDomain(fileNameColumn));
-									controlData.AppendFormat(ConfigStrings.Text36, fileNameColumn);
+									controlData.AppendFormat(ConfigStrings.DomainLineFormat, ResolveDomain(fileNameColumn));
+									controlData.AppendFormat(ConfigStrings.SenderLineFormat, fileNameColumn);
 								} else {
-									controlData.AppendFormat(ConfigStrings.Text37, ResolveDomain(defaultFrom));
-									controlData.AppendFormat(ConfigStrings.Text36, defaultFrom);
+									controlData.AppendFormat(ConfigStrings.DomainLineFormat, ResolveDomain(defaultFrom));
+									controlData.AppendFormat(ConfigStrings.SenderLineFormat, defaultFrom);
 								}
 
 								if (CcAddresses != null && CcAddresses.Count > 0) {
 									foreach(string ccAddr in CcAddresses)	{
-										controlData.AppendFormat(ConfigStrings.Text35, ccAddr);
+										controlData.AppendFormat(ConfigStrings.RecipientLineFormat, ccAddr);
 									}
 								}
 								if (CarbonCopyAddresses != null && CarbonCopyAddresses.Count > 0) {
 									foreach(string carbonCopyAddr in CarbonCopyAddresses)	{
-										controlData.AppendFormat(ConfigStrings.Text35, carbonCopyAddr);
+										controlData.AppendFormat(ConfigStrings.RecipientLineFormat, carbonCopyAddr);
 									}
 								}
 								if (BccAddresses != null && BccAddresses.Count > 0) {
 									foreach(string bccAddr in BccAddresses)	{
-										controlData.AppendFormat(ConfigStrings.Text35, bccAddr);
+										controlData.AppendFormat(ConfigStrings.RecipientLineFormat, bccAddr);
 									}
 								}
 
@@ -255,7 +255,7 @@ namespace aspNetEmail
 									doWrite = beforeQueueWriteEventArgs.DoWrite;
 								}
 
-								controlData.Insert(0, String.Format(ConfigStrings.Text38, (queueDirectory + dataFileName)));
+								controlData.Insert(0, String.Format(ConfigStrings.DataFileLineFormat, (queueDirectory + dataFileName)));
 
 								if (doWrite) {
 									StreamWriter writeStreamReferences = null;

@@ -378,7 +378,7 @@ namespace aspNetEmail
 			string contentInfoHeader = "Content-Type: " + contentType + ";";
 			
 			if (name != null)
-				contentInfoHeader += ConfigStrings.Text12 + ConfigStrings.Text19 + "name=\"" + name + "\"";
+				contentInfoHeader += ConfigStrings.LineBreak + ConfigStrings.Text19 + "name=\"" + name + "\"";
 	
 			if (charSet != null)
 			{
@@ -387,29 +387,29 @@ namespace aspNetEmail
 				if (!contentInfoHeader.EndsWith(";"))
 					contentInfoHeader += ";";
 
-				contentInfoHeader += ConfigStrings.Text12 + ConfigStrings.Text19 + "charset=" + charSet.Trim();
+				contentInfoHeader += ConfigStrings.LineBreak + ConfigStrings.Text19 + "charset=" + charSet.Trim();
 			}
 			
 			sb.Append(contentInfoHeader);
 
-			sb.Append(ConfigStrings.Text12 + ByteFormatter.EncodeToMime(contentTransferEncoding));
+			sb.Append(ConfigStrings.LineBreak + ByteFormatter.EncodeToMime(contentTransferEncoding));
 
 			if (contentID != null && contentID.Length > 0)
 			{
 				sb.Append("Content-Id: <" + contentID + ">");
-				sb.Append(ConfigStrings.Text12);
+				sb.Append(ConfigStrings.LineBreak);
 			}
 
 			if (contentDescription != null && contentDescription.Length > 0)
 			{
 				sb.Append("Content-Description: " + contentDescription);
-				sb.Append(ConfigStrings.Text12);
+				sb.Append(ConfigStrings.LineBreak);
 			}
 
 			if (contentLocation != null && contentLocation.Length > 0)
 			{
 				sb.Append(ConfigStrings.Text09 + " " + contentLocation);
-				sb.Append(ConfigStrings.Text12);
+				sb.Append(ConfigStrings.LineBreak);
 			}
 			
 			if (contentDisposition != null && contentDisposition.Length > 0)
@@ -423,7 +423,7 @@ namespace aspNetEmail
 					sb.Append("; filename=\"" + fileName + "\"");
 				}
 				
-				sb.Append(ConfigStrings.Text12);
+				sb.Append(ConfigStrings.LineBreak);
 			}
 
 			// Append MIME Headers
@@ -433,11 +433,11 @@ namespace aspNetEmail
 				// header is written a second time.
 				foreach(string key in headers)
 				{
-					sb.Append(key + ": " + headers[key] + ConfigStrings.Text12);
+					sb.Append(key + ": " + headers[key] + ConfigStrings.LineBreak);
 				}
 			}
 			// This line separates the headers from the contents. Null contents append nothing.
-			sb.Append(ConfigStrings.Text12);
+			sb.Append(ConfigStrings.LineBreak);
 			sb.Append(contents);
 
 			return sb.ToString();

@@ -621,11 +621,11 @@ namespace aspNetEmail
 			// Main Content-Type	
 			if (ContentType != null && ContentType.Length > 0)
 			{	
-				tempHeader = ConfigStrings.Text11 + " " + ContentType + ";" + ConfigStrings.Text12;
+				tempHeader = ConfigStrings.Text11 + " " + ContentType + ";" + ConfigStrings.LineBreak;
 			}
 			else
 			{
-				tempHeader = "Content-Type: " + ByteFormatter.MailFormatToMessageType(this.BodyFormat) + ";" + ConfigStrings.Text12;
+				tempHeader = "Content-Type: " + ByteFormatter.MailFormatToMessageType(this.BodyFormat) + ";" + ConfigStrings.LineBreak;
 			}
 
 			// The header names the part's own charset when it is non-empty, otherwise the resolved
@@ -639,7 +639,7 @@ namespace aspNetEmail
 				tempHeader = tempHeader + ConfigStrings.Text19 + ConfigStrings.Text07 + @"=""" + bodyCharSet + @"""";
 			}
 
-			tempHeader += ConfigStrings.Text12;
+			tempHeader += ConfigStrings.LineBreak;
 			sb.Append(tempHeader);
 
 			if (UrlContentBase != null && UrlContentBase.Trim().Length > 0)
@@ -684,9 +684,9 @@ namespace aspNetEmail
 						// Quoted-printable lines wrap at wordWrapLen when it is positive,
 						// otherwise at 72.
 						if (wordWrapLen > 0)
-							sb.Append(ConfigStrings.Text12 + ByteFormatter.EncodeQuotedPrintable(body, bodyCharSetEncoding, wordWrapLen, contentTransferEncoding) + ConfigStrings.Text12);
+							sb.Append(ConfigStrings.LineBreak + ByteFormatter.EncodeQuotedPrintable(body, bodyCharSetEncoding, wordWrapLen, contentTransferEncoding) + ConfigStrings.LineBreak);
 						else
-							sb.Append(ConfigStrings.Text12 + ByteFormatter.EncodeQuotedPrintable(body, bodyCharSetEncoding, 72, contentTransferEncoding) + ConfigStrings.Text12);
+							sb.Append(ConfigStrings.LineBreak + ByteFormatter.EncodeQuotedPrintable(body, bodyCharSetEncoding, 72, contentTransferEncoding) + ConfigStrings.LineBreak);
 					}
 					else if (wordWrapLen > 0 || this.WordWrapLen > 0) // WordWrapLen is specific to the MimeBodyPart only
 					{
@@ -697,10 +697,10 @@ namespace aspNetEmail
 						if (wrap_length <= 0)
 							wrap_length = this.wordWrapLen;
 
-						sb.Append(ConfigStrings.Text12 + EmailMessage.WrapLines(body, wrap_length) + ConfigStrings.Text12);
+						sb.Append(ConfigStrings.LineBreak + EmailMessage.WrapLines(body, wrap_length) + ConfigStrings.LineBreak);
 					}
 					else
-						sb.Append(ConfigStrings.Text12 + body + ConfigStrings.Text12);
+						sb.Append(ConfigStrings.LineBreak + body + ConfigStrings.LineBreak);
 				}
 			}
 			else 
@@ -714,9 +714,9 @@ namespace aspNetEmail
 					if (this.ContentTransferEncoding == MailEncoding.QuotedPrintable || this.ContentTransferEncoding == MailEncoding.QuotedPrintableRelaxed || this.ContentTransferEncoding == MailEncoding.QuotedPrintableMinimal)
 					{
 						if (wordWrapLen > 0)
-							sb.Append(ConfigStrings.Text12 + ByteFormatter.EncodeQuotedPrintable(body, bodyCharSetEncoding, wordWrapLen, this.ContentTransferEncoding) + ConfigStrings.Text12);
+							sb.Append(ConfigStrings.LineBreak + ByteFormatter.EncodeQuotedPrintable(body, bodyCharSetEncoding, wordWrapLen, this.ContentTransferEncoding) + ConfigStrings.LineBreak);
 						else
-							sb.Append(ConfigStrings.Text12 + ByteFormatter.EncodeQuotedPrintable(body, bodyCharSetEncoding, 72, this.ContentTransferEncoding) + ConfigStrings.Text12);
+							sb.Append(ConfigStrings.LineBreak + ByteFormatter.EncodeQuotedPrintable(body, bodyCharSetEncoding, 72, this.ContentTransferEncoding) + ConfigStrings.LineBreak);
 					}
 					else if (wordWrapLen > 0 || this.WordWrapLen > 0) // WordWrapLen is specific to the MimeBodyPart only
 					{
@@ -727,10 +727,10 @@ namespace aspNetEmail
 						if (wrap_length <= 0)
 							wrap_length = this.wordWrapLen;
 
-						sb.Append(ConfigStrings.Text12 + EmailMessage.WrapLines(body, wrap_length) + ConfigStrings.Text12);
+						sb.Append(ConfigStrings.LineBreak + EmailMessage.WrapLines(body, wrap_length) + ConfigStrings.LineBreak);
 					}
 					else
-						sb.Append(ConfigStrings.Text12 + body + ConfigStrings.Text12);
+						sb.Append(ConfigStrings.LineBreak + body + ConfigStrings.LineBreak);
 				}
 			}
 			

@@ -35,7 +35,7 @@ namespace aspNetEmailInternal
 				byte c = data[i];
 				if (c == '\r' && i + 1 < data.Length && data[i + 1] == '\n')
 				{
-					sb.Append(ConfigStrings.Text12);
+					sb.Append(ConfigStrings.LineBreak);
 					column = 0;
 					i++;
 					continue;
@@ -45,7 +45,7 @@ namespace aspNetEmailInternal
 				string token = encode ? "=" + c.ToString("X2") : ((char)c).ToString();
 				if (column > 0 && column + token.Length > (lineEnd ? max : max - 1))
 				{
-					sb.Append("=" + ConfigStrings.Text12);
+					sb.Append("=" + ConfigStrings.LineBreak);
 					column = 0;
 				}
 				sb.Append(token);
@@ -96,7 +96,7 @@ namespace aspNetEmailInternal
 				case MailEncoding.Binary: token = "binary"; break;
 				default: token = "quoted-printable"; break;
 			}
-			return ConfigStrings.Text10 + StringDecoder.Decode("ᒉ") + token + ConfigStrings.Text12;
+			return ConfigStrings.Text10 + StringDecoder.Decode("ᒉ") + token + ConfigStrings.LineBreak;
 		}
 
 		#endregion
@@ -115,7 +115,7 @@ namespace aspNetEmailInternal
 		{
 			if (!force && Regex.IsMatch(text, "^[\\x20-\\x7e]*$"))
 			{
-				return FoldLines(text, maxLineLength, ConfigStrings.Text12 + StringDecoder.Decode("ᒉ"), firstLineOffset);
+				return FoldLines(text, maxLineLength, ConfigStrings.LineBreak + StringDecoder.Decode("ᒉ"), firstLineOffset);
 			}
 			if (encoding == null)
 			{
@@ -134,7 +134,7 @@ namespace aspNetEmailInternal
 				bytes.CopyTo(next, word.Length);
 				if (word.Length > 0 && prefix.Length + EncodeWord(next, base64).Length + 2 > room)
 				{
-					sb.Append(prefix + EncodeWord(word, base64) + "?=" + ConfigStrings.Text12 + StringDecoder.Decode("ᒉ"));
+					sb.Append(prefix + EncodeWord(word, base64) + "?=" + ConfigStrings.LineBreak + StringDecoder.Decode("ᒉ"));
 					room = maxLineLength - 1;
 					next = bytes;
 				}
@@ -187,7 +187,7 @@ namespace aspNetEmailInternal
 			return sb.ToString();
 		}
 
-		internal static string ParseHttpHeaderContentDisposition(string value, int firstLineOffset) { return FoldLines(value, ConfigStrings.NumberOne, ConfigStrings.Text12 + StringDecoder.Decode("ᒉ"), firstLineOffset); }
+		internal static string ParseHttpHeaderContentDisposition(string value, int firstLineOffset) { return FoldLines(value, ConfigStrings.NumberOne, ConfigStrings.LineBreak + StringDecoder.Decode("ᒉ"), firstLineOffset); }
 
 		/// <summary>
 		/// The Date header value: an RFC 822 date when the text parses as a date, otherwise the
@@ -266,7 +266,7 @@ namespace aspNetEmailInternal
 						text.Append(data[j] >= 32 && data[j] < 127 ? (char)data[j] : '.');
 					}
 				}
-				sb.Append(" " + text + ConfigStrings.Text12);
+				sb.Append(" " + text + ConfigStrings.LineBreak);
 			}
 			return sb.ToString();
 		}

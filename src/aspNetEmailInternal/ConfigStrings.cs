@@ -16,18 +16,17 @@ namespace aspNetEmailInternal
         public static readonly string Text03 = StringDecoder.Decode("ᓥ");
         public static readonly string Text04 = StringDecoder.Decode("ᒪᓙᓙᓕᓒᓌᓊᓝᓒᓘᓗᒘᒸᓌᓝᓎᓝᒖᓜᓝᓛᓎᓊᓖ");
         /// <summary>
-        /// Text05 and Text06 are built from the same encoded input. Callers may refer to either
-        /// name, so a change to one encoding should be matched in the other unless the two are
-        /// meant to diverge.
+        /// BoundaryDelimiter and BoundaryCloser are built from the same encoded input: the first
+        /// goes in front of a boundary, the second after the boundary of the closing delimiter.
         /// </summary>
-        public static readonly string Text05 = StringDecoder.Decode("ᒖᒖ");
-        public static readonly string Text06 = StringDecoder.Decode("ᒖᒖ");
+        public static readonly string BoundaryDelimiter = StringDecoder.Decode("ᒖᒖ");
+        public static readonly string BoundaryCloser = StringDecoder.Decode("ᒖᒖ");
         public static readonly string Text07 = StringDecoder.Decode("ᓌᓑᓊᓛᓜᓎᓝ");
         public static readonly string Text08 = StringDecoder.Decode("ᒬᓘᓗᓝᓎᓗᓝᒖᒭᓒᓜᓙᓘᓜᓒᓝᓒᓘᓗᒣ");
         public static readonly string Text09 = StringDecoder.Decode("ᒬᓘᓗᓝᓎᓗᓝᒖᒵᓘᓌᓊᓝᓒᓘᓗᒣ");
         public static readonly string Text10 = StringDecoder.Decode("ᒬᓘᓗᓝᓎᓗᓝᒖᒽᓛᓊᓗᓜᓏᓎᓛᒖᒮᓗᓌᓘᓍᓒᓗᓐᒣ");
         public static readonly string Text11 = StringDecoder.Decode("ᒬᓘᓗᓝᓎᓗᓝᒖᒽᓢᓙᓎᒣ");
-        public static readonly string Text12 = StringDecoder.Decode("ᑶᑳ");
+        public static readonly string LineBreak = StringDecoder.Decode("ᑶᑳ");
         /// <summary>
         /// Text31 uses the same encoded input as this field. Keep the pair aligned when editing.
         /// </summary>
@@ -57,12 +56,12 @@ namespace aspNetEmailInternal
         public static readonly string Text30 = StringDecoder.Decode("ᓊᓜᓙᒷᓎᓝᒮᓖᓊᓒᓕᒗᒹᓒᓌᓔᓞᓙᒭᓒᓛᓎᓌᓝᓘᓛᓢ");
         public static readonly string Text31 = StringDecoder.Decode("ᒼᒸᒯᒽᓀᒪᒻᒮᓅᓊᓍᓟᓊᓗᓌᓎᓍᒲᓗᓝᓎᓕᓕᓎᓌᓝᓅᒺᓞᓎᓞᓎᒼᓎᓛᓟᓒᓌᓎ");
         public static readonly string Text32 = StringDecoder.Decode("ᒹᓒᓌᓔᓞᓙᒭᓒᓛᓎᓌᓝᓘᓛᓢ");
-        public static readonly string Text33 = StringDecoder.Decode("ᒭᓤᒙᓦᒗᒼᒶᒭ");
-        public static readonly string Text34 = StringDecoder.Decode("ᒺᓤᒙᓦᒗᒼᒶᒭ");
-        public static readonly string Text35 = StringDecoder.Decode("ᒻᒥᓤᒙᓦᒧᑶᑳ");
-        public static readonly string Text36 = StringDecoder.Decode("ᒼᒥᓤᒙᓦᒧᑶᑳ");
-        public static readonly string Text37 = StringDecoder.Decode("ᒱᓤᒙᓦᑶᑳ");
-        public static readonly string Text38 = StringDecoder.Decode("ᒺᓤᒙᓦᑶᑳ");
+        public static readonly string DataFileFormat = StringDecoder.Decode("ᒭᓤᒙᓦᒗᒼᒶᒭ");
+        public static readonly string ControlFileFormat = StringDecoder.Decode("ᒺᓤᒙᓦᒗᒼᒶᒭ");
+        public static readonly string RecipientLineFormat = StringDecoder.Decode("ᒻᒥᓤᒙᓦᒧᑶᑳ");
+        public static readonly string SenderLineFormat = StringDecoder.Decode("ᒼᒥᓤᒙᓦᒧᑶᑳ");
+        public static readonly string DomainLineFormat = StringDecoder.Decode("ᒱᓤᒙᓦᑶᑳ");
+        public static readonly string DataFileLineFormat = StringDecoder.Decode("ᒺᓤᒙᓦᑶᑳ");
         public static readonly string Text39 = StringDecoder.Decode("ᓊᓜᓙᒷᓎᓝᒮᓖᓊᓒᓕᒗᒵᓒᓌᓎᓗᓜᓎᒴᓎᓢ");
 
         /// <summary>

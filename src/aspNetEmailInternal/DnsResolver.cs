@@ -23,7 +23,7 @@ namespace aspNetEmailInternal
 				{
 					if (logTo != null)
 					{
-						logTo.WriteLog(hostOrIp + " = " + address + ConfigStrings.Text12);
+						logTo.WriteLog(hostOrIp + " = " + address + ConfigStrings.LineBreak);
 					}
 					return address;
 				}

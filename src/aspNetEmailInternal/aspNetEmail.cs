@@ -116,10 +116,10 @@ namespace aspNetEmailInternal
 
 
             // Runs after the step above, so it sees the rewritten text. A marker is only matched
-            // after ConfigStrings.Text12, so one at the very start of content, or split across two
+            // after ConfigStrings.LineBreak, so one at the very start of content, or split across two
             // Append calls, is left unchanged.
             if (escapeLeadingDots)
-                content = content.Replace(ConfigStrings.Text12 + StringDecoder.Decode("ᒗ"), ConfigStrings.Text12 + StringDecoder.Decode("ᒗᒗ")).ToString();
+                content = content.Replace(ConfigStrings.LineBreak + StringDecoder.Decode("ᒗ"), ConfigStrings.LineBreak + StringDecoder.Decode("ᒗᒗ")).ToString();
 
             messageContent.Append (content);
         }

@@ -314,7 +314,7 @@ namespace Email.Tests
 		[Fact]
 		public void IMailSpoolGetsDataAndQueueFilesPerMessage()
 		{
-			string dFiles = string.Format(ConfigStrings.Text33, "*"), qFiles = string.Format(ConfigStrings.Text34, "*");
+			string dFiles = string.Format(ConfigStrings.DataFileFormat, "*"), qFiles = string.Format(ConfigStrings.ControlFileFormat, "*");
 			EmailMessage one = Template();
 			one.SetToList(null);
 			one.AddTo("solo@example.com");
@@ -322,25 +322,25 @@ namespace Email.Tests
 			Assert.True(one.SendToIMailQueue(single));
 			string q = Files(single, qFiles).Single();
 			string d = Directory.GetFiles(single, dFiles).Single();
-			Assert.StartsWith(string.Format(ConfigStrings.Text38, d), q);
-			Assert.Contains(string.Format(ConfigStrings.Text36, "sender@example.com"), q);
-			Assert.Contains(string.Format(ConfigStrings.Text35, "solo@example.com"), q);
+			Assert.StartsWith(string.Format(ConfigStrings.DataFileLineFormat, d), q);
+			Assert.Contains(string.Format(ConfigStrings.SenderLineFormat, "sender@example.com"), q);
+			Assert.Contains(string.Format(ConfigStrings.RecipientLineFormat, "solo@example.com"), q);
 
 			// The queue file names the data file that a write handler chose, on its own and in a merge.
-			string data = string.Format(ConfigStrings.Text33, "renamed"), renamed = NewDir(), mergeRenamed = NewDir();
+			string data = string.Format(ConfigStrings.DataFileFormat, "renamed"), renamed = NewDir(), mergeRenamed = NewDir();
 			one.BeforeQueueWrite += (s, e) => e.Filenames[1] = data;
 			Assert.True(one.SendToIMailQueue(renamed));
-			Assert.StartsWith(string.Format(ConfigStrings.Text38, Path.Combine(renamed, data)), Files(renamed, qFiles).Single());
+			Assert.StartsWith(string.Format(ConfigStrings.DataFileLineFormat, Path.Combine(renamed, data)), Files(renamed, qFiles).Single());
 			EmailMessage handled = Template();
 			handled.BeforeQueueWrite += (s, e) => e.Filenames[1] = data;
 			Assert.True(handled.SendMailMergeToIMailQueue(People("Cy"), mergeRenamed));
-			Assert.StartsWith(string.Format(ConfigStrings.Text38, Path.Combine(mergeRenamed, data)), Files(mergeRenamed, qFiles).Single());
+			Assert.StartsWith(string.Format(ConfigStrings.DataFileLineFormat, Path.Combine(mergeRenamed, data)), Files(mergeRenamed, qFiles).Single());
 
 			EmailMessage m = Template();
 			string table = NewDir(), view = NewDir(), list = NewDir(), async = NewDir();
 			Assert.True(m.SendMailMergeToIMailQueue(People("Ann", "Bob"), table));
 			Assert.Equal("Ann,Bob", Names(table, dFiles));
-			Assert.Single(Files(table, qFiles), t => t.Contains(string.Format(ConfigStrings.Text35, "bob@example.com")));
+			Assert.Single(Files(table, qFiles), t => t.Contains(string.Format(ConfigStrings.RecipientLineFormat, "bob@example.com")));
 			Assert.True(m.SendMailMergeToIMailQueue(new DataView(People("Ann", "Bob"), "Name = 'Bob'", null, DataViewRowState.CurrentRows), view));
 			Assert.Equal("Bob", Names(view, dFiles));
 			Assert.True(m.EndSendMailMergeToIMailQueue(m.BeginSendMailMergeToIMailQueue(People("Cy"), async, null, null)));
@@ -402,7 +402,7 @@ namespace Email.Tests
 		[Fact]
 		public void IMailWriterWritesDataAndQueueFiles()
 		{
-			string dFiles = string.Format(ConfigStrings.Text33, "*"), qFiles = string.Format(ConfigStrings.Text34, "*");
+			string dFiles = string.Format(ConfigStrings.DataFileFormat, "*"), qFiles = string.Format(ConfigStrings.ControlFileFormat, "*");
 			EmailMessage m = Template();
 			string dir = NewDir(), merged = NewDir();
 			IMail imail = new IMail();
@@ -415,15 +415,15 @@ namespace Email.Tests
 			Assert.Equal(2, writes);
 			Assert.Equal("Ann", Names(merged, dFiles));
 			string q = Files(merged, qFiles).Single();
-			Assert.Contains(string.Format(ConfigStrings.Text37, "relay.example.com"), q);
-			Assert.Contains(string.Format(ConfigStrings.Text35, "ann@example.com"), q);
+			Assert.Contains(string.Format(ConfigStrings.DomainLineFormat, "relay.example.com"), q);
+			Assert.Contains(string.Format(ConfigStrings.RecipientLineFormat, "ann@example.com"), q);
 
 			EmailMessage solo = Template();
 			solo.SetToList(null);
 			solo.AddTo("solo@example.com");
 			Assert.True(new IMail().Send(solo, dir));
 			Assert.Single(Directory.GetFiles(dir, dFiles));
-			Assert.Contains(string.Format(ConfigStrings.Text37, "example.com"), Files(dir, qFiles).Single());
+			Assert.Contains(string.Format(ConfigStrings.DomainLineFormat, "example.com"), Files(dir, qFiles).Single());
 		}
 
 		[Fact]

@@ -465,25 +465,25 @@ namespace aspNetEmail.Queuing
 			string uniqueId = guid.ToString().Replace(StringDecoder.Decode("ᒖ"), string.Empty); ;
 
 			// dFilePath and qFilePath are fully qualified file names
-			string theDFileName = string.Format(ConfigStrings.Text33, uniqueId);
-			string theQFileName = string.Format(ConfigStrings.Text34, uniqueId);
+			string theDFileName = string.Format(ConfigStrings.DataFileFormat, uniqueId);
+			string theQFileName = string.Format(ConfigStrings.ControlFileFormat, uniqueId);
 			string qFilePath = Path.Combine(_spoolDirectory, theQFileName);
 			string dFilePath = Path.Combine(_spoolDirectory, theDFileName);
 				
 
 			StringBuilder sb = new StringBuilder();
-			sb.AppendFormat(ConfigStrings.Text38, dFilePath);
+			sb.AppendFormat(ConfigStrings.DataFileLineFormat, dFilePath);
 			// When a reverse path is set, it supplies both of these sender lines, and the From
 			// address is ignored.
 			if (EmailMessage.ReversePath != null && EmailMessage.ReversePath.Length > 0)
 			{
-				sb.AppendFormat(ConfigStrings.Text37, GetPlainFromAddress(EmailMessage.ReversePath));
-				sb.AppendFormat(ConfigStrings.Text36, EmailMessage.ReversePath);
+				sb.AppendFormat(ConfigStrings.DomainLineFormat, GetPlainFromAddress(EmailMessage.ReversePath));
+				sb.AppendFormat(ConfigStrings.SenderLineFormat, EmailMessage.ReversePath);
 			}
 			else
 			{
-				sb.AppendFormat(ConfigStrings.Text37, GetPlainFromAddress(EmailMessage.FromAddress));
-				sb.AppendFormat(ConfigStrings.Text36, EmailMessage.FromAddress);
+				sb.AppendFormat(ConfigStrings.DomainLineFormat, GetPlainFromAddress(EmailMessage.FromAddress));
+				sb.AppendFormat(ConfigStrings.SenderLineFormat, EmailMessage.FromAddress);
 			}
 			
 			// Every recipient from all three collections is written with the same format, so the Q
@@ -492,7 +492,7 @@ namespace aspNetEmail.Queuing
 			{
 				foreach (string to in EmailMessage.CcAddresses)
 				{
-					sb.AppendFormat(ConfigStrings.Text35, to);
+					sb.AppendFormat(ConfigStrings.RecipientLineFormat, to);
 				}
 			}
 			
@@ -500,7 +500,7 @@ namespace aspNetEmail.Queuing
 			{
 				foreach (string cc in EmailMessage.CarbonCopyAddresses)
 				{
-					sb.AppendFormat(ConfigStrings.Text35, cc);
+					sb.AppendFormat(ConfigStrings.RecipientLineFormat, cc);
 				}
 			}
 			
@@ -508,7 +508,7 @@ namespace aspNetEmail.Queuing
 			{
 				foreach (string bcc in EmailMessage.BccAddresses)
 				{
-					sb.AppendFormat(ConfigStrings.Text35, bcc);
+					sb.AppendFormat(ConfigStrings.RecipientLineFormat, bcc);
 				}
 			}
 			
