@@ -341,12 +341,12 @@ namespace aspNetEmail
         /// This wraps the quoted-printable helper so it always passes the message's setting for
         /// forcing header encoding.
         /// </summary>
-        private string EncodeText(string strIn, string charSet, Encoding textEncoding, int maximumHeaderLength, int wordWrapLen)
+        private string EncodeText(string strIn, string charSet, Encoding textEncoding, int maximumHeaderLength, int firstLineOffset)
         {
-            return ByteFormatter.EncodeQuotedPrintable(strIn, charSet, textEncoding, maximumHeaderLength, forceHeaderEncodingEnabled, wordWrapLen);
+            return ByteFormatter.EncodeQuotedPrintable(strIn, charSet, textEncoding, maximumHeaderLength, forceHeaderEncodingEnabled, firstLineOffset);
         }
         
-        internal string EncodeHeader(string strIn, int wordWrapLen, int maximumHeaderLength) 
+        internal string EncodeHeader(string strIn, int firstLineOffset, int maximumHeaderLength) 
         {
 
             if(strIn == null)
@@ -357,7 +357,7 @@ namespace aspNetEmail
             string strOut = strIn;
 
             // check sanity for maximumHeaderLength
-            if(maximumHeaderLength < wordWrapLen || maximumHeaderLength < 1)
+            if(maximumHeaderLength < firstLineOffset || maximumHeaderLength < 1)
             {
                 maximumHeaderLength = ConfigStrings.NumberOne;
             }
@@ -377,17 +377,17 @@ namespace aspNetEmail
                 // to the path that is not folded.
                 if(headerEncoding == MailEncoding.Base64)
                 {
-                    strOut = ByteFormatter.EncodeBase64(strIn, charSetHeaderValue, headerEncoding2, maximumHeaderLength, forceHeaderEncodingEnabled, wordWrapLen);
+                    strOut = ByteFormatter.EncodeBase64(strIn, charSetHeaderValue, headerEncoding2, maximumHeaderLength, forceHeaderEncodingEnabled, firstLineOffset);
                 }
                 else if (headerEncoding != MailEncoding.Bit7)
                 {
                     if (headerEncoding == MailEncoding.Bit8)
                     {
-                        strOut = ByteFormatter.FoldLines(strIn, maximumHeaderLength, StringDecoder.Decode("ᑶᑳᑲ"), wordWrapLen);
+                        strOut = ByteFormatter.FoldLines(strIn, maximumHeaderLength, StringDecoder.Decode("ᑶᑳᑲ"), firstLineOffset);
                     }
                     else
                     {
-                        strOut = EncodeText(strIn, charSetHeaderValue, headerEncoding2, maximumHeaderLength, wordWrapLen);
+                        strOut = EncodeText(strIn, charSetHeaderValue, headerEncoding2, maximumHeaderLength, firstLineOffset);
                     }
                 }
             }
@@ -395,7 +395,7 @@ namespace aspNetEmail
             {
                 // When no special charset applies, values longer than the configured threshold are
                 // folded as they are, with continuation lines that start with whitespace.
-                strOut = ByteFormatter.FoldLines(strIn, maximumHeaderLength, StringDecoder.Decode("ᑶᑳᑲ"), wordWrapLen);
+                strOut = ByteFormatter.FoldLines(strIn, maximumHeaderLength, StringDecoder.Decode("ᑶᑳᑲ"), firstLineOffset);
             }
             return strOut;
         }

@@ -209,7 +209,7 @@ namespace aspNetEmail {
         string formActionUrl = string.Empty;
         // build the url for this form
         try {
-          formActionUrl = new System.Uri(new System.Uri(this.FormUrl), theForm.Action2).ToString();
+          formActionUrl = new System.Uri(new System.Uri(this.FormUrl), theForm.Action).ToString();
         }
         catch {
           // form action may not be a valid uri
@@ -258,9 +258,9 @@ namespace aspNetEmail {
         WebResponse result = 
           this.HtmlUtility.OpenWebRequest(
           formActionUrl,
-          theForm.Action2,
+          theForm.Action,
           theForm.Method(),
-          theForm.ContentType3(),
+          theForm.ContentType(),
           this.FollowFormRedirects,
           inputDataBytes);
 
@@ -409,8 +409,8 @@ namespace aspNetEmail {
           else if(attribute == StringDecoder.Decode("ᓊᓌᓝᓒᓘᓗ")) {
             // The action is taken only while it is still null or empty. The Action property can
             // replace it afterwards.
-            if( (this.Action2 == null) || (this.Action2 == string.Empty) ) {
-              this.Action2 = val;
+            if( (this.Action == null) || (this.Action == string.Empty) ) {
+              this.Action = val;
             }
           }
         }
@@ -422,15 +422,15 @@ namespace aspNetEmail {
       //
       private string __ContentType = StringDecoder.Decode("ᓊᓙᓙᓕᓒᓌᓊᓝᓒᓘᓗᒘᓡᒖᓠᓠᓠᒖᓏᓘᓛᓖᒖᓞᓛᓕᓎᓗᓌᓘᓍᓎᓍ");
       private string __Method = null;
-      public string Action2 = string.Empty;
+      public string Action = string.Empty;
       //
       // accessors
       //
-      public string ContentType3() {
+      public string ContentType() {
         return __ContentType;
       }
 
-      public void ContentType2(string value) {
+      public void ContentType(string value) {
         if(value == null) {
           __ContentType = StringDecoder.Decode("ᓊᓙᓙᓕᓒᓌᓊᓝᓒᓘᓗᒘᓡᒖᓠᓠᓠᒖᓏᓘᓛᓖᒖᓞᓛᓕᓎᓗᓌᓘᓍᓎᓍ");
         }
@@ -476,19 +476,19 @@ namespace aspNetEmail {
     //
     public string Action {
       get {
-        return this.theForm.Action2;
+        return this.theForm.Action;
       }
       set {
-        this.theForm.Action2 = value;
+        this.theForm.Action = value;
       }
     }
 
     public string ContentType {
       get {
-        return this.theForm.ContentType3();
+        return this.theForm.ContentType();
       }
       set {
-        this.theForm.ContentType2(value);
+        this.theForm.ContentType(value);
       }
     }
     #region public properties

@@ -8,9 +8,5 @@ namespace aspNetEmail
 		internal string RelativeUrl;
 		internal string AbsoluteUrl;
 		internal string Content;
-		internal string ContentLocation { get { return Tag; } set { Tag = value; } }
-		internal string Url { get { return RelativeUrl; } set { RelativeUrl = value; } }
-		internal string ValueAbsoluteUri { get { return AbsoluteUrl; } set { AbsoluteUrl = value; } }
-		internal string Contents { get { return Content; } set { Content = value; } }
 	}
 }

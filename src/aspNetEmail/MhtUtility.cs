@@ -265,7 +265,7 @@
                     cssReferencedFiles = AllCssUrlsReferenced();
                 }
 
-                string htmlContents = Get(htmlMimeBodyPart);
+                string htmlContents = GetHtmlText(htmlMimeBodyPart);
 
                 ArrayList images = new ArrayList();
                 // Relative references are resolved against this placeholder base when the HTML
@@ -323,7 +323,7 @@
                 }
 
                 // The original parts are cleared only after the HTML was read from them. Moving
-                // this line above Get would leave nothing to render.
+                // this line above GetHtmlText would leave nothing to render.
                 emailMessageParser.MimeBodyParts.Clear();
 
                 // The plain-text part is added before the HTML part, so the HTML version comes
@@ -338,7 +338,7 @@
                 {
                     htmlMimeBodyParts.ContentLocation = baseFileUri;
                 }
-                // htmlMimeBodyPart is null for a message with no HTML part. Get returned an empty
+                // htmlMimeBodyPart is null for a message with no HTML part. GetHtmlText returned an empty
                 // string for that case, and the charset is then left unset.
                 if (htmlMimeBodyPart != null && htmlMimeBodyPart.CharSet != null)
                 {
@@ -737,14 +737,14 @@
                     {
                         LinkedResource sheet = (LinkedResource)sheets[i];
 
-                        string contentValue = sheet.Contents;
+                        string contentValue = sheet.Content;
                         WriteLog("Reading content for '" + contentValue + "'");
 
-                        string url2 = sheet.ContentLocation;
-                        WriteLog("Reading content for '" + url2 + "'");
+                        string linkTag = sheet.Tag;
+                        WriteLog("Reading content for '" + linkTag + "'");
 
-                        string url3 = StringDecoder.Decode("ᒥᒊᒖᒖᒉᓛᓎᓙᓕᓊᓌᓒᓗᓐᒉ") + sheet.Url + StringDecoder.Decode("ᒖᒖᒧᑶᑳ") + String.Format(replaceString, contentValue);
-                        htmlContents = htmlContents.Replace(url2, url3);
+                        string inlineStyle = StringDecoder.Decode("ᒥᒊᒖᒖᒉᓛᓎᓙᓕᓊᓌᓒᓗᓐᒉ") + sheet.RelativeUrl + StringDecoder.Decode("ᒖᒖᒧᑶᑳ") + String.Format(replaceString, contentValue);
+                        htmlContents = htmlContents.Replace(linkTag, inlineStyle);
                     }
                     catch (Exception ex)
                     {
@@ -781,13 +781,13 @@
                 ArrayList l = new ArrayList();
                 for (int i = 0; i < nameValues.Count; i++)
                 {
-                    LinkedResource yeap = new LinkedResource();
-                    yeap.ContentLocation = nameValues.Keys[i];
-                    yeap.Url = nameValues[i];
-                    Uri uriValue = new Uri(baseFileUri, yeap.Url);
+                    LinkedResource sheet = new LinkedResource();
+                    sheet.Tag = nameValues.Keys[i];
+                    sheet.RelativeUrl = nameValues[i];
+                    Uri uriValue = new Uri(baseFileUri, sheet.RelativeUrl);
                     string stringValue = uriValue.ToString().ToLower();
 
-                    yeap.ValueAbsoluteUri = stringValue;
+                    sheet.AbsoluteUrl = stringValue;
 
                     string contents = String.Empty;
                     if (emailMessageParser.EmbeddedObjects != null)
@@ -811,8 +811,8 @@
 
                         }
                     }
-                    yeap.Contents = contents;
-                    l.Add(yeap);
+                    sheet.Content = contents;
+                    l.Add(sheet);
                 }
 
                 if (l.Count == 0)
@@ -826,7 +826,7 @@
             /// Returns the HTML text of the part, or empty for a null part. Base64 bodies are
             /// decoded with the part's charset, falling back to the utility's Encoding.
             /// </summary>
-            private string Get(MimeBodyPart htmlBodyPart)
+            private string GetHtmlText(MimeBodyPart htmlBodyPart)
             {
                 if (htmlBodyPart == null)
                 {

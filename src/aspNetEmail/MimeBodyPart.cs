@@ -645,7 +645,7 @@ namespace aspNetEmail
 			if (UrlContentBase != null && UrlContentBase.Trim().Length > 0)
 			{
 				string urlContentBase = this.UrlContentBase.Trim();
-                urlContentBase = ByteFormatter.ParseHttpHeaderContentDisposition(urlContentBase, 14);
+                urlContentBase = ByteFormatter.FoldHeader(urlContentBase, 14);
                 sb.Append("Content-Base: " + this.UrlContentBase.Trim() + "\r\n");
 			}
 			
@@ -653,7 +653,7 @@ namespace aspNetEmail
 			if (ContentLocation != null && ContentLocation.Trim().Length > 0)
 			{
 				string contentLocation = this.ContentLocation.Trim();
-                contentLocation = ByteFormatter.ParseHttpHeaderContentDisposition(contentLocation, 16);
+                contentLocation = ByteFormatter.FoldHeader(contentLocation, 16);
                 sb.Append("Content-Location: " + contentLocation + "\r\n");
 			}
 

@@ -187,7 +187,7 @@ namespace aspNetEmailInternal
 			return sb.ToString();
 		}
 
-		internal static string ParseHttpHeaderContentDisposition(string value, int firstLineOffset) { return FoldLines(value, ConfigStrings.NumberOne, ConfigStrings.LineBreak + StringDecoder.Decode("ᒉ"), firstLineOffset); }
+		internal static string FoldHeader(string value, int firstLineOffset) { return FoldLines(value, ConfigStrings.NumberOne, ConfigStrings.LineBreak + StringDecoder.Decode("ᒉ"), firstLineOffset); }
 
 		/// <summary>
 		/// The Date header value: an RFC 822 date when the text parses as a date, otherwise the
