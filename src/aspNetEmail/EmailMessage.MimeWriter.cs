@@ -23,7 +23,7 @@ namespace aspNetEmail
             // Header values later pass through EncodeHeader, which strips CR and LF only while
             // this same flag is set, so the writer's marker escaping and the header newline
             // stripping are switched together.
-            tw.EscapeMarkers = checkNewLinesEnabled;
+            tw.NormalizeLineBreaks = checkNewLinesEnabled;
 
             bool hasAttachments = HasAttachmentContent();
             bool hasEmbeddedObjects = HasInlines();

@@ -678,7 +678,7 @@ namespace aspNetEmail
 		{
 			MessageBodyWriter b = new MessageBodyWriter( this );
 
-			b.IsHtml = logBodyEnabled;
+			b.LogContent = logBodyEnabled;
 			b.CanFlush = true;
 			WriteMessageBody( b );
 			// Appends the terminating line containing a single dot that ends the SMTP DATA

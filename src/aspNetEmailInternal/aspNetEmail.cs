@@ -77,10 +77,10 @@ namespace aspNetEmailInternal
     {
         private StringBuilder messageContent = new StringBuilder();
         private aspNetEmail.EmailMessage _emailMessage;
-        private bool _prefixDot = false;
+        private bool _normalizeLineBreaks = false;
         private bool _escapeLeadingDots = true;
-        private bool _isHtml = false;
-        private bool _final = false;
+        private bool _logContent = false;
+        private bool _canFlush = false;
 
 
         /// <summary>
@@ -98,12 +98,12 @@ namespace aspNetEmailInternal
 
         public void Append( string content)
         {
-            // Uses the instance defaults: prefixing off and dot escaping on unless changed through
-            // the setters.
-            this.Append(content, _prefixDot, _escapeLeadingDots);
+            // Uses the instance defaults: line-break normalising off and dot escaping on unless
+            // changed through the setters.
+            this.Append(content, _normalizeLineBreaks, _escapeLeadingDots);
         }
 
-        public void Append( string content, bool prefixDot, bool escapeLeadingDots)
+        public void Append( string content, bool normalizeLineBreaks, bool escapeLeadingDots)
         {
             // Null content is silently ignored rather than appended or thrown on.
             if (content == null)
@@ -111,7 +111,7 @@ namespace aspNetEmailInternal
 
             // The three replacements must run in this order: the first two reduce both input forms
             // to one value, and only then does the last rewrite every occurrence of that value.
-            if (prefixDot)
+            if (normalizeLineBreaks)
                 content = content.Replace(StringDecoder.Decode("ᑶᑳ"), StringDecoder.Decode("ᑳ")).Replace(StringDecoder.Decode("ᑶ"), StringDecoder.Decode("ᑳ")).Replace(StringDecoder.Decode("ᑳ"), StringDecoder.Decode("ᑶᑳ"));
 
 
@@ -143,11 +143,11 @@ namespace aspNetEmailInternal
         /// </summary>
         public void SendBuffered(bool forceDataEnd)
         {
-            if (_emailMessage != null && _final)
+            if (_emailMessage != null && _canFlush)
             {
                 string content = messageContent.ToString();
                 if (content.Length > 0)
-                    _emailMessage.SendCommand(content, forceDataEnd, _isHtml, aspNetEmail.SmtpState.DataEnd);
+                    _emailMessage.SendCommand(content, forceDataEnd, _logContent, aspNetEmail.SmtpState.DataEnd);
                 // Clearing after the send means each buffered chunk goes to the server once.
                 messageContent = new StringBuilder();
 
@@ -163,24 +163,24 @@ namespace aspNetEmailInternal
             return messageContent.ToString();
         }
 
-        public bool EscapeMarkers
+        public bool NormalizeLineBreaks
         {
-            // Sets the default for Append's prefixDot argument.
-            set { _prefixDot = value; }
+            // Sets the default for Append's normalizeLineBreaks argument.
+            set { _normalizeLineBreaks = value; }
         }
         public bool DotStuffing
         {
             get { return _escapeLeadingDots; }
             set { _escapeLeadingDots = value; }
         }
-        public bool IsHtml
+        public bool LogContent
         {
-            set { _isHtml = value; }
+            set { _logContent = value; }
         }
         public bool CanFlush
         {
             // Until this is true, SendBuffered and Flush do nothing.
-            set { _final = value; }
+            set { _canFlush = value; }
         }
     }
 
