@@ -953,8 +953,8 @@ namespace aspNetEmail
 							// Counts how many line breaks to insert: one after every
 							// ConfigStrings.NumberTwo characters of the Base64 text, rounded down.
 							// For example, with a chunk width of 76 and 200 encoded characters,
-							// Floor(200 / 76) = 2 breaks are inserted.
-							int i = Convert.ToInt32( Math.Floor( Convert.ToDouble(length) / Convert.ToDouble(ConfigStrings.NumberTwo) ) );
+							// 200 / 76 = 2 breaks are inserted.
+							int i = length / ConfigStrings.NumberTwo;
 							StringBuilder output = new StringBuilder(encoded);
 							string replacement = this.lineBreak;
 							int boundLength = replacement.Length;

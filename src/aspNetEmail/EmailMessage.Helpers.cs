@@ -228,12 +228,7 @@ namespace aspNetEmail
 
 		private bool HasAltText()
 		{
-			bool flag = false;
-			if ((this.ReplyTo2 != null) && (this.ReplyTo2.Length > 0))
-			{
-				flag = true;
-			}
-			return flag;
+			return (this.ReplyTo2 != null) && (this.ReplyTo2.Length > 0);
 		}
 
 		/// <summary>
@@ -265,22 +260,12 @@ namespace aspNetEmail
 
 		private bool HasBodyParts()
 		{
-			bool flag = false;
-			if ((this.mimeParts != null) && (this.mimeParts.Count > 0))
-			{
-				flag = true;
-			}
-			return flag;
+			return (this.mimeParts != null) && (this.mimeParts.Count > 0);
 		}
 
 		private bool HasInlines()
 		{
-			bool flag = false;
-			if ((this.embeddedObjectList != null) && (this.embeddedObjectList.Count > 0))
-			{
-				flag = true;
-			}
-			return flag;
+			return (this.embeddedObjectList != null) && (this.embeddedObjectList.Count > 0);
 		}
 
 		internal bool HasFileAttachments()

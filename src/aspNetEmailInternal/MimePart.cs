@@ -620,7 +620,7 @@ namespace aspNetEmailInternal
 
 			HeaderField header = null;
 
-			bool l4ContainsEmbeddedMessage = false;
+			bool isMultipart = false;
 
 			aspNetEmail.MailEncoding mainContentPartEncoding = aspNetEmail.MailEncoding.Bit7;
 			// Format string with two slots: the first is filled with the section label and the
@@ -637,16 +637,16 @@ namespace aspNetEmailInternal
 
 				if (header != null)
 				{
-					AddressParser addyNameHdr = new AddressParser(header.RawValue);
+					AddressParser fromHeader = new AddressParser(header.RawValue);
 
-					if (addyNameHdr.DisplayName != null)
+					if (fromHeader.DisplayName != null)
 					{
-						emailMessage.FromName = addyNameHdr.DisplayName;
+						emailMessage.FromName = fromHeader.DisplayName;
 					}
 
-					if (addyNameHdr.EmailAddress != null)
+					if (fromHeader.EmailAddress != null)
 					{
-						emailMessage.FromAddress = addyNameHdr.EmailAddress;
+						emailMessage.FromAddress = fromHeader.EmailAddress;
 					}
 				}
 			}
@@ -840,7 +840,7 @@ namespace aspNetEmailInternal
 					{
 						// This flag sends control to the multipart branch below instead of the
 						// single-part body path.
-						l4ContainsEmbeddedMessage = true;
+						isMultipart = true;
 					}
 					else
 					{
@@ -1111,7 +1111,7 @@ namespace aspNetEmailInternal
 
 			#region Body...
 
-			if (l4ContainsEmbeddedMessage == false && messageComponent.IsAttachment() == false)
+			if (isMultipart == false && messageComponent.IsAttachment() == false)
 			{
 				#region Single-part messages... *no text components
 
@@ -1220,18 +1220,18 @@ namespace aspNetEmailInternal
 				// if its ContentType matches the HTML type and its Disposition is empty.
 				if (htmlBody == null && mimeParts.Count > 0)
 				{
-					MimePart m4 = mimeParts[0] as MimePart;
+					MimePart firstPart = mimeParts[0] as MimePart;
 
-					if (m4.ContentType != null && m4.ContentType.Trim().ToLower() == StringDecoder.Decode("ᓝᓎᓡᓝᒘᓑᓝᓖᓕ"))
+					if (firstPart.ContentType != null && firstPart.ContentType.Trim().ToLower() == StringDecoder.Decode("ᓝᓎᓡᓝᒘᓑᓝᓖᓕ"))
 					{
-						if (m4.Disposition == null || m4.Disposition.Trim().Length == 0)
+						if (firstPart.Disposition == null || firstPart.Disposition.Trim().Length == 0)
 						{
-							aspNetEmail.MimeBodyPart inlineText = AddressParser2.CreateMimeBodyPart(m4);
+							aspNetEmail.MimeBodyPart inlineText = AddressParser2.CreateMimeBodyPart(firstPart);
 
 							if (inlineText != null)
 							{
 								emailMessage.AddMimeBodyPart(inlineText);
-								mimeParts.Remove(m4);
+								mimeParts.Remove(firstPart);
 							}
 						}
 					}

@@ -129,7 +129,7 @@ namespace aspNetEmailInternal
             this.ConnectThroughProxy(null, remoteServer, remotePort);
         }
 
-        public void Connect2(System.Net.EndPoint endPoint)
+        public void ConnectToEndPoint(System.Net.EndPoint endPoint)
         {
             this.ConnectThroughProxy(endPoint, null, -1);
         }
@@ -202,7 +202,7 @@ namespace aspNetEmailInternal
 
         public void Connect(System.Net.IPEndPoint remoteEP)
         {
-            this.Connect2(remoteEP);
+            this.ConnectToEndPoint(remoteEP);
         }
 
         /// <summary>
@@ -297,7 +297,7 @@ namespace aspNetEmailInternal
             return bytesReturned;
         }
 
-        public int Send3(byte[] buffer)
+        public int Send(byte[] buffer)
         {
             return this.Send(buffer, 0,(buffer == null? 0 : buffer.Length),  SocketFlags.None);
         }
