@@ -44,8 +44,7 @@ namespace aspNetEmail
 		#region Properties
 
 		internal string zg;
-		internal string mergeField { get { return zg; } }
-		internal string AttachmentFile { get { return zg; } }
+		internal string MailMergePath { get { return zg; } }
 		internal AttachmentMMBehavior mergeBehavior;
 
 		/// <summary>The name parameter of the Content-Type header.</summary>

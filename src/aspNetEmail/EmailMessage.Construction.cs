@@ -214,9 +214,9 @@ namespace aspNetEmail
 					attachmentList.Add(attachment); 
 					success = true;
 				}
-				else if (attachment.zg != null) 
+				else if (attachment.MailMergePath != null) 
 				{
-					if (MessageUtilities.IsMergeField(attachment.zg, this)) 
+					if (MessageUtilities.IsMergeField(attachment.MailMergePath, this)) 
 					{
 						attachmentList.Add(attachment); 
 						success = true;

@@ -276,7 +276,7 @@ namespace aspNetEmail
 				for (int i = 0; i < this.attachmentList.Count; i++)
 				{
 					Attachment attachment = this.attachmentList[i] as Attachment;
-					if ((attachment != null) && (attachment.AttachmentFile != null))
+					if ((attachment != null) && (attachment.MailMergePath != null))
 					{
 						flag = true;
 						break;

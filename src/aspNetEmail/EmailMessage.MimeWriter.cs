@@ -584,13 +584,13 @@ namespace aspNetEmail
                 for(int i = 0; i < attachmentList.Count; i++)
                 {
                     Attachment att = attachmentList[i] as Attachment;
-                    if(att != null && att.mergeField != null)
+                    if(att != null && att.MailMergePath != null)
                     {
                         // The contents from the previous merge row are cleared first, so a row
                         // that fails to load never sends another row's file.
                         att.Contents = null;
                         att.Data = null;
-                        string column = ExtractBetweenDelimiters(att.mergeField);
+                        string column = ExtractBetweenDelimiters(att.MailMergePath);
                         // row[column].ToString() on DBNull returns an empty string, so a null cell
                         // reaches the empty-path branch.
                         string path = row[column].ToString();
@@ -634,12 +634,12 @@ namespace aspNetEmail
                                 }
                                 if(att.mergeBehavior == AttachmentMMBehavior.DoNotSend)
                                 {
-                                    WriteLog(StringDecoder.Decode("ᒽᓑᓎᒉᓎᓖᓊᓒᓕᒉᓠᓊᓜᒉᓗᓘᓝᒉᓜᓎᓗᓝᒉᓋᓎᓌᓊᓞᓜᓎᒉᓝᓑᓎᒉᓏᓘᓕᓕᓘᓠᓒᓗᓐᒉᓎᓡᓌᓎᓙᓝᓒᓘᓗᒉᓘᓌᓌᓞᓛᓛᓎᓍᒉᓠᓑᓒᓕᓎᒉᓝᓛᓢᓒᓗᓐᒉᓝᓘᒉᓏᓒᓗᓍᒉ") + path + StringDecoder.Decode("ᒉᓏᓘᓛᒉᓝᓑᓎᒉᒶᓊᓒᓕᒶᓎᓛᓐᓎᒉᓊᓝᓝᓊᓌᓑᓖᓎᓗᓝᒉᓙᓊᓝᓑᒉᓄ") + att.mergeField + StringDecoder.Decode("ᓆᒗᒉ") + ex.Message + StringDecoder.Decode("ᑶᑳ"));
+                                    WriteLog(StringDecoder.Decode("ᒽᓑᓎᒉᓎᓖᓊᓒᓕᒉᓠᓊᓜᒉᓗᓘᓝᒉᓜᓎᓗᓝᒉᓋᓎᓌᓊᓞᓜᓎᒉᓝᓑᓎᒉᓏᓘᓕᓕᓘᓠᓒᓗᓐᒉᓎᓡᓌᓎᓙᓝᓒᓘᓗᒉᓘᓌᓌᓞᓛᓛᓎᓍᒉᓠᓑᓒᓕᓎᒉᓝᓛᓢᓒᓗᓐᒉᓝᓘᒉᓏᓒᓗᓍᒉ") + path + StringDecoder.Decode("ᒉᓏᓘᓛᒉᓝᓑᓎᒉᒶᓊᓒᓕᒶᓎᓛᓐᓎᒉᓊᓝᓝᓊᓌᓑᓖᓎᓗᓝᒉᓙᓊᓝᓑᒉᓄ") + att.MailMergePath + StringDecoder.Decode("ᓆᒗᒉ") + ex.Message + StringDecoder.Decode("ᑶᑳ"));
                                     send = false;
                                 }
                                 else if(att.mergeBehavior == AttachmentMMBehavior.SendWithoutAttachment)
                                 {
-                                    WriteLog(StringDecoder.Decode("ᒽᓑᓎᒉᓏᓘᓕᓕᓘᓠᓒᓗᓐᒉᓊᓝᓝᓊᓌᓑᓖᓎᓗᓝᒉᓖᓊᓒᓕᒶᓎᓛᓐᓎᒹᓊᓝᓑᒉᓄ") + att.mergeField + StringDecoder.Decode("ᓆᒉᓌᓘᓞᓕᓍᒉᓗᓘᓝᒉᓋᓎᒉᓏᓘᓞᓗᓍᒉ") + path + StringDecoder.Decode("ᒗᒉᑶᑳ"));
+                                    WriteLog(StringDecoder.Decode("ᒽᓑᓎᒉᓏᓘᓕᓕᓘᓠᓒᓗᓐᒉᓊᓝᓝᓊᓌᓑᓖᓎᓗᓝᒉᓖᓊᓒᓕᒶᓎᓛᓐᓎᒹᓊᓝᓑᒉᓄ") + att.MailMergePath + StringDecoder.Decode("ᓆᒉᓌᓘᓞᓕᓍᒉᓗᓘᓝᒉᓋᓎᒉᓏᓘᓞᓗᓍᒉ") + path + StringDecoder.Decode("ᒗᒉᑶᑳ"));
                                 }
                             }
                         }
