@@ -252,7 +252,7 @@ namespace aspNetEmail
 				// specific web being run at the time.
 				// To accomplish this, we test a key with the prefix assigned to it, as well as a key without the prefix.  If the prefix
 				// version exists, we prefer that version anyway.
-				string aemKeyFormat = boundaryPrefix + aspNetEmailInternal.StringDecoder.Decode("ᓤᒙᓦ");
+				string aemKeyFormat = configKeyPrefix + aspNetEmailInternal.StringDecoder.Decode("ᓤᒙᓦ");
 				if (iterat == 1)
 				{
 					// If keyprefix is null or an empty string, we do not execute the second iteration of the loop.
@@ -261,7 +261,7 @@ namespace aspNetEmail
 					if (keyPrefix == null || keyPrefix.Length == 0)
 						break;
 
-					aemKeyFormat = keyPrefix + boundaryPrefix + aspNetEmailInternal.StringDecoder.Decode("ᓤᒙᓦ");
+					aemKeyFormat = keyPrefix + configKeyPrefix + aspNetEmailInternal.StringDecoder.Decode("ᓤᒙᓦ");
 					// Lowercased because every configuration key is lowercased before the
 					// comparison below. A prefix in mixed case would otherwise never match.
 					aemKeyFormat = aemKeyFormat.ToLower();

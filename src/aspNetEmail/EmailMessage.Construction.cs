@@ -1034,11 +1034,11 @@ namespace aspNetEmail
 		{
 			get 
 			{
-				return replyHeaderOne;
+				return msxReceiver;
 			}
 			set 
 			{
-				replyHeaderOne = value;
+				msxReceiver = value;
 			}
 		}
 
@@ -1047,11 +1047,11 @@ namespace aspNetEmail
 		{
 			get 
 			{
-				return replyHeaderTwo;
+				return msxSender;
 			}
 			set 
 			{
-				replyHeaderTwo = value;
+				msxSender = value;
 			}
 		}
 
@@ -1067,18 +1067,18 @@ namespace aspNetEmail
 				// see the same instance.
 				lock (syncLock) 
 				{
-					if (hostNameFallback == null) 
+					if (autoLoadFromConfigKey == null) 
 					{
-						hostNameFallback = StringDecoder.Decode("ᒮᓖᓊᓒᓕᒶᓎᓜᓜᓊᓐᓎᒗᒪᓞᓝᓘᒵᓘᓊᓍᒯᓛᓘᓖᒬᓘᓗᓏᓒᓐ");
+						autoLoadFromConfigKey = StringDecoder.Decode("ᒮᓖᓊᓒᓕᒶᓎᓜᓜᓊᓐᓎᒗᒪᓞᓝᓘᒵᓘᓊᓍᒯᓛᓘᓖᒬᓘᓗᓏᓒᓐ");
 					}
 				}
-				return hostNameFallback;
+				return autoLoadFromConfigKey;
 			}
 			set 
 			{
 				lock (syncLock) 
 				{
-					hostNameFallback = value;
+					autoLoadFromConfigKey = value;
 				}
 			}
 		}

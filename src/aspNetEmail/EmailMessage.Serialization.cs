@@ -704,10 +704,10 @@ namespace aspNetEmail {
 			if (keyPrefix == null) {
 				keyPrefix = string.Empty;
 			}
-			// The settings key is the prefix, then boundaryPrefix, then a fixed suffix, all
+			// The settings key is the prefix, then configKeyPrefix, then a fixed suffix, all
 			// lower-cased with the current culture. The entry in appSettings must match that
 			// lower-case form.
-			string key = (keyPrefix + boundaryPrefix + StringDecoder.Decode("ᒭᓘᒷᓘᓝᒼᓎᓗᓍᒮᓡᓌᓎᓙᓝᓒᓘᓗ")).ToLower(CultureInfo.CurrentCulture);
+			string key = (keyPrefix + configKeyPrefix + StringDecoder.Decode("ᒭᓘᒷᓘᓝᒼᓎᓗᓍᒮᓡᓌᓎᓙᓝᓒᓘᓗ")).ToLower(CultureInfo.CurrentCulture);
 
 			// Set the subject as the URL if it is not set
 			if (msg.Subject == null || msg.Subject.Trim().Length == 0) {

@@ -844,13 +844,13 @@ namespace aspNetEmail
 			return templateRegex;
 		}
 
-		private static string replyHeaderOne = StringDecoder.Decode( "ᓁᒖᒻᓎᓌᓎᓒᓟᓎᓛᒣᒉᓤᒙᓦᑶᑳ" );
-		private static string replyHeaderTwo = StringDecoder.Decode( "ᓁᒖᒼᓎᓗᓍᓎᓛᒣᒉᓤᒙᓦᑶᑳ" );
+		private static string msxReceiver = StringDecoder.Decode( "ᓁᒖᒻᓎᓌᓎᓒᓟᓎᓛᒣᒉᓤᒙᓦᑶᑳ" );
+		private static string msxSender = StringDecoder.Decode( "ᓁᒖᒼᓎᓗᓍᓎᓛᒣᒉᓤᒙᓦᑶᑳ" );
 		private static object syncLock = new object();
-		private static string hostNameFallback = StringDecoder.Decode( "ᒮᓖᓊᓒᓕᒶᓎᓜᓜᓊᓐᓎᒗᒪᓞᓝᓘᒵᓘᓊᓍᒯᓛᓘᓖᒬᓘᓗᓏᓒᓐ" );
+		private static string autoLoadFromConfigKey = StringDecoder.Decode( "ᒮᓖᓊᓒᓕᒶᓎᓜᓜᓊᓐᓎᒗᒪᓞᓝᓘᒵᓘᓊᓍᒯᓛᓘᓖᒬᓘᓗᓏᓒᓐ" );
 		private static char[] invalidFileNameChars = new char[] { '"', '*', '|', ',', '\\', '/', ':', '<', '>', '{', '}', '`', '\'', ';', '(', ')', '&', '#', '%', '?', '\r', '\n', '\t' };
 		
-		private static string boundaryPrefix = StringDecoder.Decode( "ᓎᓖᓊᓒᓕᓖᓎᓜᓜᓊᓐᓎᒗ" );
+		private static string configKeyPrefix = StringDecoder.Decode( "ᓎᓖᓊᓒᓕᓖᓎᓜᓜᓊᓐᓎᒗ" );
 
 
 

@@ -161,7 +161,7 @@ namespace Email.Tests
 		[Fact]
 		public void SettingsComeFromAppSettings()
 		{
-			string prefix = (string)typeof(EmailMessage).GetField("boundaryPrefix", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+			string prefix = (string)typeof(EmailMessage).GetField("configKeyPrefix", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
 			// The keys are the library's own names, built at run time the way LoadFromConfig builds
 			// them, and written into this test host's configuration file for the test's duration.
 			string[,] settings = {
