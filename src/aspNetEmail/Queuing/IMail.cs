@@ -49,10 +49,10 @@ namespace aspNetEmail.Queuing
 			{
 				if (SynchronizingObject != null)
 				{
-					// With a synchronizing object the handler is only queued, and the caller
-					// continues without waiting, so edits made by the handler may not yet be
-					// visible when the event args are read back after this returns.
-					SynchronizingObject.BeginInvoke(IMailWrite, new object[]{this, e});
+					// With a synchronizing object the handler runs on its thread and the call
+					// waits for it, so edits made by the handler are seen when the event args
+					// are read back after this returns.
+					SynchronizingObject.Invoke(IMailWrite, new object[]{this, e});
 				}
 				else
 				{

@@ -89,10 +89,9 @@ namespace aspNetEmail.Queuing
 			{
 				if(this.SynchronizingObject != null)
 				{
-					// With a synchronizing object the handler runs through BeginInvoke and this
-					// method does not wait for it, so WriteMessage may read the args before the
-					// handler has run.
-					this.SynchronizingObject.BeginInvoke(this.Rfc2822QueueWrite, new object[]{this, e});
+					// With a synchronizing object the handler runs through Invoke and this
+					// method waits for it, so WriteMessage reads the args after the handler ran.
+					this.SynchronizingObject.Invoke(this.Rfc2822QueueWrite, new object[]{this, e});
 				}
 				else
 				{
