@@ -142,7 +142,7 @@ namespace aspNetEmail
 			// Text contents are written in the message charset, so that charset is named.
 			if (data == null && contents != null && msg.CharSet != null)
 				sb.Append((n != null ? ";" : string.Empty) + ConfigStrings.LineBreak + ConfigStrings.Text19 + "charset=" + msg.CharSet.Trim());
-			sb.Append(ConfigStrings.LineBreak + ByteFormatter.EncodeToMime(contentTransferEncoding));
+			sb.Append(ConfigStrings.LineBreak + ByteFormatter.GetTransferEncodingHeader(contentTransferEncoding));
 			if (contentDisposition != null && contentDisposition.Length > 0)
 			{
 				sb.Append(ConfigStrings.Text08 + " " + contentDisposition);

@@ -78,7 +78,7 @@ namespace aspNetEmail
                         bodyEntity = top + lineBreak;
                     }
                     bodyEntity = bodyEntity + GetContentTypeHeader();
-                    bodyEntity = bodyEntity + ByteFormatter.EncodeToMime(bodyEncoding);
+                    bodyEntity = bodyEntity + ByteFormatter.GetTransferEncodingHeader(bodyEncoding);
                     tw.Append(lineBreak + bodyEntity);
                 }
                 if(bodyText != null && bodyText.Length > 0)
@@ -252,7 +252,7 @@ namespace aspNetEmail
             // Multipart messages carry it inside each part instead.
             if(!HasBodyParts() && !HasAttachmentContent())
             {
-                tw.Append(ByteFormatter.EncodeToMime(bodyEncoding));
+                tw.Append(ByteFormatter.GetTransferEncodingHeader(bodyEncoding));
             }
             tw.Append(BuildXMailerHeader()); 
             

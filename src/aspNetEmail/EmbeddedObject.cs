@@ -392,7 +392,7 @@ namespace aspNetEmail
 			
 			sb.Append(contentInfoHeader);
 
-			sb.Append(ConfigStrings.LineBreak + ByteFormatter.EncodeToMime(contentTransferEncoding));
+			sb.Append(ConfigStrings.LineBreak + ByteFormatter.GetTransferEncodingHeader(contentTransferEncoding));
 
 			if (contentID != null && contentID.Length > 0)
 			{

@@ -673,7 +673,7 @@ namespace aspNetEmail
 			if (!encodingSpecified) //autoencoding mode
 			{
 				if (contentTransferEncoding != MailEncoding.Bit7)
-					sb.Append(ByteFormatter.EncodeToMime(contentTransferEncoding));
+					sb.Append(ByteFormatter.GetTransferEncodingHeader(contentTransferEncoding));
 				
 		
 				if (body != null && body.Length > 0)
@@ -706,7 +706,7 @@ namespace aspNetEmail
 			else 
 			{
 				// Explicit mode always writes the transfer-encoding header, including for Bit7.
-				sb.Append(ByteFormatter.EncodeToMime(this.ContentTransferEncoding));
+				sb.Append(ByteFormatter.GetTransferEncodingHeader(this.ContentTransferEncoding));
 
 				if (body != null && body.Length > 0)
 				{

@@ -84,7 +84,7 @@ namespace aspNetEmailInternal
 		/// <summary>
 		/// The whole Content-Transfer-Encoding header line, ending in CRLF; "" for NullEncoding.
 		/// </summary>
-		internal static string EncodeToMime(MailEncoding encoding)
+		internal static string GetTransferEncodingHeader(MailEncoding encoding)
 		{
 			string token;
 			switch (encoding)
