@@ -177,6 +177,13 @@ namespace Email.Tests
 		}
 
 		[Fact]
+		public void TimeZonePropertyWritesItsOffsetAsDigits()
+		{
+			Assert.Equal("TZID:-0530\r\n", new TimeZoneProperty(new TimeSpan(-5, -30, 0)).ToString(iCalendarType.iCal));
+			Assert.Equal("TZID:0900\r\n", new TimeZoneProperty(TimeSpan.FromHours(9)).ToString(iCalendarType.iCal));
+		}
+
+		[Fact]
 		public void CalendarsAreClearedOneByOneOrAll()
 		{
 			EmailMessage msg = Message();

@@ -37,9 +37,9 @@ namespace aspNetEmail.Calendaring
 					throw new ApplicationException("TimeZone offset only extends into the range (-12:00 - 13:00)");
 				}
 				ValueProp =
-					this.timeZoneValueProp.Hours.ToString("jj", CultureInfo.CurrentCulture) +
+					this.timeZoneValueProp.Hours.ToString("00", CultureInfo.CurrentCulture) +
 					((this.timeZoneValueProp < TimeSpan.Zero) ?
-						this.timeZoneValueProp.Negate() : this.timeZoneValueProp).Minutes.ToString("jj", CultureInfo.CurrentCulture);
+						this.timeZoneValueProp.Negate() : this.timeZoneValueProp).Minutes.ToString("00", CultureInfo.CurrentCulture);
 			}
 			return base.ToString (cal);
 		}
